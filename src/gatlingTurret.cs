@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.Networking;
+
+/// <summary>
+/// Holds no behaviour of its own; everything comes from Activatable.
+/// </summary>
+public class GatlingTurret : Activatable
+{
+
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Carries no code; lenses are found by the "focuser" tag.
+/// </summary>
+public class railGunLens : MonoBehaviour {
+}

@@ -1,0 +1,79 @@
+using UnityEngine;
+using UnityEngine.Networking;
+
+public class toolCabinent : Activatable
+{
+    public GameObject toolCarried;
+    toolBase toolStats;
+	public GameObject[] hammers;
+	public string toolName;
+	[SyncVar(hook = "removeHammer")] public int toolCount;
+    int maxTools; 
+
+    public override void Awake()
+    {
+        base.Awake();
+        toolStats = toolCarried.GetComponent<toolBase>();
+        // The inspector toolCount at Awake is the capacity, so hammers needs at least that many
+        // entries.
+        maxTools = toolCount;
+    }
+
+    public override void Activate (GameObject activator)
+	{
+		GameObject gObj = activator.transform.parent.gameObject;
+        // Returning takes precedence: a matching held tool with space free is put back. Otherwise
+        // a tool is taken if one is left and pickUpTool succeeds.
+        if (toolCount < maxTools && gObj.GetComponent<playercontrol>().activeTool != null && gObj.GetComponent<playercontrol>().activeTool.toolID == toolStats.toolID)
+        {
+            gObj.GetComponent<playerInventory>().DropActiveTool();
+            // The client predicts the count; the server applies it through the command.
+            if (!isServer) {
+               NetworktoolCount = toolCount + 1;
+            }
+            gObj.GetComponent<commands>().CallCmdIncrementToolCount(gameObject);
+        }
+        else if (toolCount > 0 && gObj.GetComponent<playerInventory>().pickUpTool(toolCarried))
+        {
+			if (!isServer) {
+              NetworktoolCount = toolCount - 1;
+			}
+            gObj.GetComponent<commands>().CallCmdDecrementToolCount(gameObject);
+		}
+	}
+
+    public override string GetNote ()
+	{
+        if (toolCount < maxTools && playercontrol.localPC.GetComponent<playercontrol>().activeTool != null && playercontrol.localPC.GetComponent<playercontrol>().activeTool.toolID == toolStats.toolID)
+        {
+            return "Return Tool";
+        }
+        else if (toolCount <= 0)
+        {
+            return "Empty";
+        } else
+        {
+            return "E: Take " + toolName + ": " + toolCount;
+        }
+
+	}
+
+
+	void removeHammer(int hCt)
+	{
+        // The hook stores the value, then shows the first hCt hammers. For example, 2 of 4 shows
+        // hammers 0 and 1.
+        NetworktoolCount = hCt;
+        for (int i = 0; i < maxTools; i++)
+        {
+            if (i < hCt)
+            {
+                hammers[i].SetActive(true);
+            } else
+            {
+                hammers[i].SetActive(false);
+            }
+        }
+	}
+
+}
