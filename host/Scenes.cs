@@ -1,0 +1,29 @@
+// The scenes the game loads, built as the engine's scene files would lay them out: build index 0 is the
+// hangar, 2 the multiplayer lobby, 3 the battle. Each builder runs inside the engine's scene load.
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Host
+{
+    public static class Scenes
+    {
+        public static void Register()
+        {
+            SceneManager.ClearRegistry();
+            SceneManager.Register(0, "hangar", Hangar);
+            SceneManager.Register(2, "multiplayerLobby", Lobby);
+            SceneManager.Register(3, "deathmatch", Deathmatch);
+        }
+
+        static GameObject MainCamera()
+        {
+            var cam = new GameObject("Main Camera", typeof(Camera));
+            cam.tag = "MainCamera";
+            return cam;
+        }
+
+        static void Hangar() { MainCamera(); }
+        static void Lobby() { MainCamera(); }
+        static void Deathmatch() { MainCamera(); }
+    }
+}

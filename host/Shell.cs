@@ -1,0 +1,144 @@
+// The typed commands of the start program (the player's hands on keyboard, mouse and UI), also used by the tests.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+
+namespace Host
+{
+    public class Shell
+    {
+        public bool Quit;
+
+        /// <summary>Registers the scenes, loads build index 0 and runs its first frame.</summary>
+        public static Shell Start()
+        {
+            Engine.Reset();
+            UnityEngine.Networking.NetworkServer.Reset();
+            Scenes.Register();
+            SceneManager.LoadNow(0);
+            Engine.Frame();
+            return new Shell();
+        }
+
+        public string Run(string line)
+        {
+            string[] a = line.Trim().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            if (a.Length == 0 || a[0].StartsWith("#")) return "";
+            try
+            {
+                switch (a[0])
+                {
+                    case "scene":
+                        if (int.TryParse(a[1], out int index)) SceneManager.LoadNow(index); else SceneManager.LoadNow(a[1]);
+                        Engine.Frame();
+                        return "scene " + SceneManager.GetActiveScene().name;
+                    case "frames": Engine.Frames(int.Parse(a[1])); return "";
+                    case "press": Input.Press(a[1]); Engine.Frame(); return "";
+                    case "hold":
+                        Input.Hold(a[1], true); Engine.Frames(int.Parse(a[2])); Input.Hold(a[1], false); Engine.Frame();
+                        return "";
+                    case "axis": Input.SetAxis(a[1], F(a[2])); return "";
+                    case "aim": return Aim(new Vector3(F(a[1]), F(a[2]), F(a[3])));
+                    case "click": return UiDriver.Click(Need(a[1], true)) ? Step() : "nothing to click at " + a[1];
+                    case "type": return UiDriver.Type(Need(a[1], true), Rest(line, 2)) ? Step() : "no input field at " + a[1];
+                    case "choose": return UiDriver.Choose(Need(a[1], true), int.Parse(a[2])) ? Step() : "no dropdown at " + a[1];
+                    case "call": return Call(Need(a[1], false), a[2], a[3], a.Skip(4).ToArray());
+                    case "print": return a[1] + ": " + UiDriver.Describe(Need(a[1], false));
+                    case "list": return List();
+                    case "quit": Quit = true; return "";
+                    default: return "unknown command " + a[0];
+                }
+            }
+            catch (Exception e) when (!(e is OutOfMemoryException))
+            {
+                return "error: " + e.Message;
+            }
+        }
+
+        static string Step() { Engine.Frame(); return ""; }
+        static float F(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+        static string Rest(string line, int skip)
+        {
+            string s = line.Trim();
+            for (int i = 0; i < skip; i++) s = s.Substring(s.IndexOfAny(new[] { ' ', '\t' })).TrimStart();
+            return s;
+        }
+
+        /// <summary>The object at a hierarchy path such as "Canvas/Menu/Save" (inactive objects too).</summary>
+        public static GameObject Find(string path)
+        {
+            string[] parts = path.Split(new[] { '/' }, 2);
+            foreach (var root in Engine.Roots())
+                if (root.name == parts[0])
+                {
+                    if (parts.Length == 1) return root;
+                    var t = root.transform.Find(parts[1]);
+                    if (t != null) return t.gameObject;
+                }
+            return null;
+        }
+        static GameObject Need(string path, bool active)
+        {
+            var g = Find(path);
+            if (g == null) throw new ArgumentException("no object at " + path);
+            if (active && !g.activeInHierarchy) throw new ArgumentException(path + " is not active");
+            return g;
+        }
+
+        static string Aim(Vector3 point)
+        {
+            Camera cam = Camera.main;
+            if (cam == null) return "no main camera";
+            cam.transform.LookAt(point);
+            Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
+            Engine.Frame();
+            return "";
+        }
+
+        static string Call(GameObject g, string component, string method, string[] args)
+        {
+            Component c = g.GetComponents<Component>().FirstOrDefault(x => x.GetType().Name == component);
+            if (c == null) return "no " + component + " on " + g.name;
+            var m = c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+                .FirstOrDefault(x => x.Name == method && x.GetParameters().Length == args.Length);
+            if (m == null) return "no method " + method + " with " + args.Length + " arguments on " + component;
+            var ps = m.GetParameters();
+            object[] values = new object[args.Length];
+            for (int i = 0; i < args.Length; i++) values[i] = Convert(args[i], ps[i].ParameterType);
+            object r;
+            try { r = m.Invoke(m.IsStatic ? null : c, values); }
+            catch (TargetInvocationException e) { Engine.LogException(e.InnerException); return "error: " + e.InnerException.Message; }
+            Engine.Frame();
+            return r == null || m.ReturnType == typeof(void) ? "" : r.ToString();
+        }
+        static object Convert(string s, Type t)
+        {
+            if (t == typeof(string)) return s;
+            if (t == typeof(GameObject)) return Need(s, false);
+            if (typeof(Component).IsAssignableFrom(t)) return Need(s, false).GetComponent(t);
+            if (t.IsEnum) return Enum.Parse(t, s);
+            return System.Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
+        }
+
+        static string List()
+        {
+            var b = new StringBuilder("scene " + SceneManager.GetActiveScene().name);
+            foreach (var r in Engine.Roots()) List(b, r.transform, 1);
+            return b.ToString();
+        }
+        static void List(StringBuilder b, Transform t, int depth)
+        {
+            b.Append('\n').Append(' ', depth * 2).Append(t.name);
+            if (!t.gameObject.activeSelf) b.Append(" (inactive)");
+            var names = t.GetComponents<Component>().Where(c => !(c is Transform)).Select(c => c.GetType().Name).ToArray();
+            if (names.Length > 0) b.Append(" [").Append(string.Join(", ", names)).Append(']');
+            foreach (Transform c in t) List(b, c, depth + 1);
+        }
+    }
+}
