@@ -10,6 +10,7 @@ namespace Host
         public static void Register()
         {
             SceneManager.ClearRegistry();
+            Catalog.Clear();
             SceneManager.Register(0, "hangar", Hangar);
             SceneManager.Register(2, "multiplayerLobby", Lobby);
             SceneManager.Register(3, "deathmatch", Deathmatch);
@@ -22,7 +23,7 @@ namespace Host
             return cam;
         }
 
-        static void Hangar() { MainCamera(); }
+        static void Hangar() { HangarScene.Build(); }
         static void Lobby() { MainCamera(); }
         static void Deathmatch() { MainCamera(); }
     }

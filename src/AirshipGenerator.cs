@@ -41,8 +41,8 @@ public static class AirshipGenerator
         newShip.GetComponent<Rigidbody>().isKinematic = false;
         if (c != null)
         {
-            c.GetComponent<playercontrol>().CallRpcResetKinematic(newShip);
-            c.GetComponent<playercontrol>().CallRpcSetShipTeam(newShip, team);
+            c.GetComponent<playercontrol>().RpcResetKinematic(newShip);
+            c.GetComponent<playercontrol>().RpcSetShipTeam(newShip, team);
         }
 
     }
@@ -54,30 +54,18 @@ public static class AirshipGenerator
         g.transform.parent = newShip.transform;
         if (sender != null)
         {
-            sender.GetComponent<playercontrol>().CallRpcSyncParent(g, g.transform.parent.gameObject);
+            sender.GetComponent<playercontrol>().RpcSyncParent(g, g.transform.parent.gameObject);
         }
         g.transform.localRotation = rot;
         g.transform.localPosition = pos;
         if (sender != null)
         {
-            sender.GetComponent<playercontrol>().CallRpcSyncSubTransform(g, rot, pos);
+            sender.GetComponent<playercontrol>().RpcSyncSubTransform(g, rot, pos);
         }
-        g.transform.parent.gameObject.GetComponent<shipProps>().checkExtents(pos);
-        g.transform.parent.gameObject.GetComponent<shipProps>().parts[partNum] = g.GetComponent<shipPart>();
-        g.GetComponent<shipPart>().partNum = partNum;
-        g.GetComponent<shipPart>().groupNum = groupNum;
-        g.GetComponent<shipPart>().syncProps();
-        g.GetComponent<shipPart>().props.neighbors = neighbors;
-        g.GetComponent<shipPart>().initialize();
-        g.transform.parent.gameObject.GetComponent<shipProps>().partsAdded++;
+        registerPart(g, neighbors, partNum, groupNum);
         if (sender != null)
         {
-            sender.GetComponent<playercontrol>().CallRpcSyncProps(g, neighbors, partNum, groupNum);
-        }
-        if (partNum == g.transform.root.gameObject.GetComponent<shipProps>().parts.Length - 1)
-        {
-            g.transform.root.gameObject.GetComponent<shipManager>().finalize();
-            g.transform.root.gameObject.GetComponent<shipProps>().calculateCollisionMatrix();
+            sender.GetComponent<playercontrol>().RpcSyncProps(g, neighbors, partNum, groupNum);
         }
     }
     public static void addPartToNodeDM(GameObject newShip, GameObject prefab, Vector3 pos,
@@ -88,7 +76,16 @@ public static class AirshipGenerator
         g.transform.parent = newShip.transform;
         g.transform.localRotation = rot;
         g.transform.localPosition = pos;
-        g.transform.parent.gameObject.GetComponent<shipProps>().checkExtents(pos);
+        registerPart(g, neighbors, partNum, groupNum);
+        commands.cmds.RpcSyncPartFromSave(newShip, g, partNum);
+    }
+    /// <summary>
+    /// Registers a part already placed under its ship and initializes it; the last part finishes the ship
+    /// (used by both part builders on the server and by the clients' replay).
+    /// </summary>
+    public static void registerPart(GameObject g, int[] neighbors, int partNum, int groupNum)
+    {
+        g.transform.parent.gameObject.GetComponent<shipProps>().checkExtents(g.transform.localPosition);
         g.transform.parent.gameObject.GetComponent<shipProps>().parts[partNum] = g.GetComponent<shipPart>();
         g.GetComponent<shipPart>().partNum = partNum;
         g.GetComponent<shipPart>().groupNum = groupNum;
@@ -96,7 +93,6 @@ public static class AirshipGenerator
         g.GetComponent<shipPart>().props.neighbors = neighbors;
         g.GetComponent<shipPart>().initialize();
         g.transform.parent.gameObject.GetComponent<shipProps>().partsAdded++;
-        commands.cmds.CallRpcSyncPartFromSave(newShip, g, partNum);
         if (partNum == g.transform.root.gameObject.GetComponent<shipProps>().parts.Length - 1)
         {
             g.transform.root.gameObject.GetComponent<shipManager>().finalize();
@@ -111,7 +107,7 @@ public static class AirshipGenerator
         NetworkServer.Spawn(newShip);
         if (sender != null)
         {
-            sender.GetComponent<playercontrol>().CallRpcSyncTransform(newShip, rot, pos);
+            sender.GetComponent<playercontrol>().RpcSyncTransform(newShip, rot, pos);
         }
         Rigidbody rb = newShip.GetComponent<Rigidbody>();
         rb.mass = mass;
@@ -119,7 +115,7 @@ public static class AirshipGenerator
         rb.inertiaTensor = moi;
         if (sender != null)
         {
-            sender.GetComponent<playercontrol>().CallRpcSyncRB(newShip, mass, com, moi, partCount);
+            sender.GetComponent<playercontrol>().RpcSyncRB(newShip, mass, com, moi, partCount);
         }
         newShip.GetComponent<shipProps>().parts = new shipPart[partCount];
         newShip.tag = "newNode";
@@ -139,7 +135,7 @@ public static class AirshipGenerator
         GameObject newShip = (GameObject)Object.Instantiate(NetworkManager.singleton.spawnPrefabs[0], pos, rot);
         if (newShip == null) { Debug.Log("failed"); }
         NetworkServer.Spawn(newShip);
-        commands.cmds.CallRpcSyncShipTransform(newShip, rot, pos, savePosition);
+        commands.cmds.RpcSyncShipTransform(newShip, rot, pos, savePosition);
         Rigidbody rb = newShip.GetComponent<Rigidbody>();
         rb.mass = mass;
         rb.centerOfMass = com;
@@ -334,18 +330,15 @@ public static class AirshipGenerator
         Time.maximumDeltaTime = preMax;
     }
 
-    public static IEnumerator AsyncFileToShip(int p, Vector3 pos, int team = -1, bool ai = false)
+    /// <summary>
+    /// The save's parts recentred on their centre of mass, with their battle prefabs and neighbours, and the
+    /// ship's mass and moment of inertia (used by AsyncFileToShip on the server and by the clients' replay).
+    /// </summary>
+    public static shipProps.BuildInstructions SaveLayout(saveData2 save, out float mass, out Vector3 moi)
     {
-        saveData2 save = DMTeamManager.DMTM.captainShips[p];
-        if (!IsBuildableSave(save))
-        {
-            yield break;
-        }
-        Quaternion shipRotation = Quaternion.LookRotation(-new Vector3(pos.x, 0, pos.z));
-        // Create own anchor, calc COM and MoI, then run node initialization code
-        float mass = 0;
+        mass = 0;
         Vector3 centerOfMass = Vector3.zero;
-        Vector3 moi = Vector3.one;
+        moi = Vector3.one;
         int Length = save.objID.Length;
         cubeProps cp;
         Vector3[] partPositions = new Vector3[Length];
@@ -406,7 +399,31 @@ public static class AirshipGenerator
             cp = buildPrefabs.bpf.prefabs[save.objID[i]].GetComponent<cubeProps>();
             neighbors[i] = findSaveNeighbors(parts, hangar, i, allTrans);
         }
-        GameObject newShip = createNodeDM(pos, shipRotation, mass, centerOfMass, moi, Length, p, ai);
+        for (int i = 0; i < Length; i++)
+        {
+            Object.Destroy(allTrans[i].gameObject);
+        }
+        shipProps.BuildInstructions layout = new shipProps.BuildInstructions();
+        layout.partPositions = partPositions;
+        layout.partRotations = partRotations;
+        layout.parts = parts;
+        layout.neighbors = neighbors;
+        layout.groups = save.savedWeaponGroups;
+        return layout;
+    }
+    public static IEnumerator AsyncFileToShip(int p, Vector3 pos, int team = -1, bool ai = false)
+    {
+        saveData2 save = DMTeamManager.DMTM.captainShips[p];
+        if (!IsBuildableSave(save))
+        {
+            yield break;
+        }
+        Quaternion shipRotation = Quaternion.LookRotation(-new Vector3(pos.x, 0, pos.z));
+        float mass;
+        Vector3 moi;
+        shipProps.BuildInstructions layout = SaveLayout(save, out mass, out moi);
+        int Length = save.objID.Length;
+        GameObject newShip = createNodeDM(pos, shipRotation, mass, Vector3.zero, moi, Length, p, ai);
         shipManager sm = newShip.GetComponent<shipManager>();
 
         yield return new WaitForSeconds(0.1f);
@@ -418,10 +435,9 @@ public static class AirshipGenerator
         int count = 0;
         for (int i = 0; i < Length; i++)
         {
-            shipPart sp = parts[i];
-            Object.Destroy(allTrans[i].gameObject);
-            addPartToNodeDM(newShip, sp.buildGO.GetComponent<cubeProps>().battlePF, partPositions[i],
-                partRotations[i], neighbors[i].ToArray(), i, save.savedWeaponGroups[i]);
+            shipPart sp = layout.parts[i];
+            addPartToNodeDM(newShip, sp.buildGO.GetComponent<cubeProps>().battlePF, layout.partPositions[i],
+                layout.partRotations[i], layout.neighbors[i].ToArray(), i, save.savedWeaponGroups[i]);
             if (count % 10 == 0)
             {
                 yield return new WaitForSeconds(0.1f);
@@ -430,8 +446,8 @@ public static class AirshipGenerator
         }
         newShip.tag = "Default";
         newShip.GetComponent<Rigidbody>().isKinematic = false;
-        commands.cmds.CallRpcResetKinematic(newShip);
-        commands.cmds.CallRpcFirstSetShipTeam(newShip, team);
+        commands.cmds.RpcResetKinematic(newShip);
+        commands.cmds.RpcFirstSetShipTeam(newShip, team);
         if (ai)
         {
             newShip.GetComponent<NetworkIdentity>().localPlayerAuthority = false;
@@ -557,8 +573,8 @@ public static class AirshipGenerator
         newShip.GetComponent<Rigidbody>().isKinematic = false;
         if (anchor != null)
         {
-            anchor.GetComponent<playercontrol>().CallRpcResetKinematic(newShip);
-            anchor.GetComponent<playercontrol>().CallRpcSetShipTeam(newShip, team);
+            anchor.GetComponent<playercontrol>().RpcResetKinematic(newShip);
+            anchor.GetComponent<playercontrol>().RpcSetShipTeam(newShip, team);
         }
         return newShip;
     }

@@ -321,9 +321,10 @@ public class AutoPilot : MonoBehaviour
                 
                 //positive
                 values[j] += Mathf.Clamp(ptShip.engines.Count * (ptShip.weapons.Count + ptShip.portsideCannons.Count + ptShip.aftCannons.Count + ptShip.forwardCannons.Count) * 50, 0, 200);
-                // Ships that are vulnerable or critical get -1000. The engine and gun score is
-                // capped at 200, so distance and state outweigh armament.
-                values[j] += ((int)ptSM.shipState & (int)shipStates.vulnurable) > 0 | ((int)ptSM.shipState & (int)shipStates.critical) > 0 ? -1000 : 0;
+                // Ships that are vulnerable (grounded or without propellers) or critical (without
+                // pressure) get -1000. The engine and gun score is capped at 200, so distance and
+                // state outweigh armament.
+                values[j] += ((int)ptSM.shipState & (int)(shipManager.disabledStatus.grounded | shipManager.disabledStatus.clipped)) > 0 | ((int)ptSM.shipState & (int)shipManager.disabledStatus.pressureless) > 0 ? -1000 : 0;
                 
                 //skip friendlies and self
                 if (possibleTarget == transform.root.gameObject || ptSM.team == shipToManage.team || ptSM.team == -1)
@@ -429,8 +430,8 @@ public class AutoPilot : MonoBehaviour
 
         // Thrust opposes the horizontal speed and is limited to half power. A direct drag force is
         // also added, at 5% of mass times speed.
-        shipToManage.NetworkfThrust = Mathf.Clamp(-isBack * new Vector3(rb.velocity.x, 0, rb.velocity.z).magnitude * thrustKD, -.5f, .5f);
-        shipToManage.NetworkvTurn = Mathf.Clamp(-rb.angularVelocity.y * turnDGain , -1, 1);
+        shipToManage.fThrust = Mathf.Clamp(-isBack * new Vector3(rb.velocity.x, 0, rb.velocity.z).magnitude * thrustKD, -.5f, .5f);
+        shipToManage.vTurn = Mathf.Clamp(-rb.angularVelocity.y * turnDGain , -1, 1);
 
         
         rb.AddForce(-transform.forward * rb.velocity.magnitude * rb.mass * 5 * 1/100);
@@ -446,7 +447,7 @@ public class AutoPilot : MonoBehaviour
         }
         else
         {
-            shipToManage.NetworkfThrust = 0;
+            shipToManage.fThrust = 0;
         }
 
         // With no thrust and the target more than about 1.4 units away, the ship turns to face it.
@@ -505,7 +506,7 @@ public class AutoPilot : MonoBehaviour
             {
                 left = -1;
             }
-            shipToManage.NetworkvTurn = Mathf.Clamp(angleError * left * rTurnPGain -rTurnDGain * rb.angularVelocity.y * left, -1, 1);
+            shipToManage.vTurn = Mathf.Clamp(angleError * left * rTurnPGain -rTurnDGain * rb.angularVelocity.y * left, -1, 1);
         }
         else
         {
@@ -524,7 +525,7 @@ public class AutoPilot : MonoBehaviour
             Vector3 fHeading = pointDownHeading - transform.position;
             fHeading = new Vector3(fHeading.x, 0, fHeading.z);
             float fAngle = Vector3.Angle(fHeading, new Vector3(transform.forward.x, 0, transform.forward.z));
-            shipToManage.NetworkvTurn = Mathf.Clamp(fAngle * left * rTurnPGain - rTurnDGain * (lastAngle - fAngle * left), -1, 1);
+            shipToManage.vTurn = Mathf.Clamp(fAngle * left * rTurnPGain - rTurnDGain * (lastAngle - fAngle * left), -1, 1);
     
             lastAngle = fAngle * left;
         }
@@ -545,7 +546,7 @@ public class AutoPilot : MonoBehaviour
 
         turnModP = angleError2 * left * turnPGain;
         turnModV = turnDGain * rb.angularVelocity.y;
-        shipToManage.NetworkvTurn = Mathf.Clamp(turnModP - turnModV, -1, 1);
+        shipToManage.vTurn = Mathf.Clamp(turnModP - turnModV, -1, 1);
     }
 
     void matchDestinationXZ(Vector3 dPos)
@@ -566,7 +567,7 @@ public class AutoPilot : MonoBehaviour
             isBack = -1;
         }
 
-        shipToManage.NetworkfThrust = Mathf.Clamp(forward * distError * thrustKP - isBack * new Vector3(posErrorVelocity.x, 0, posErrorVelocity.z).magnitude * thrustKD, -1f, 1);
+        shipToManage.fThrust = Mathf.Clamp(forward * distError * thrustKP - isBack * new Vector3(posErrorVelocity.x, 0, posErrorVelocity.z).magnitude * thrustKD, -1f, 1);
     }
 
     void matchDestinationHeight()
@@ -578,13 +579,13 @@ public class AutoPilot : MonoBehaviour
 
         if(!hit ) 
         {
-            shipToManage.NetworkuLift = Mathf.Clamp(posError.y * liftKP - posErrorVelocity.y * liftKD, -1, 1);
+            shipToManage.uLift = Mathf.Clamp(posError.y * liftKP - posErrorVelocity.y * liftKD, -1, 1);
         }
         else
         {
             // Full lift whenever ground is within 1.5 times the ship's height below, whatever the
             // height error.
-            shipToManage.NetworkuLift = 1;
+            shipToManage.uLift = 1;
         }
     }
 
@@ -628,7 +629,7 @@ public class AutoPilot : MonoBehaviour
             left = -1;
         }
 
-        shipToManage.NetworkvTurn = Mathf.Clamp(angleError * left * turnPGain - turnDGain * (lastLADAngle - angleError * left), -1, 1);
+        shipToManage.vTurn = Mathf.Clamp(angleError * left * turnPGain - turnDGain * (lastLADAngle - angleError * left), -1, 1);
         lastLADAngle = angleError * left;
     }
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using DMTeamManagerStuff;
 
 /// <summary>
 /// Shows the local player's ship (or a chosen save) slowly spinning at shipLocation in the lobby

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
-using DMTeamManagerStuff;
 
 /// <summary>
 /// Right-click on a lobby slot opens the popup menu that fits this slot and the local player's

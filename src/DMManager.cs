@@ -5,7 +5,6 @@ using UnityEngine.Networking;
 using UnityEngine.UI;
 using UnityEngine.Networking.NetworkSystem;
 using UnityEngine.SceneManagement;
-using DMTeamManagerStuff;
 using System.Net;
 using System.Net.Sockets;
 
@@ -105,6 +104,8 @@ public class DMManager : NetworkBehaviour {
 			// clients.
 			thisClient.RegisterHandler(101, syncPos.OnShipPositionMsgServ2Client);
 			thisClient.RegisterHandler(102, syncPos.OnShipPositionMsgClient2Serv);
+			thisClient.RegisterHandler(106, syncRot.OnShipRotationMsgServ2Client);
+			thisClient.RegisterHandler(107, syncRot.OnShipRotationMsgClient2Serv);
 			thisClient.RegisterHandler(103, DMTeamManager.OnRequestLobbyState);
 			thisClient.RegisterHandler(104, DMTeamManager.OnReceiveLobbyState);
 			thisClient.RegisterHandler(108, DMTeamManager.OnReceiveLobbySize);
@@ -191,6 +192,8 @@ public class DMManager : NetworkBehaviour {
 			NetworkManager.singleton.StartServer();
 			NetworkServer.RegisterHandler(101, syncPos.OnShipPositionMsgServ2Client);
 			NetworkServer.RegisterHandler(102, syncPos.OnShipPositionMsgClient2Serv);
+			NetworkServer.RegisterHandler(106, syncRot.OnShipRotationMsgServ2Client);
+			NetworkServer.RegisterHandler(107, syncRot.OnShipRotationMsgClient2Serv);
 			NetworkServer.RegisterHandler(103, DMTeamManager.OnRequestLobbyState);
 			NetworkServer.RegisterHandler(104, DMTeamManager.OnReceiveLobbyState);
 			NetworkServer.RegisterHandler(108, DMTeamManager.OnReceiveLobbySize);
@@ -204,7 +207,7 @@ public class DMManager : NetworkBehaviour {
 		sideMenuManager.smm.CycleIndex (2);
 		toggleMultiplayerOptions ();
 	}
-	string GetLocalIP(){
+	public string GetLocalIP(){
 		IPHostEntry host;
 		string localIP = string.Empty;
 		host = Dns.GetHostEntry(Dns.GetHostName());

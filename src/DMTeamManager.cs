@@ -392,6 +392,7 @@ public class DMTeamManager : NetworkBehaviour
   [ClientRpc]
   public void RpcChangeAIShip(int team, int captain, int ship)
   {
+    if (isServer) return; // the server already did it
     ChangeAIShip(team, captain, ship);
   }
 
@@ -841,6 +842,7 @@ public class DMTeamManager : NetworkBehaviour
   [ClientRpc]
   public void RpcAbandonPost(GameObject traitor)
   {
+    if (isServer) return; // the server already did it
     abandonPost(traitor);
   }
   
@@ -1024,6 +1026,7 @@ public class DMTeamManager : NetworkBehaviour
   [ClientRpc]
   void RpcPropogateCaptainPosition(GameObject sender, int team, int captainNum, bool AI, saveData2 ship)
   {
+    if (isServer) return; // the server already did it
     if (!AI)
     {
       unready();
@@ -1397,6 +1400,7 @@ public class DMTeamManager : NetworkBehaviour
   [ClientRpc]
   void RpcPropogateCrewPosition(GameObject sender, int team, int captainNum)
   {
+    if (isServer) return; // the server already did it
     //register this crew member
     teamCrews[team][captainNum].Add(sender);
     

@@ -48,12 +48,12 @@ public class Door : Activatable
 		{
 			if (isActive == false)
 			{
-				activator.transform.root.gameObject.GetComponent<commands>().CallCmdSendDoorState(gameObject, true);
+				activator.transform.root.gameObject.GetComponent<commands>().CmdSendDoorState(gameObject, true);
 				isActive = true;
 			}
 			else if (isActive == true)
 			{
-				activator.transform.root.gameObject.GetComponent<commands>().CallCmdSendDoorState(gameObject, false);
+				activator.transform.root.gameObject.GetComponent<commands>().CmdSendDoorState(gameObject, false);
 				isActive = false;
 			}
 		}

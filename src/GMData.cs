@@ -520,7 +520,7 @@ public class GMData : MonoBehaviour {
 		if (quickEnding & w != winner | !quickEnding){
 			quickEnding = true;
 			quickEndTimer = 0;
-			commands.cmds.CallRpcStartEarlyEnd(w);
+			commands.cmds.RpcStartEarlyEnd(w);
 		}
 	}
 
@@ -678,7 +678,7 @@ public class GMData : MonoBehaviour {
 						foreach (shipManager sm in shipManagers[i]){
 							// Ships that are disabled or offlined cannot hold a point. Distance is
 							// measured on the horizontal plane only.
-							if ((sm != null) && CPContains(cp.position,sm.GetComponent<syncPos>().netPosition) & (sm.shipState & (shipManager.ShipState.disabled | shipManager.ShipState.offlined)) <= 0){teams[i] = true;}
+							if ((sm != null) && CPContains(cp.position,sm.GetComponent<syncPos>().netPosition) & (sm.shipState & (shipManager.disabledStatus.grounded | shipManager.disabledStatus.clipped | shipManager.disabledStatus.pressureless)) <= 0){teams[i] = true;}
 						}
 					}
 				}
@@ -708,7 +708,7 @@ public class GMData : MonoBehaviour {
 			for (int i = 0; i < 2; i++){
 				if (shipManagers != null){
 					foreach (shipManager sm in shipManagers[i]){
-						if ((sm != null) && CPContains(desiredPosition,sm.GetComponent<syncPos>().netPosition) & (sm.shipState & (shipManager.ShipState.disabled | shipManager.ShipState.offlined)) <= 0){teams[i] = true;}
+						if ((sm != null) && CPContains(desiredPosition,sm.GetComponent<syncPos>().netPosition) & (sm.shipState & (shipManager.disabledStatus.grounded | shipManager.disabledStatus.clipped | shipManager.disabledStatus.pressureless)) <= 0){teams[i] = true;}
 					}
 				}
 			}
@@ -726,7 +726,7 @@ public class GMData : MonoBehaviour {
 					victoryPoints --;
 				}
 				MoveEscort();
-				commands.cmds.CallRpcSyncVictoryPoints(victoryPoints);
+				commands.cmds.RpcSyncVictoryPoints(victoryPoints);
 			}
 			break;
 		}
@@ -761,7 +761,7 @@ public class GMData : MonoBehaviour {
 					if (sm != null){
 						// sm.victoryPoints is used as a checkpoint index. It has to stay below the
 						// number of beacons, or the lookup throws.
-						if ((captureBeacons[sm.victoryPoints].position - sm.transform.position).magnitude < 30 & (sm.shipState & (shipManager.ShipState.disabled | shipManager.ShipState.offlined)) <= 0) sm.victoryPoints ++;
+						if ((captureBeacons[sm.victoryPoints].position - sm.transform.position).magnitude < 30 & (sm.shipState & (shipManager.disabledStatus.grounded | shipManager.disabledStatus.clipped | shipManager.disabledStatus.pressureless)) <= 0) sm.victoryPoints ++;
 					}
 				}
 			}
@@ -772,9 +772,9 @@ public class GMData : MonoBehaviour {
 		bool a = true; bool b = true;
 		// Null entries are skipped, so a team with only null or no ships counts as fully disabled.
 		foreach(shipManager sm in shipManagers[0]){if (sm == null) continue;
-			if ((sm.shipState & (shipManager.ShipState.disabled | shipManager.ShipState.offlined)) <= 0){a = false; break;}}
+			if ((sm.shipState & (shipManager.disabledStatus.grounded | shipManager.disabledStatus.clipped | shipManager.disabledStatus.pressureless)) <= 0){a = false; break;}}
 		foreach(shipManager sm in shipManagers[1]){if (sm == null) continue;
-			if ((sm.shipState & (shipManager.ShipState.disabled | shipManager.ShipState.offlined)) <= 0){b = false; break;}}
+			if ((sm.shipState & (shipManager.disabledStatus.grounded | shipManager.disabledStatus.clipped | shipManager.disabledStatus.pressureless)) <= 0){b = false; break;}}
 		if (a)victoryReason[1] |= VictoryReason.destruction; //big set
 		else victoryReason[1] &= ~VictoryReason.destruction; //clear
 		if (b)victoryReason[0] |= VictoryReason.destruction; //big set
@@ -811,7 +811,7 @@ public class GMData : MonoBehaviour {
                     if (newWinner != -1){
 						StartQuickEnd(newWinner);
 					}else if (quickEnding){
-						commands.cmds.CallRpcEndEarlyEnd();
+						commands.cmds.RpcEndEarlyEnd();
 						quickEnding = false;
 						quickEndTimer = 0;
 					}

@@ -213,12 +213,12 @@ public class Harpoon : projectile
                 {
                     // Damage is applied locally at once as well as being sent, so the hit shows
                     // without waiting for the network.
-                    commands.cmds.CallRpcServerDamagePlayer(damage, target);
+                    commands.cmds.RpcServerDamagePlayer(damage, target);
                     target.GetComponent<playerHP>().hp -= damage;
                 }
                 else if (target.GetComponent<playerHP>().hp > 0)
                 {
-                    playercontrol.localPC.GetComponent<playerHP>().CallCmdSendDamage(damage, target);
+                    playercontrol.localPC.GetComponent<playerHP>().CmdSendDamage(damage, target);
                     target.GetComponent<playerHP>().hp -= damage;
                 }
                 // A harpoon that hits a player does damage and is removed rather than latching on.
@@ -277,7 +277,7 @@ public class Harpoon : projectile
             pooned = false;
             if (playercontrol.localPC != null)
             {
-                playercontrol.localPC.GetComponent<commands>().CallCmdDestroyPoon(c.gameObject);
+                playercontrol.localPC.GetComponent<commands>().CmdDestroyPoon(c.gameObject);
             }
         }
     }
@@ -298,7 +298,7 @@ public class Harpoon : projectile
     {
         // The impact point goes out in the target's local space so it stays right even if the
         // target has moved.
-        sender.GetComponent<commands>().CallCmdAttachHarpoon(c.gameObject, target, target.transform.InverseTransformPoint(pointOfImpact));
+        (serverShot ? commands.cmds : sender.GetComponent<commands>()).CmdAttachHarpoon(c.gameObject, target, target.transform.InverseTransformPoint(pointOfImpact));
     }
     private void Affix()
     {

@@ -14,6 +14,8 @@ public class NavNetManager : MonoBehaviour
     public bool generateNewNet = false;
     public GameObject node;
     public Terrain t;
+    // The ground an AutoPilot ship keeps clear of below it.
+    public LayerMask vObstacleLayer = 1;
 
     [SerializeField]
     private bool working = false;

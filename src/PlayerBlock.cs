@@ -38,7 +38,7 @@ public class PlayerBlock : MonoBehaviour {
 						if (!(DMTeamManager.DMTM.isCrewLocked[lb.playerTeamNum][lb.playerCaptainNum])) {
 							// Shared JoinTimer sets a one-second cooldown on crew and AI requests.
 							DMTeamManager.DMTM.JoinTimer = 1;
-							lobbyPlayerManager.localLobbyPlayer.GetComponent<lobbyPlayerManager>().CallCmdSendCrewRequest(lb.playerTeamNum, lb.playerCaptainNum);
+							lobbyPlayerManager.localLobbyPlayer.GetComponent<lobbyPlayerManager>().CmdSendCrewRequest(lb.playerTeamNum, lb.playerCaptainNum);
 						} else {
 							ChatManager.chatManager.AddMessage("This crew is private", null, Color.red, FontStyle.Bold);
 						}

@@ -13,7 +13,7 @@ public class PopupMenu : MonoBehaviour, IPointerExitHandler {
 		if(lobbyPlayerManager.localLobbyPM != null) {
 			if(DMTeamManager.DMTM.JoinTimer < 0) {
 				DMTeamManager.DMTM.JoinTimer = 1;
-				lobbyPlayerManager.localLobbyPM.CallCmdRequestAIShip(id / 10, id % 10, ship);
+				lobbyPlayerManager.localLobbyPM.CmdRequestAIShip(id / 10, id % 10, ship);
 			} else
 				ChatManager.chatManager.AddMessage("You cannot request AI so rapidly", null, Color.red, FontStyle.Bold);
 		}
@@ -42,7 +42,7 @@ public class PopupMenu : MonoBehaviour, IPointerExitHandler {
 			if(DMTeamManager.DMTM.JoinTimer < 0) {
 				// Kicks have a shorter cooldown of half a second.
 				DMTeamManager.DMTM.JoinTimer = 0.5f;
-				lobbyPlayerManager.localLobbyPM.CallCmdKickCrew(target.gameObject);
+				lobbyPlayerManager.localLobbyPM.CmdKickCrew(target.gameObject);
 			}
 			else
 				ChatManager.chatManager.AddMessage("You cannot kick so rapidly", null, Color.red, FontStyle.Bold);
@@ -54,7 +54,7 @@ public class PopupMenu : MonoBehaviour, IPointerExitHandler {
 			if(DMTeamManager.DMTM.JoinTimer < 0) {
 				DMTeamManager.DMTM.JoinTimer = 1;
 				ChatManager.chatManager.AddMessage("Invite Sent to " + target.alias, null, Color.white, FontStyle.Bold);
-				lobbyPlayerManager.localLobbyPM.CallCmdSendCrewInvite(target.gameObject);
+				lobbyPlayerManager.localLobbyPM.CmdSendCrewInvite(target.gameObject);
 			}
 			else
 				ChatManager.chatManager.AddMessage("You cannot invite so rapidly", null, Color.red, FontStyle.Bold);

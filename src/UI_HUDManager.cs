@@ -29,6 +29,10 @@ public class UI_HUDManager : MonoBehaviour {
 		menus = 1 << 1,
 		hud = 1<<2
 	}
+	// What each HUD-dependent control needs set in huds (playerBrain, controlStation).
+	public static class HUDFlags {
+		public const hudState Interactables = hudState.hud, HUD_drive = hudState.hud;
+	}
 
 	// containers
 	public GameObject HUDContainer, MenuContainer;
@@ -189,9 +193,9 @@ public class UI_HUDManager : MonoBehaviour {
 					continue;
 				shipBlips[continousIndex].gameObject.SetActive(true);
 				if(playercontrol.localPC.GetComponent<playercontrol>().homeShip != ship.gameObject){
-					// Team 1 gives blueTeam and team 0 gives redTeam; the local player's home ship
+					// Team 0 gives blueTeam and team 1 gives redTeam; the local player's home ship
 					// is drawn in equipedColor instead.
-					shipBlips [continousIndex].color = blueTeam*ship.team + redTeam*(1-ship.team);
+					shipBlips [continousIndex].color = blueTeam*(1-ship.team) + redTeam*ship.team;
 				} else {
 					shipBlips [continousIndex].color = equipedColor;
 				}
@@ -201,10 +205,10 @@ public class UI_HUDManager : MonoBehaviour {
 				// one 20 further out, e.g. -40, -60, -80.
 				shipBlips[continousIndex].GetComponent<RectTransform>().anchoredPosition = new Vector2((onSide*20*(2*i - 1)) + (40 * (2*i - 1)), 0);
 
-				// Dead wins over disabled when both flags are set.
-				if((shipState.dead & ship.shipState) > 0){ // Dead
+				// Dead (no pressure) wins over disabled (grounded or without propellers) when both are set.
+				if((shipManager.disabledStatus.pressureless & ship.shipState) > 0){ // Dead
 					shipBlips [continousIndex].uvRect = blipPositions [1];
-				} else if((shipState.disabled & ship.shipState) > 0){ // Disabled
+				} else if(((shipManager.disabledStatus.grounded | shipManager.disabledStatus.clipped) & ship.shipState) > 0){ // Disabled
 					shipBlips [continousIndex].uvRect = blipPositions [2];
 				} else { // Alive
 					shipBlips [continousIndex].uvRect = blipPositions [0];

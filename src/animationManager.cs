@@ -89,7 +89,7 @@ public class animationManager : MonoBehaviour {
             }
             if (hitObject.GetComponent<shipPart>() != null) {
                 Quaternion cRot = Quaternion.Inverse(hitObject.transform.rotation) * Quaternion.LookRotation(hitInfo.normal, Vector3.up);
-                pc.GetComponent<commands>().CallCmdSendDropable(bC.dropID, hitObject, hitObject.transform.InverseTransformPoint(hitInfo.point), cRot);
+                pc.GetComponent<commands>().CmdSendDropable(bC.dropID, hitObject, hitObject.transform.InverseTransformPoint(hitInfo.point), cRot);
                 return true;
             }
         }
@@ -123,10 +123,10 @@ public class animationManager : MonoBehaviour {
                 if (hitObject.GetComponent<playerHP>().hp > 0){
                     CrosshairManager.crosshair.HitMarker(0);
                     
-                    player.GetComponent<playerHP>().CallCmdSendDamage(dmg, hitObject);
+                    player.GetComponent<playerHP>().CmdSendDamage(dmg, hitObject);
 					Destroy(Instantiate(hitTool.a1HitSuccess, hitInfo.point, Quaternion.FromToRotation(Vector3.forward, hitInfo.normal)), 3.5f);
 
-                    player.GetComponent<commands>().CallCmdMeleeHitEffect(hitTool.toolID);
+                    player.GetComponent<commands>().CmdMeleeHitEffect(hitTool.toolID);
 
 
                     hitObject.GetComponent<playerHP>().hp -= dmg;
@@ -139,10 +139,10 @@ public class animationManager : MonoBehaviour {
 
                 if(postRedDmg > 0) {
                     CrosshairManager.crosshair.HitMarker(0);
-                    player.GetComponent<commands>().CallCmdDamagePart(hitObject, postRedDmg);
+                    player.GetComponent<commands>().CmdDamagePart(hitObject, postRedDmg);
                     Destroy(Instantiate(hitTool.a1HitSuccess, hitInfo.point, Quaternion.FromToRotation(Vector3.forward, hitInfo.normal)), 3.5f);
 
-                    player.GetComponent<commands>().CallCmdMeleeHitEffect(hitTool.toolID);
+                    player.GetComponent<commands>().CmdMeleeHitEffect(hitTool.toolID);
 
                     player.GetComponent<playerInventory>().scrap += ((postRedDmg / dmg) * 0.5f);
                 } else {
@@ -150,12 +150,12 @@ public class animationManager : MonoBehaviour {
                 }
             } else if (hitObject.CompareTag(treeTag)) {
 
-                player.GetComponent<commands>().CallCmdDamageTree(hitObject.GetComponent<pseudoTree>().treeID);
+                player.GetComponent<commands>().CmdDamageTree(hitObject.GetComponent<pseudoTree>().treeID);
                 Destroy(Instantiate(hitTool.a1HitSuccess, hitInfo.point, Quaternion.FromToRotation(Vector3.forward, hitInfo.normal)), 3.5f);
 
                 CrosshairManager.crosshair.HitMarker(-1);
 
-                player.GetComponent<commands>().CallCmdMeleeHitEffect(hitTool.toolID);
+                player.GetComponent<commands>().CmdMeleeHitEffect(hitTool.toolID);
             } else {
                 Destroy(Instantiate(hitTool.a1HitFail, hitInfo.point, Quaternion.FromToRotation(Vector3.forward, hitInfo.normal)), 3.5f);
             }
@@ -191,7 +191,7 @@ public class animationManager : MonoBehaviour {
                 if (hitObject.GetComponent<playerHP>().hp > 0){
                     CrosshairManager.crosshair.HitMarker(0);
 
-                    player.GetComponent<playerHP>().CallCmdSendDamage(dmg, hitObject);
+                    player.GetComponent<playerHP>().CmdSendDamage(dmg, hitObject);
 					Destroy(Instantiate(hitTool.a1HitSuccess, hitInfo.point, Quaternion.FromToRotation(Vector3.forward, hitInfo.normal)), 3.5f);
 
                     hitObject.GetComponent<playerHP>().hp -= dmg;
@@ -204,7 +204,7 @@ public class animationManager : MonoBehaviour {
 
                 if (postRedDmg > 0) {
                     CrosshairManager.crosshair.HitMarker(-1);
-                    player.GetComponent<commands>().CallCmdDamagePart(hitObject, postRedDmg);
+                    player.GetComponent<commands>().CmdDamagePart(hitObject, postRedDmg);
                     Destroy(Instantiate(hitTool.a1HitSuccess, hitInfo.point, Quaternion.FromToRotation(Vector3.forward, hitInfo.normal)), 3.5f);
                 } else { 
                     Destroy(Instantiate(hitTool.a1HitFail, hitInfo.point, Quaternion.FromToRotation(Vector3.forward, hitInfo.normal)), 3.5f);
@@ -243,7 +243,7 @@ public class animationManager : MonoBehaviour {
                     shipManager sm = hitPart.transform.root.GetComponent<shipManager>();
                     if (hitPart.hp < hitPart.props.maxHp) {
 						success = true;
-						player.GetComponent<commands> ().CallCmdDamagePart (hitPart.gameObject, -hitTool.repairVal);
+						player.GetComponent<commands> ().CmdDamagePart (hitPart.gameObject, -hitTool.repairVal);
 						player.GetComponent<playerInventory>().scrap --;
 					} else {
 						Destroy(Instantiate(hitTool.a2HitFail, hitInfo.point, Quaternion.FromToRotation(Vector3.forward, hitInfo.normal)), 3.5f);
@@ -252,13 +252,13 @@ public class animationManager : MonoBehaviour {
 
 
                     //reduced repair for adjacent parts
-                    for (int i = 0; i < hitPart.props.neighbors.Count; i++)
+                    for (int i = 0; i < hitPart.props.neighbors.Length; i++)
                     {
                         if ( sm.sProps.parts[hitPart.props.neighbors[i]].hp < sm.sProps.parts[hitPart.props.neighbors[i]].props.maxHp
                             & sm.sProps.parts[hitPart.props.neighbors[i]].alive &  player.GetComponent<playerInventory>().scrap >= 0.5f)
                         {
                             player.GetComponent<playerInventory>().scrap -= 0.5f;
-                            player.GetComponent<commands>().CallCmdDamagePart(sm.sProps.parts[hitPart.props.neighbors[i]].gameObject, (-hitTool.repairVal)/2);
+                            player.GetComponent<commands>().CmdDamagePart(sm.sProps.parts[hitPart.props.neighbors[i]].gameObject, (-hitTool.repairVal)/2);
                             success = true;
                         }
                     }
@@ -267,8 +267,8 @@ public class animationManager : MonoBehaviour {
                     player.GetComponent<playerInventory>().scrap--;
                     success = true;
 
-                    player.GetComponent<playerHP>().CallCmdSendDamage(healAmt, targetedHP.gameObject);
-                    player.GetComponent<commands>().CallCmdMeleeHitEffect(hitTool.toolID);
+                    player.GetComponent<playerHP>().CmdSendDamage(healAmt, targetedHP.gameObject);
+                    player.GetComponent<commands>().CmdMeleeHitEffect(hitTool.toolID);
 
                     targetedHP.hp -= healAmt;
                 }

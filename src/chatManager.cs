@@ -136,8 +136,10 @@ public class ChatManager : MonoBehaviour {
 			}
 		}
 		else if(!chatManager.mute || (lb != null && lb.permissionLevel > 0)) {
-			// While muted, only players with permission above 0 are relayed.
-			lb.CallRpcSendChatMessage(m, sender, team);
+			// While muted, only players with permission above 0 are relayed. A server's own message
+			// (null sender) goes out through any lobby player.
+			if(lb == null) lb = FindObjectOfType<lobbyPlayerManager>();
+			if(lb != null) lb.RpcSendChatMessage(m, sender, team);
 		}
 	}
 
@@ -153,16 +155,16 @@ public class ChatManager : MonoBehaviour {
 					case "setstrict":
 						if(a1 == "2") {
 							DMTeamManager.DMTM.strictness = 2;
-							lb.CallRpcSendChatMessage("Lobby strictness set to 2", null, -1);
+							lb.RpcSendChatMessage("Lobby strictness set to 2", null, -1);
 
 						}
 						else if(a1 == "1") {
 							DMTeamManager.DMTM.strictness = 1;
-							lb.CallRpcSendChatMessage("Lobby strictness set to 1", null, -1);
+							lb.RpcSendChatMessage("Lobby strictness set to 1", null, -1);
 						}
 						else if(a1 == "0") {
 							DMTeamManager.DMTM.strictness = 0;
-							lb.CallRpcSendChatMessage("Lobby strictness set to 0", null, -1);
+							lb.RpcSendChatMessage("Lobby strictness set to 0", null, -1);
 						}
 						break;
 					case "captain":
@@ -292,10 +294,10 @@ public class ChatManager : MonoBehaviour {
 					// Build index 2 sends through the lobby player; any other scene uses the
 					// in-match commands object.
 					if(SceneManager.GetActiveScene().buildIndex == 2) {
-						lobbyPlayerManager.localLobbyPM.CallCmdSendChatMessage(m, lobbyPlayerManager.localLobbyPlayer);
+						lobbyPlayerManager.localLobbyPM.CmdSendChatMessage(m, lobbyPlayerManager.localLobbyPlayer);
 					}
 					else {
-						playercontrol.localPC.GetComponent<commands>().CallCmdSendChatMessage(m, lobbyPlayerManager.localLobbyPlayer, teamChat ? playercontrol.localPC.GetComponent<playerHP>().team : -1);
+						playercontrol.localPC.GetComponent<commands>().CmdSendChatMessage(m, lobbyPlayerManager.localLobbyPlayer, teamChat ? playercontrol.localPC.GetComponent<playerHP>().team : -1);
 					}
 				}
 				else if(NetworkServer.active) {
@@ -364,7 +366,7 @@ public class ChatManager : MonoBehaviour {
 		message--;
 	}
 
-	public void AddMessage(string m, GameObject sender=null, Color? c = null, FontStyle f = FontStyle.Normal, bool isButton = false) {
+	public Text AddMessage(string m, GameObject sender=null, Color? c = null, FontStyle f = FontStyle.Normal, bool isButton = false) {
 		
 
 		// Skips ahead by the redraws still pending so several messages in one frame each get their
@@ -391,5 +393,7 @@ public class ChatManager : MonoBehaviour {
 		chatMessages[i].color 	= c.HasValue ? c.Value : Color.white;
 		chatMessages[i].fontStyle = f;
 		doRedrawChat++;
+		// The line is returned so a clickable message can get its Button.
+		return chatMessages[i];
 	}
 }

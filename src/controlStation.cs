@@ -61,12 +61,12 @@ public class controlStation : Activatable
 	public override void Activate(GameObject activator)
 	{
 		// Mounting is requested from the server; Mount runs only once the request is granted.
-		activator.transform.parent.GetComponent<commands>().CallCmdWheelMountRequest(gameObject);
+		activator.transform.parent.GetComponent<commands>().CmdWheelMountRequest(gameObject);
 	}
 
     public override void Deactivate(GameObject activator)
     {
-        user.GetComponent<commands>().CallCmdWheelDismount(gameObject, user);
+        user.GetComponent<commands>().CmdWheelDismount(gameObject, user);
         Dismount();
     }
 
@@ -87,13 +87,13 @@ public class controlStation : Activatable
 		user.GetComponent<playercontrol>().newPlat = true;
 		userCam.GetComponent<playerBrain>().activePart = gameObject;
 		user.GetComponent<playerInventory>().setActiveTool(-1);
-		user.GetComponent<playercontrol>().CallCmdGiveOwnership(node.gameObject);
+		user.GetComponent<playercontrol>().CmdGiveOwnership(node.gameObject);
 
 		
 		node.pilot = user;
 		// The ship takes the pilot's team locally and on the server.
 		transform.root.GetComponent<shipManager>().team = user.GetComponent<playerHP>().team;
-		user.GetComponent<commands>().CallCmdSetShipTeam(user.GetComponent<playerHP>().team, transform.root.gameObject);
+		user.GetComponent<commands>().CmdSetShipTeam(user.GetComponent<playerHP>().team, transform.root.gameObject);
 
 		// Counts pilots suppressing AI; each Mount must pair with one Dismount.
 		node.overrideAI++;
@@ -101,6 +101,8 @@ public class controlStation : Activatable
 
 	public void Dismount()
 	{
+		// Deactivate dismounts again after its command did; the second call finds nothing to undo.
+		if (!isActive) return;
 		// On the server the local player is used as the user, so the cleanup below acts on the
 		// host's own player.
 		if (isServer)
@@ -142,31 +144,31 @@ public class controlStation : Activatable
 			user.transform.position = transform.TransformPoint(new Vector3(0, 0.9f, 0.75f));
 
 			// Controls work only while the drive HUD is showing.
-			if ((UI_HUDManager.HUDCanvas.huds & UI_HUDManager.huds.HUD_drive) > 0)
+			if ((UI_HUDManager.HUDCanvas.huds & UI_HUDManager.HUDFlags.HUD_drive) > 0)
 			{
 				if (Input.GetKeyDown(KeyCode.Alpha1))
 				{
 					newState = true;
 					// Keys 1 to 4 each toggle one cannon group and flag a state send.
-					node.NetworkfirePort = !node.firePort;
+					node.firePort = !node.firePort;
 
 				}
 				if (Input.GetKeyDown(KeyCode.Alpha2))
 				{
 					newState = true;
-					node.NetworkfireStarboard = !node.fireStarboard;
+					node.fireStarboard = !node.fireStarboard;
 
 				}
 				if (Input.GetKeyDown(KeyCode.Alpha3))
 				{
 					newState = true;
-					node.NetworkfireForward = !node.fireForward;
+					node.fireForward = !node.fireForward;
 
 				}
 				if (Input.GetKeyDown(KeyCode.Alpha4))
 				{
 					newState = true;
-					node.NetworkfireAft = !node.fireAft;
+					node.fireAft = !node.fireAft;
 
 				}
 
@@ -180,7 +182,7 @@ public class controlStation : Activatable
 					{
 						newState = true;
 					}
-					node.NetworkfThrust = node.forwardThrust;
+					node.fThrust = node.forwardThrust;
 				}
 				else
 				{
@@ -190,7 +192,7 @@ public class controlStation : Activatable
 						{
 							newState = true;
 						}
-						node.NetworkfThrust = node.backwardThrust;
+						node.fThrust = node.backwardThrust;
 					}
 					else
 					{
@@ -198,7 +200,7 @@ public class controlStation : Activatable
 						{
 							newState = true;
 						}
-						node.NetworkfThrust = 0;
+						node.fThrust = 0;
 					}
 				}
 
@@ -208,7 +210,7 @@ public class controlStation : Activatable
 					{
 						newState = true;
 					}
-					node.NetworkvTurn = node.yawSpeed;
+					node.vTurn = node.yawSpeed;
 				}
 				else
 				{
@@ -218,7 +220,7 @@ public class controlStation : Activatable
 						{
 							newState = true;
 						}
-						node.NetworkvTurn = -node.yawSpeed;
+						node.vTurn = -node.yawSpeed;
 					}
 					else
 					{
@@ -226,7 +228,7 @@ public class controlStation : Activatable
 						{
 							newState = true;
 						}
-						node.NetworkvTurn = 0;
+						node.vTurn = 0;
 					}
 				}
 
@@ -236,7 +238,7 @@ public class controlStation : Activatable
 					{
 						newState = true;
 					}
-					node.NetworkuLift = node.upThrust;
+					node.uLift = node.upThrust;
 				}
 				else
 				{
@@ -246,7 +248,7 @@ public class controlStation : Activatable
 						{
 							newState = true;
 						}
-						node.NetworkuLift = -node.upThrust;
+						node.uLift = -node.upThrust;
 					}
 					else
 					{
@@ -254,7 +256,7 @@ public class controlStation : Activatable
 						{
 							newState = true;
 						}
-						node.NetworkuLift = 0;
+						node.uLift = 0;
 					}
 				}
 
@@ -262,7 +264,7 @@ public class controlStation : Activatable
 				// frame without a dismount press.
 				if ((Input.GetKeyDown(KeyCode.E) | Input.GetKeyDown(KeyCode.RightControl)) & activationFrame == false)
 				{
-					user.GetComponent<commands>().CallCmdWheelDismount(gameObject, user);
+					user.GetComponent<commands>().CmdWheelDismount(gameObject, user);
 				}
 				else
 				{
@@ -274,7 +276,7 @@ public class controlStation : Activatable
 				// The control state is sent only on frames where something changed.
 				if (newState)
 				{
-					playercontrol.localPC.GetComponent<commands>().CallCmdSendControlState(node.gameObject, node.vTurn, node.fThrust, node.uLift, node.firePort, node.fireStarboard, node.fireAft, node.fireForward);
+					playercontrol.localPC.GetComponent<commands>().CmdSendControlState(node.gameObject, node.vTurn, node.fThrust, node.uLift, node.firePort, node.fireStarboard, node.fireAft, node.fireForward);
 				}
 
 				newState = false;
@@ -295,7 +297,7 @@ public class controlStation : Activatable
 		if (isServer &isActive & user == null)
 		{
 			isActive = false;
-			commands.cmds.CallRpcDismountWheel(gameObject, null);
+			commands.cmds.RpcDismountWheel(gameObject, null);
 		}
 	}
 }

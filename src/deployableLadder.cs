@@ -67,12 +67,12 @@ public class deployableLadder : Activatable
 		if (isActive == false)
 		{
 			// Updates locally at once and tells the server the new state.
-			activator.transform.parent.gameObject.GetComponent<commands>().CallCmdSendActiveState(gameObject, true, false);
+			activator.transform.parent.gameObject.GetComponent<commands>().CmdSendActiveState(gameObject, true, false);
 			isActive = true;
 		}
 		else if (isActive == true)
 		{
-			activator.transform.parent.gameObject.GetComponent<commands>().CallCmdSendActiveState(gameObject, false, false);
+			activator.transform.parent.gameObject.GetComponent<commands>().CmdSendActiveState(gameObject, false, false);
 			isActive = false;
 		}
 	}

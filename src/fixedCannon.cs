@@ -328,7 +328,7 @@ public class fixedCannon : NetworkBehaviour
 					if(fireSender != null)
 					{
 						p.fire();
-						playercontrol.localPC.GetComponent<commands>().CallCmdFireCannon(gameObject);
+						playercontrol.localPC.GetComponent<commands>().CmdFireCannon(gameObject);
 					} else {
 						commands.cmds.FireCannon(gameObject, true);
 					}

@@ -154,12 +154,12 @@ public class fixedGatling : fixedCannon
 					if (enemySp != null)
 					{
 						float dmgAmount = Mathf.Clamp(damage * Mathf.Clamp01(-(hitData.distance - 30.0f) / 60.0f + 1.0f) - enemySp.props.damageReduction + Mathf.Clamp(armorPenetration, 0, enemySp.props.damageReduction), 0, 1000);
-						playercontrol.localPC.GetComponent<commands>().CallCmdDamagePart(enemySp.gameObject, dmgAmount);
+						playercontrol.localPC.GetComponent<commands>().CmdDamagePart(enemySp.gameObject, dmgAmount);
 						CrosshairManager.crosshair.HitMarker();
 					}
 					else if (hitData.collider.transform.root.GetComponent<playercontrol>())
 					{
-						playercontrol.localPC.GetComponent<playerHP>().CallCmdSendDamage(damage, hitData.collider.transform.root.gameObject);
+						playercontrol.localPC.GetComponent<playerHP>().CmdSendDamage(damage, hitData.collider.transform.root.gameObject);
 						hitData.collider.transform.root.gameObject.GetComponent<playerHP>().hp -= damage;
 						CrosshairManager.crosshair.HitMarker();
 					}

@@ -466,7 +466,7 @@ public class focus : MonoBehaviour
                 }
                 else if (Mathf.RoundToInt(vects[i].x) > 48 && !mirrorMode) //right shiftL
                 {
-                    for (int j = 0; j < Mathf.RoundToInt(48f - vects[i].x - hold.x); j++) { if (garageFunctions.GetComponent<garage>().shiftL(true)) shift += Vector3.left; else return Vector3.zero; };
+                    for (int j = 0; j < Mathf.RoundToInt(vects[i].x + hold.x - 48f); j++) { if (garageFunctions.GetComponent<garage>().shiftL(true)) shift += Vector3.left; else return Vector3.zero; };
                 }
                 if (Mathf.RoundToInt(vects[i].y) < 0) //down shiftU
                 {
@@ -474,7 +474,7 @@ public class focus : MonoBehaviour
                 }
                 else if (Mathf.RoundToInt(vects[i].y) > 48) //up shiftD
                 {
-                    for (int j = 0; j < Mathf.RoundToInt(48f - vects[i].y - hold.y); j++) { if (garageFunctions.GetComponent<garage>().shiftD(true)) shift += Vector3.down; else return Vector3.zero; };
+                    for (int j = 0; j < Mathf.RoundToInt(vects[i].y + hold.y - 48f); j++) { if (garageFunctions.GetComponent<garage>().shiftD(true)) shift += Vector3.down; else return Vector3.zero; };
                 }
                 if (Mathf.RoundToInt(vects[i].z) < 0) //forward shiftF
                 {
@@ -482,7 +482,7 @@ public class focus : MonoBehaviour
                 }
                 else if (Mathf.RoundToInt(vects[i].z) > 48) //backward shiftB
                 {
-                    for (int j = 0; j < Mathf.RoundToInt(48f - vects[i].z - hold.z); j++) { if (garageFunctions.GetComponent<garage>().shiftB(true)) shift += Vector3.back; else return Vector3.zero; };
+                    for (int j = 0; j < Mathf.RoundToInt(vects[i].z + hold.z - 48f); j++) { if (garageFunctions.GetComponent<garage>().shiftB(true)) shift += Vector3.back; else return Vector3.zero; };
                 }
 
                 var vectors = new List<Vector3>();

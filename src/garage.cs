@@ -427,6 +427,10 @@ public class garage : MonoBehaviour
         totalMass = 0;
         totalLift = 0;
         totalFirepower = 0;
+        totalPropulsion = 0;
+        totalRudd = 0;
+        totalBallast = 0;
+        controlStations = 0;
         otherWeaponDraw = 0;
         movementDraw = 0;
         for (int i = 0; i < 4; i++)
@@ -574,7 +578,7 @@ public class garage : MonoBehaviour
         }
     }
 
-    private void nameSave()
+    public void nameSave()
     {
         saveName = nameSaver.GetComponent<InputField>().text;
     }
@@ -587,6 +591,8 @@ public class garage : MonoBehaviour
             primaryScript.GetComponent<focus>().linkableBros.Clear();
             deleteConfirmationButton.SetActive(false);
             File.Delete(destination);
+            nameLoader.GetComponent<loadByName>().updateDropdown();
+            nameLoader.GetComponent<loadByName>().updateLabel();
         }
     }
     public void hardSave()

@@ -101,6 +101,14 @@ public class lobbyOverrides : NetworkLobbyManager  {
 		}
 	}
 
+	/// <summary>
+	/// Each game player made in the play scene is registered with its lobby player for the match start.
+	/// </summary>
+	public override bool OnLobbyServerSceneLoadedForPlayer(GameObject lobbyPlayer, GameObject gamePlayer){
+		DMTeamManager.DMTM.readyPlayer(gamePlayer, lobbyPlayer);
+		return true;
+	}
+
 	public override void OnLobbyStopHost(){
 		base.OnLobbyStopHost ();
 	}

@@ -154,13 +154,14 @@ public class railGun : fixedCannon {
 
                 for (int i = 0; i < targets.Length; i++) {
                     nums[j] = targets[i].partNum;
+                    dmgs[i] = Mathf.Max(0, damage - Mathf.Max(0, targets[i].props.damageReduction - armorPenetration));
                     j++;
                 }
 
                 if (shipMan.pilot != null) {
                     // Every part on the ship takes the same damage, shifted by armorPenetration on
                     // the receiving side.
-                    shipMan.pilot.GetComponent<commands>().CallCmdDamageManyParts(ship, nums, damage, armorPenetration);
+                    shipMan.pilot.GetComponent<commands>().CmdDamageManyParts(ship, nums, damage, armorPenetration);
                     CrosshairManager.crosshair.HitMarker();
 
                 }
@@ -174,12 +175,12 @@ public class railGun : fixedCannon {
                     // Health is lowered locally at once, and the command carries the same damage
                     // onward.
                     player.GetComponent<playerHP>().hp -= damage;
-                    shipMan.pilot.GetComponent<playerHP>().CallCmdSendDamage(damage, player);
+                    shipMan.pilot.GetComponent<playerHP>().CmdSendDamage(damage, player);
                     CrosshairManager.crosshair.HitMarker();
                 }
                 else {
                     player.GetComponent<playerHP>().hp -= damage;
-                    commands.cmds.CallRpcServerDamagePlayer(damage, player);
+                    commands.cmds.RpcServerDamagePlayer(damage, player);
                 }
             }
         }

@@ -24,10 +24,10 @@ public class Ram : NetworkBehaviour
 		float damage = Mathf.Clamp(speedInDamage - sp.props.damageReduction + Mathf.Clamp(armorPenetration, 0, sp.props.damageReduction), 0, 1500);
 		if (!isServer)
 		{
-			playercontrol.localPC.GetComponent<commands>().CallCmdDamagePart(target, damage);
+			playercontrol.localPC.GetComponent<commands>().CmdDamagePart(target, damage);
 			// Recoil on the ram is limited to the target's remaining hp, then scaled by
 			// reflectionMultiplier.
-			playercontrol.localPC.GetComponent<commands>().CallCmdDamagePart(gameObject, Mathf.Clamp(damage, 0, sp.hp) * reflectionMultiplier);
+			playercontrol.localPC.GetComponent<commands>().CmdDamagePart(gameObject, Mathf.Clamp(damage, 0, sp.hp) * reflectionMultiplier);
 		}
 	}
 	void OnTriggerEnter(Collider col)

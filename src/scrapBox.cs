@@ -27,14 +27,14 @@ public class scrapBox : Activatable {
             // command.
             if (!isServer)
             {
-                NetworkscrapCount = scrapCount + scrapDif;
+                removeScrap(scrapCount + scrapDif);
             }
             // After each transfer open is cleared, so the next transfer waits until it is set
             // again.
             open = false;
             gObj.GetComponent<playerInventory>().scrap -= scrapDif;
             // The amount is sent negated, so the decrement command adds scrap to the box.
-            gObj.GetComponent<commands>().CallCmdDecrementScrap(gameObject, -scrapDif);
+            gObj.GetComponent<commands>().CmdDecrementScrap(gameObject, -scrapDif);
 		}
 
 	}
@@ -49,12 +49,12 @@ public class scrapBox : Activatable {
             // player at 40 of 50 takes 10.
             float scrapDif = Mathf.Clamp(scrapCount, 0, (gObj.GetComponent<playerInventory>().maxScrap - gObj.GetComponent<playerInventory>().scrap));
             if (!isServer) {
-                NetworkscrapCount = scrapCount - scrapDif;
+                removeScrap(scrapCount - scrapDif);
             }
 
             open = false;
             gObj.GetComponent<playerInventory>().scrap += scrapDif;
-            gObj.GetComponent<commands>().CallCmdDecrementScrap(gameObject, scrapDif);
+            gObj.GetComponent<commands>().CmdDecrementScrap(gameObject, scrapDif);
 
         }
 
@@ -77,9 +77,9 @@ public class scrapBox : Activatable {
 	/// <summary>
 	/// A SyncVar hook replaces the automatic assignment, so the value is stored here first.
 	/// </summary>
-	void removeScrap(float newScrap)
+	public void removeScrap(float newScrap)
 	{
-        NetworkscrapCount = newScrap;
+        scrapCount = newScrap;
         // The stage is (round(count) + 11) / 20 in integer division. For example, 50 gives 61 / 20
         // = 3, so three boxes show with the bottom low. 120 gives stage 6.
         switch((Mathf.RoundToInt(scrapCount) + 11) / 20)

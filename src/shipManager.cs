@@ -74,6 +74,8 @@ public class shipManager : NetworkBehaviour
     [SyncVar] public float fThrust;
     [SyncVar] public float vTurn;
     [SyncVar] public float uLift;
+    // What the helm's keys set fThrust, vTurn and uLift to (controlStation).
+    public float forwardThrust = 1, backwardThrust = -1, yawSpeed = 1, upThrust = 1;
     public float efficiency;
     private float altMod = 100;
     private float altSoftCap = 150;

@@ -29,16 +29,16 @@ public class toolCabinent : Activatable
             gObj.GetComponent<playerInventory>().DropActiveTool();
             // The client predicts the count; the server applies it through the command.
             if (!isServer) {
-               NetworktoolCount = toolCount + 1;
+               removeHammer(toolCount + 1);
             }
-            gObj.GetComponent<commands>().CallCmdIncrementToolCount(gameObject);
+            gObj.GetComponent<commands>().CmdIncrementToolCount(gameObject);
         }
         else if (toolCount > 0 && gObj.GetComponent<playerInventory>().pickUpTool(toolCarried))
         {
 			if (!isServer) {
-              NetworktoolCount = toolCount - 1;
+              removeHammer(toolCount - 1);
 			}
-            gObj.GetComponent<commands>().CallCmdDecrementToolCount(gameObject);
+            gObj.GetComponent<commands>().CmdDecrementToolCount(gameObject);
 		}
 	}
 
@@ -59,11 +59,11 @@ public class toolCabinent : Activatable
 	}
 
 
-	void removeHammer(int hCt)
+	public void removeHammer(int hCt)
 	{
         // The hook stores the value, then shows the first hCt hammers. For example, 2 of 4 shows
         // hammers 0 and 1.
-        NetworktoolCount = hCt;
+        toolCount = hCt;
         for (int i = 0; i < maxTools; i++)
         {
             if (i < hCt)

@@ -234,8 +234,8 @@ public class turret : Activatable {
 		dismount ();
 	}
 	public void dismount () {
-		// AI turrets never go through player dismount.
-		if (isAI) {
+		// AI turrets never go through player dismount; an unmanned turret has nothing to undo.
+		if (isAI || !isActive) {
 			return;
 		}
 		isActive = false;
