@@ -14,6 +14,7 @@ namespace Host
     public class Shell
     {
         public bool Quit;
+        Vector3? aimAt;
 
         /// <summary>Registers the scenes, loads build index 0 and runs its first frame.</summary>
         public static Shell Start()
@@ -23,7 +24,16 @@ namespace Host
             Scenes.Register();
             SceneManager.LoadNow(0);
             Engine.Frame();
-            return new Shell();
+            var shell = new Shell();
+            Engine.BeforeUpdate += shell.KeepAim;
+            return shell;
+        }
+
+        /// <summary>The player keeps the crosshair on the aimed point until the mouse moves.</summary>
+        void KeepAim()
+        {
+            Camera cam = Camera.main;
+            if (aimAt.HasValue && cam != null) cam.transform.LookAt(aimAt.Value);
         }
 
         public string Run(string line)
@@ -43,13 +53,16 @@ namespace Host
                     case "hold":
                         Input.Hold(a[1], true); Engine.Frames(int.Parse(a[2])); Input.Hold(a[1], false); Engine.Frame();
                         return "";
-                    case "axis": Input.SetAxis(a[1], F(a[2])); return "";
+                    case "axis":
+                        if (a[1].StartsWith("Mouse") && a.Length == 4) { aimAt = null; Input.SetAxis(a[1] + " " + a[2], F(a[3])); }
+                        else Input.SetAxis(a[1], F(a[2]));
+                        return "";
                     case "aim": return Aim(new Vector3(F(a[1]), F(a[2]), F(a[3])));
-                    case "click": return UiDriver.Click(Need(a[1], true)) ? Step() : "nothing to click at " + a[1];
+                    case "click": return UiDriver.Click(Need(Rest(line, 1), true)) ? Step() : "nothing to click at " + Rest(line, 1);
                     case "type": return UiDriver.Type(Need(a[1], true), Rest(line, 2)) ? Step() : "no input field at " + a[1];
                     case "choose": return UiDriver.Choose(Need(a[1], true), int.Parse(a[2])) ? Step() : "no dropdown at " + a[1];
                     case "call": return Call(Need(a[1], false), a[2], a[3], a.Skip(4).ToArray());
-                    case "print": return a[1] + ": " + UiDriver.Describe(Need(a[1], false));
+                    case "print": return Rest(line, 1) + ": " + UiDriver.Describe(Need(Rest(line, 1), false));
                     case "list": return List();
                     case "quit": Quit = true; return "";
                     default: return "unknown command " + a[0];
@@ -70,15 +83,28 @@ namespace Host
             return s;
         }
 
-        /// <summary>The object at a hierarchy path such as "Canvas/Menu/Save" (inactive objects too).</summary>
+        /// <summary>
+        /// The object at a hierarchy path such as "Canvas/Menu/Save" (inactive objects too). A step may
+        /// also name a child by the text it shows, as a player reads a button's label.
+        /// </summary>
         public static GameObject Find(string path)
         {
-            string[] parts = path.Split(new[] { '/' }, 2);
+            string[] parts = path.Split('/');
             foreach (var root in Engine.Roots())
                 if (root.name == parts[0])
                 {
-                    if (parts.Length == 1) return root;
-                    var t = root.transform.Find(parts[1]);
+                    Transform t = root.transform;
+                    for (int i = 1; i < parts.Length && t != null; i++)
+                    {
+                        Transform next = t.Find(parts[i]);
+                        if (next == null)
+                            foreach (Transform c in t)
+                            {
+                                var label = c.GetComponentInChildren<UnityEngine.UI.Text>(true);
+                                if (label != null && label.text == parts[i]) { next = c; break; }
+                            }
+                        t = next;
+                    }
                     if (t != null) return t.gameObject;
                 }
             return null;
@@ -91,10 +117,11 @@ namespace Host
             return g;
         }
 
-        static string Aim(Vector3 point)
+        string Aim(Vector3 point)
         {
             Camera cam = Camera.main;
             if (cam == null) return "no main camera";
+            aimAt = point;
             cam.transform.LookAt(point);
             Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
             Engine.Frame();

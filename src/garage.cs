@@ -592,6 +592,7 @@ public class garage : MonoBehaviour
             deleteConfirmationButton.SetActive(false);
             File.Delete(destination);
             nameLoader.GetComponent<loadByName>().updateDropdown();
+            nameLoader.GetComponent<Dropdown>().value = 0;
             nameLoader.GetComponent<loadByName>().updateLabel();
         }
     }
