@@ -12,7 +12,9 @@ namespace Host
 {
     public static class Catalog
     {
-        public const int Hull = 0, Balloon = 2, Engine = 3, Propeller = 4, Rudder = 5, Ballast = 6, Respawn = 7, Cannon = 8, Helm = 16;
+        public const int Hull = 0, Balloon = 2, Engine = 3, Propeller = 4, Rudder = 5, Ballast = 6, Respawn = 7, Cannon = 8, Gatling = 9, Turret = 10,
+            Railgun = 11, Lens = 12, Missiles = 13, HarpoonGun = 14, Ram = 15, Helm = 16, Smoke = 17, Ladder = 18, DeployableLadder = 19,
+            Door = 20, ScrapBox = 21, ToolCabinet = 22;
 
         class Row
         {
@@ -107,16 +109,13 @@ namespace Host
                     return g;
                 });
             }
+            BattlePrefabs.Link(parts);
             return parts;
         }
 
-        /// <summary>
-        /// The default ship: a small valid airship, written with the game's own save format (saveData2
-        /// through the BinaryFormatter, as garage.hardSave writes it).
-        /// </summary>
-        public static TextAsset DefaultShip()
+        /// <summary>The default ship's parts (ObjID, hangar cell): a small valid airship.</summary>
+        public static List<KeyValuePair<int, Vector3>> SkiffCells()
         {
-            if (defaultShip != null) return defaultShip;
             var cells = new List<KeyValuePair<int, Vector3>>();
             foreach (var p in new[] { new Vector3(23, 0, 23), new Vector3(24, 0, 23), new Vector3(25, 0, 23), new Vector3(23, 0, 24), new Vector3(24, 0, 24), new Vector3(25, 0, 24) })
                 cells.Add(new KeyValuePair<int, Vector3>(Hull, p));
@@ -129,6 +128,12 @@ namespace Host
             cells.Add(new KeyValuePair<int, Vector3>(Rudder, new Vector3(24, 0, 25)));
             foreach (var p in new[] { new Vector3(23, 2, 23), new Vector3(25, 2, 23), new Vector3(23, 2, 24) })
                 cells.Add(new KeyValuePair<int, Vector3>(Balloon, p));
+            return cells;
+        }
+
+        /// <summary>A ship save (saveData2, unrotated parts, weapon group 0) of the given parts.</summary>
+        public static saveData2 Save(List<KeyValuePair<int, Vector3>> cells)
+        {
             int n = cells.Count;
             var s = new saveData2
             {
@@ -140,6 +145,17 @@ namespace Host
                 s.objID[i] = cells[i].Key; s.rotw[i] = 1;
                 s.posx[i] = cells[i].Value.x; s.posy[i] = cells[i].Value.y; s.posz[i] = cells[i].Value.z;
             }
+            return s;
+        }
+
+        /// <summary>
+        /// The default ship, written with the game's own save format (saveData2 through the BinaryFormatter,
+        /// as garage.hardSave writes it).
+        /// </summary>
+        public static TextAsset DefaultShip()
+        {
+            if (defaultShip != null) return defaultShip;
+            var s = Save(SkiffCells());
             var ms = new MemoryStream();
 #pragma warning disable SYSLIB0011
             new BinaryFormatter().Serialize(ms, s);

@@ -247,6 +247,18 @@ namespace Host
                 new Quest { questMenu = questMenu, questName = "Build Tutorial", stages = new[] { 5, 15, 25, 35, 45, 55, 65, 75, 85, 95 },
                     stageComplete = new bool[10], stageDescription = stageText }
             };
+
+            // H13 launch (lobby helper's block): migrateToBattle on the Launch button, its warnings, the bottle prefab
+            var launch = Button("Launch", clerical.transform, "Launch").gameObject;
+            var mtb = launch.AddComponent<migrateToBattle>();
+            Tools.AddStringPersistentListener(launch.GetComponent<Button>().onClick, mtb.migrate, "multiplayerLobby");
+            mtb.ground = ground; mtb.cam = cam; mtb.bottle = Asset(() => new GameObject("Bottle", typeof(localPlayer)));
+            Set(mtb, "RequireVerification", true);
+            var launchWarnings = Ui("LaunchWarnings", hud.transform);
+            GameObject W(string text) { var w = Label(text, launchWarnings.transform, text).gameObject; w.SetActive(false); return w; }
+            mtb.warning = W("More than one piece"); mtb.vFailedWarning = W("Verification failed"); mtb.warcrimeWarning = W("Too much firepower");
+            mtb.pctWarning = W("Over 700 parts"); mtb.respawnWarning = W("No respawn chamber"); mtb.tooMuchLiftWarning = W("Too much lift");
+            mtb.notEnoughLiftWarning = W("Not enough lift"); mtb.tooMuchMassWarning = W("Over 30000 mass");
         }
     }
 }

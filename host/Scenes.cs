@@ -11,20 +11,15 @@ namespace Host
         {
             SceneManager.ClearRegistry();
             Catalog.Clear();
+            PlayerPrefab.Clear();
+            BattlePrefabs.Clear();
             SceneManager.Register(0, "hangar", Hangar);
             SceneManager.Register(2, "multiplayerLobby", Lobby);
             SceneManager.Register(3, "deathmatch", Deathmatch);
         }
 
-        static GameObject MainCamera()
-        {
-            var cam = new GameObject("Main Camera", typeof(Camera));
-            cam.tag = "MainCamera";
-            return cam;
-        }
-
         static void Hangar() { HangarScene.Build(); }
-        static void Lobby() { MainCamera(); }
-        static void Deathmatch() { MainCamera(); }
+        static void Lobby() { LobbyScene.Build(); }
+        static void Deathmatch() { DeathmatchScene.Build(); }
     }
 }

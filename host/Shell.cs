@@ -59,6 +59,11 @@ namespace Host
                         return "";
                     case "aim": return Aim(new Vector3(F(a[1]), F(a[2]), F(a[3])));
                     case "click": return UiDriver.Click(Need(Rest(line, 1), true)) ? Step() : "nothing to click at " + Rest(line, 1);
+                    case "rclick": return UiDriver.RightClick(Need(Rest(line, 1), true)) ? Step() : "nothing to right-click at " + Rest(line, 1);
+                    case "serve": return LobbyScene.Serve(a.Length > 1 && a[1] == "public");
+                    case "join": return LobbyScene.Join(a[1], a.Length > 2 ? a[2] : null);
+                    case "advertise": ServerList.ServerListService.Register(a[1], a[2], 0); return "";
+                    case "say": return LobbyScene.Say(a[1], Rest(line, 2));
                     case "type": return UiDriver.Type(Need(a[1], true), Rest(line, 2)) ? Step() : "no input field at " + a[1];
                     case "choose": return UiDriver.Choose(Need(a[1], true), int.Parse(a[2])) ? Step() : "no dropdown at " + a[1];
                     case "call": return Call(Need(a[1], false), a[2], a[3], a.Skip(4).ToArray());

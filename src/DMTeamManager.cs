@@ -140,6 +140,9 @@ public class DMTeamManager : NetworkBehaviour
 
   void InitDMTM()
   {
+    // The dropped seats take their AI captains and their ships' mass with them.
+    if (teamCaptains != null) foreach (GameObject[] team in teamCaptains) foreach (GameObject c in team) if (c != null && c.tag == "ai") Destroy(c);
+    tMass = new float[2];
     t1Captains = new GameObject[shipsPerTeam];
     t2Captains = new GameObject[shipsPerTeam];
 
@@ -245,9 +248,10 @@ public class DMTeamManager : NetworkBehaviour
       // Changing mode removes every captain, and abandonPost also removes their crews.
       for (int i = 0; i < 2; i++)
       {
-        for (int j = 0; j < 4; j++)
+        for (int j = 0; j < teamCaptains[i].Length; j++)
         {
-          if (teamCaptains[i][j] != null)
+          if (teamCaptains[i][j] != null && teamCaptains[i][j].tag == "ai") emptyAISlot(i, j);
+          else if (teamCaptains[i][j] != null)
           {
             abandonPost(teamCaptains[i][j]);
           }
@@ -463,7 +467,7 @@ public class DMTeamManager : NetworkBehaviour
       int aiPlace = 0;
       // The first empty slot wins at once. If none is empty, aiPlace keeps being overwritten, so
       // the player replaces the highest-numbered AI captain.
-      for (place = 0; place < 4; place++)
+      for (place = 0; place < teamCaptains[team].Length; place++)
       {
         if (teamCaptains[team][place] == null)
         {
@@ -977,7 +981,7 @@ public class DMTeamManager : NetworkBehaviour
     }
     int avail = -1;
     int place;
-    for (place = 0; place < 4; place++)
+    for (place = 0; place < teamCaptains[team].Length; place++)
     {
       if (teamCaptains[team][place] == null)
       {

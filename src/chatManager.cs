@@ -281,7 +281,7 @@ public class ChatManager : MonoBehaviour {
 				if(m[0] == '/') {
 					ParseLocalCommand(m.Substring(1));
 				}
-				else if(!teamChat) {
+				else if(!teamChat || playercontrol.localPC == null) {
 					AddMessage(m, lobbyPlayerManager.localLobbyPlayer);
 				}
 				else if(playercontrol.localPC.GetComponent<playerHP>().team == 0) {

@@ -44,6 +44,7 @@ public class playercontrol : NetworkBehaviour
 
     CharacterController cc;
     float vSpeed;
+    Transform anchoredPlatform; // the platform the anchor below was taken on
 
     void Awake()
     {
@@ -114,7 +115,8 @@ public class playercontrol : NetworkBehaviour
     void FixedUpdate()
     {
         // A player parented to a turret already moves with the ship.
-        if (activePlatform != null && !newPlat && transform.parent == null)
+        // A platform switched without newPlat (the finder's terrain fallback) is re-anchored first.
+        if (activePlatform != null && !newPlat && activePlatform == anchoredPlatform && transform.parent == null)
         {
             transform.position += activePlatform.TransformPoint(activeLocalPlatformPoint) - activeGlobalPlatformPoint;
             // Only the platform's turn about the player's up axis is taken over.
@@ -139,6 +141,7 @@ public class playercontrol : NetworkBehaviour
             activeGlobalPlatformRotation = transform.rotation;
             activeLocalPlatformRotation = Quaternion.Inverse(activePlatform.rotation) * transform.rotation;
         }
+        anchoredPlatform = activePlatform;
         newPlat = false;
     }
 

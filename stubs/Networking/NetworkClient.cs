@@ -2,7 +2,8 @@
 // Connect(address) reaches a server listening in this same process when the address is this machine (localhost,
 // 127.0.0.1, ::1, ::ffff:127.0.0.1, the machine's name or one of its addresses); otherwise nobody ever answers and
 // no callback fires. Clients see the server's own GameObjects; the first connected client is "this process's"
-// client (its player is the local player). Times are the engine clock in milliseconds.
+// client (its player is the local player); clients of other copies of the game (OtherGame.Join) are not in
+// allClients. Times are the engine clock in milliseconds.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,6 +19,8 @@ namespace UnityEngine.Networking
         readonly Dictionary<short, NetworkMessageDelegate> m_Handlers = new Dictionary<short, NetworkMessageDelegate>();
         NetworkConnection m_Connection;
         internal int state;
+        internal readonly bool other;   // a client of another copy of the game on this machine
+        internal readonly List<KeyValuePair<short, byte[]>> received = new List<KeyValuePair<short, byte[]>>();
 
         public static List<NetworkClient> allClients { get { return s_Clients; } }
         public static bool active { get { return s_IsActive; } }
@@ -25,12 +28,13 @@ namespace UnityEngine.Networking
         public bool isConnected { get { return state == Open; } }
 
         public NetworkClient() { s_Clients.Add(this); }
+        internal NetworkClient(bool otherGame) { other = otherGame; }
 
         public void RegisterHandler(short msgType, NetworkMessageDelegate handler) { m_Handlers[msgType] = handler; }
 
         public void Connect(string serverIp, int serverPort)
         {
-            s_IsActive = true;
+            if (!other) s_IsActive = true;
             m_Connection = new NetworkConnection { client = this, address = serverIp, hostId = 0 };
             state = Connecting;
             if (Loopback.IsThisMachine(serverIp)) Loopback.Post(() => NetworkServer.AcceptRemote(this, serverPort));
@@ -43,16 +47,22 @@ namespace UnityEngine.Networking
             NetworkServer.AddLocalClient(m_Connection);
             Loopback.Post(Connected);
         }
-        internal void Connected() { if (state == Open) Loopback.Invoke(m_Handlers, m_Connection, MsgType.Connect, new byte[0]); }
+        internal void Connected() { if (state == Open) Invoke(MsgType.Connect, new byte[0]); }
         internal void Dropped()
         {
             if (state != Connecting && state != Open) return;
             state = Disconnected;
             m_Connection.connected = false;
-            ClientScene.HandleClientDisconnect(m_Connection);
-            Loopback.Invoke(m_Handlers, m_Connection, MsgType.Disconnect, new byte[0]);
+            if (!other) ClientScene.HandleClientDisconnect(m_Connection);
+            Invoke(MsgType.Disconnect, new byte[0]);
         }
-        internal void Deliver(short msgType, byte[] bytes) { if (state == Open) Loopback.Invoke(m_Handlers, m_Connection, msgType, bytes); }
+        internal void Deliver(short msgType, byte[] bytes) { if (state == Open) Invoke(msgType, bytes); }
+        // This process's client runs the player's own code; another copy's client keeps what it has no handler for, unread.
+        void Invoke(short msgType, byte[] bytes)
+        {
+            if (other) { received.Add(new KeyValuePair<short, byte[]>(msgType, bytes)); if (m_Handlers.ContainsKey(msgType)) Loopback.Invoke(m_Handlers, m_Connection, msgType, bytes); }
+            else OtherGame.AsPlayer(() => Loopback.Invoke(m_Handlers, m_Connection, msgType, bytes));
+        }
 
         public bool Send(short msgType, MessageBase msg)
         {
@@ -88,7 +98,7 @@ namespace UnityEngine.Networking
             if (uv == null || clientEnd.client == null || clientEnd.client.state != Open) return;
             if (clientEnd.GetPlayerController(id, out var old) && old.unetView != null && old.unetView != uv) old.unetView.SetNotLocalPlayer();
             clientEnd.SetPlayerController(new PlayerController(uv.gameObject, id));
-            if (IsPrimary(clientEnd)) uv.SetLocalPlayer(clientEnd);
+            if (IsPrimary(clientEnd)) OtherGame.AsPlayer(() => uv.SetLocalPlayer(clientEnd));
         }
     }
 

@@ -4,6 +4,8 @@
 // a game player made for each lobby player once its client is ready in the play scene and put in its place, and
 // back to the lobby players when the server changes to lobbyScene. The ready flags live once, on the shared
 // lobby player: entering the lobby does not clear them on the client side as UNET's client copies are cleared.
+// The server keeps its lobbyScene when a client here blanks the shared field; a lobby player's ready message goes
+// from the client that owns it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,6 +28,9 @@ namespace UnityEngine.Networking
         readonly List<PendingPlayer> m_PendingPlayers = new List<PendingPlayer>();
 
         static string LoadedScene { get { return SceneManager.GetActiveScene().name; } }
+        // The server keeps its lobby scene when a client in this process blanks the shared field (DMManager.connect2IP).
+        string m_ServerLobbyScene;
+        string ServerLobbyScene { get { return string.IsNullOrEmpty(lobbyScene) ? m_ServerLobbyScene : lobbyScene; } }
 
         // ---------- server ----------
         public override void OnStartServer()
@@ -33,6 +38,7 @@ namespace UnityEngine.Networking
             if (string.IsNullOrEmpty(lobbyScene)) { Debug.LogError("NetworkLobbyManager LobbyScene is empty. Set the LobbyScene in the inspector for the NetworkLobbyMangaer"); return; }
             if (string.IsNullOrEmpty(playScene)) { Debug.LogError("NetworkLobbyManager PlayScene is empty. Set the PlayScene in the inspector for the NetworkLobbyMangaer"); return; }
             if (lobbySlots.Length == 0) lobbySlots = new NetworkLobbyPlayer[maxPlayers];
+            m_ServerLobbyScene = lobbyScene;
             NetworkServer.RegisterHandler(MsgType.LobbyReadyToBegin, OnServerReadyToBeginMessage);
             OnLobbyStartServer();
         }
@@ -42,7 +48,7 @@ namespace UnityEngine.Networking
         public override void OnServerConnect(NetworkConnection conn)
         {
             if (numPlayers >= maxPlayers) { conn.Disconnect(); return; }
-            if (LoadedScene != lobbyScene) { conn.Disconnect(); return; }
+            if (LoadedScene != ServerLobbyScene) { conn.Disconnect(); return; }
             base.OnServerConnect(conn);
             OnLobbyServerConnect(conn);
         }
@@ -58,7 +64,7 @@ namespace UnityEngine.Networking
         }
         public override void OnServerAddPlayer(NetworkConnection conn, short playerControllerId)
         {
-            if (LoadedScene != lobbyScene) return;
+            if (LoadedScene != ServerLobbyScene) return;
             if (conn.playerControllers.Count(p => p.IsValid) >= maxPlayersPerConnection)
             { conn.Send(MsgType.LobbyAddPlayerFailed, new NetworkSystem.EmptyMessage()); return; }
             int slot = Array.FindIndex(lobbySlots, s => s == null);
@@ -78,7 +84,7 @@ namespace UnityEngine.Networking
         }
         void SceneLoadedForPlayer(NetworkConnection conn, GameObject lobbyPlayer)
         {
-            if (LoadedScene == lobbyScene) { m_PendingPlayers.Add(new PendingPlayer { conn = conn, lobbyPlayer = lobbyPlayer }); return; }
+            if (LoadedScene == ServerLobbyScene) { m_PendingPlayers.Add(new PendingPlayer { conn = conn, lobbyPlayer = lobbyPlayer }); return; }
             short controllerId = lobbyPlayer.GetComponent<NetworkIdentity>().playerControllerId;
             var gamePlayer = OnLobbyServerCreateGamePlayer(conn, controllerId);
             if (gamePlayer == null)
@@ -101,7 +107,7 @@ namespace UnityEngine.Networking
         }
         public void CheckReadyToBegin()
         {
-            if (LoadedScene != lobbyScene) return;
+            if (LoadedScene != ServerLobbyScene) return;
             int ready = lobbySlots.Count(p => p != null && p.readyToBegin), players = lobbySlots.Count(p => p != null);
             if (minPlayers > 0 && ready < minPlayers) return;
             if (ready < players) return;
@@ -111,7 +117,7 @@ namespace UnityEngine.Networking
 
         public override void ServerChangeScene(string sceneName)
         {
-            if (sceneName == lobbyScene)
+            if (sceneName == ServerLobbyScene)
             {
                 foreach (var lp in lobbySlots)
                 {
@@ -131,7 +137,7 @@ namespace UnityEngine.Networking
         }
         public override void OnServerSceneChanged(string sceneName)
         {
-            if (sceneName != lobbyScene)
+            if (sceneName != ServerLobbyScene)
             {
                 foreach (var p in m_PendingPlayers.ToArray()) SceneLoadedForPlayer(p.conn, p.lobbyPlayer);
                 m_PendingPlayers.Clear();
@@ -234,7 +240,9 @@ namespace UnityEngine.Networking
         void SendReady(bool state)
         {
             var lobby = Lobby;
-            if (lobby != null && lobby.client != null) lobby.client.Send(MsgType.LobbyReadyToBegin, new LobbyReadyToBeginMessage { slotId = (byte)playerControllerId, readyState = state });
+            var own = connectionToClient?.peer;   // the client that owns this player (another copy's, too)
+            if (own != null && own.isConnected) own.Send(MsgType.LobbyReadyToBegin, new LobbyReadyToBeginMessage { slotId = (byte)playerControllerId, readyState = state });
+            else if (lobby != null && lobby.client != null) lobby.client.Send(MsgType.LobbyReadyToBegin, new LobbyReadyToBeginMessage { slotId = (byte)playerControllerId, readyState = state });
         }
 
         public virtual void OnClientEnterLobby() { }

@@ -2,7 +2,8 @@
 // StartHost = server + local client, StartServer = server only, StartClient = a client that reaches a server in
 // this process when networkAddress is this machine. ServerChangeScene loads the scene through SceneManager; the
 // clients share the server's world, so they load nothing themselves and become ready again once it is loaded.
-// When both server and clients are stopped, objects spawned at run time are destroyed.
+// When both server and clients are stopped, objects spawned at run time are destroyed. A server whose manager
+// object is destroyed stops.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,6 +16,7 @@ namespace UnityEngine.Networking
         public static NetworkManager singleton;
         public static string networkSceneName = "";
         static AsyncOperation s_LoadingSceneAsync;
+        static NetworkManager s_ServerOwner;
 
         public string networkAddress = "localhost";
         public int networkPort = 7777;
@@ -32,6 +34,8 @@ namespace UnityEngine.Networking
         }
 
         void Awake() { InitializeSingleton(); }
+        // A server whose manager is gone (another copy's, with the shared world's scene) stops.
+        void OnDestroy() { if (s_ServerOwner == this && NetworkServer.s_Active) NetworkServer.Shutdown(); }
         void InitializeSingleton()
         {
             if (singleton != null && singleton == this) return;
@@ -56,6 +60,7 @@ namespace UnityEngine.Networking
             OnStartServer();
             NetworkServer.maxConnections = maxConnections;
             if (!NetworkServer.Listen(networkPort)) { Debug.LogError("StartServer listen failed."); return false; }
+            s_ServerOwner = this;
             NetworkServer.RegisterHandler(MsgType.Connect, m => OnServerConnect(m.conn));
             NetworkServer.RegisterHandler(MsgType.Disconnect, m => OnServerDisconnect(m.conn));
             NetworkServer.RegisterHandler(MsgType.Ready, m => OnServerReady(m.conn));
@@ -145,6 +150,7 @@ namespace UnityEngine.Networking
                 OnServerSceneChanged(networkSceneName);
             }
             if (IsClientConnected()) OnClientSceneChanged(client.connection);
+            OtherGame.SceneLoaded();
         }
 
         // ---------- hooks (UNET's defaults) ----------

@@ -12,7 +12,8 @@ namespace UnityEngine.Networking
 {
     public static class NetworkServer
     {
-        static bool s_Active, s_LocalClientActive;
+        internal static bool s_Active;
+        static bool s_LocalClientActive;
         static int s_Port;
         internal static int maxConnections = 4;
         static uint s_NextNetId = 1;
@@ -21,7 +22,7 @@ namespace UnityEngine.Networking
         static readonly Dictionary<short, NetworkMessageDelegate> s_Handlers = new Dictionary<short, NetworkMessageDelegate>();
         static readonly Dictionary<NetworkInstanceId, NetworkIdentity> s_Objects = new Dictionary<NetworkInstanceId, NetworkIdentity>();
 
-        public static bool active { get { return s_Active; } }
+        public static bool active { get { return s_Active && !OtherGame.PlayerSide; } }
         public static bool localClientActive { get { return s_LocalClientActive; } }
         public static int serverHostId { get { return s_Active ? 0 : -1; } }
         public static ReadOnlyCollection<NetworkConnection> connections { get { return s_ConnectionsRO; } }
@@ -118,6 +119,7 @@ namespace UnityEngine.Networking
             s_Handlers.Clear();
             s_Active = false;
             s_LocalClientActive = false;
+            OtherGame.serving = false;
             CleanupIfStopped();
         }
 
@@ -129,6 +131,7 @@ namespace UnityEngine.Networking
             NetworkManager.ClearLoading();
             NetworkClient.ShutdownAll();
             Shutdown();
+            OtherGame.Reset();
             foreach (var uv in s_Objects.Values.ToArray()) if (uv != null) uv.ResetState();
             s_Objects.Clear();
             s_NextNetId = 1;
@@ -152,7 +155,8 @@ namespace UnityEngine.Networking
         {
             if (uv == null || uv.clientStarted) return;
             if (conn.local) uv.StartClient();
-            else Loopback.Post(() => { if (conn.connected) uv.StartClient(); });
+            else if (conn.peer?.client != null && conn.peer.client.other) Loopback.Post(() => { if (conn.connected) uv.StartClient(); });
+            else Loopback.Post(() => { if (conn.connected) OtherGame.AsPlayer(uv.StartClient); });
         }
 
         // ---------- spawning ----------

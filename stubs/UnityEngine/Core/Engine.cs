@@ -29,6 +29,14 @@ namespace UnityEngine.StandIn
         /// <summary>Exceptions that the engine caught and logged, as the engine does.</summary>
         public static readonly List<Exception> Errors = new List<Exception>();
         public static float FrameTime = 0.02f;
+        /// <summary>
+        /// Marks the code run for this process's own player (its input, its client's network callbacks) where a server
+        /// of another copy of the game shares the world (stubs/Networking/OtherGame.cs). Coroutines started in it keep
+        /// it, unless KeepPlayerCode says no.
+        /// </summary>
+        public static bool PlayerCode;
+        public static Func<bool> KeepPlayerCode;
+        public static void AsPlayer(Action a) { bool was = PlayerCode; PlayerCode = true; try { a(); } finally { PlayerCode = was; } }
 
         class InvokeEntry { public MonoBehaviour mb; public string name; public float time; public float repeat; }
 
@@ -201,7 +209,7 @@ namespace UnityEngine.StandIn
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + mb.name + "' is inactive!");
                 return null;
             }
-            var c = new Coroutine { owner = mb, routine = routine };
+            var c = new Coroutine { owner = mb, routine = routine, playerCode = PlayerCode && (KeepPlayerCode == null || KeepPlayerCode()) };
             c.stack.Push(routine);
             coroutines.Add(c);
             Step(c);
@@ -260,7 +268,9 @@ namespace UnityEngine.StandIn
             {
                 if (c.done || c.owner.destroyed || !Ready(c, phase)) continue;
                 c.waitFor = null;
-                Step(c);
+                bool was = PlayerCode;
+                PlayerCode = c.playerCode;
+                try { Step(c); } finally { PlayerCode = was; }
             }
         }
 
@@ -301,6 +311,9 @@ namespace UnityEngine.StandIn
         /// <summary>One frame: fixed steps, Update, coroutines, Invoke, LateUpdate, OnGUI, end of frame, destroys, scene loads.</summary>
         public static void Frame()
         {
+            // A scene load the host's input asked for between frames completes before this frame, as the engine
+            // completes a LoadScene of one frame at the start of the next (after that frame's destroys).
+            if (SceneManagement.SceneManager.LoadRequested) { DestroyDue(); SceneManagement.SceneManager.LoadPending(); }
             float dt = FrameTime * Time.timeScale;
             Time.frameCount++;
             Time.unscaledDeltaTime = FrameTime;
@@ -330,10 +343,14 @@ namespace UnityEngine.StandIn
             CallAll("LateUpdate");
             CallAll("OnGUI");
             RunCoroutines(Phase.EndOfFrame);
-            foreach (var d in destroyQueue.ToArray())
-                if (d.Value <= Time.time) { destroyQueue.Remove(d); DestroyNow(d.Key); }
+            DestroyDue();
             Input.EndFrame();
             SceneManagement.SceneManager.LoadPending();
+        }
+        static void DestroyDue()
+        {
+            foreach (var d in destroyQueue.ToArray())
+                if (d.Value <= Time.time) { destroyQueue.Remove(d); DestroyNow(d.Key); }
         }
         public static void Frames(int n) { for (int i = 0; i < n; i++) Frame(); }
 
@@ -348,7 +365,7 @@ namespace UnityEngine.StandIn
         {
             foreach (var g in Roots().ToArray()) DestroyNow(g);
             objects.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear(); Errors.Clear();
-            PhysicsStep = null; BeforeUpdate = null;
+            PhysicsStep = null; BeforeUpdate = null; PlayerCode = false;
             Time.Reset(); Input.Reset(); fixedAccumulator = 0;
             SceneManagement.SceneManager.Reset();
         }
@@ -368,7 +385,7 @@ namespace UnityEngine
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object waitFor;
         internal float resumeAt;
-        internal bool done;
+        internal bool done, playerCode;
         internal string methodName;
     }
     public sealed class WaitForSeconds : YieldInstruction { internal float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Animator, AnimatorStateInfo, StateMachineBehaviour and ScriptableObject (the engine is not available here): parameters are stored; there are no clips or poses. The controller is plain data the host defines per prefab (AddState/AddEvent): a default state and states entered by a trigger, a bool or a condition, each with a length, behaviours and animation events; the animator runs it once per frame, before the scripts' Update.
+// Stand-in for UnityEngine.Animator, AnimatorStateInfo, StateMachineBehaviour and ScriptableObject (the engine is not available here): parameters are stored; there are no clips or poses beyond the blends below. The controller is plain data the host defines per prefab (AddState/AddEvent): a default state and states entered by a trigger, a bool or a condition, each with a length, behaviours and animation events, and blends (a child's rotation by a float parameter); the animator runs it once per frame, before the scripts' Update.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -64,6 +64,8 @@ namespace UnityEngine
         public List<AnimatorEvent> events = new List<AnimatorEvent>();
     }
     public class AnimatorEvent { public float time; public string method; }
+    // A clip in its plainest form: a child's local rotation blended by a float parameter (rest * Euler(perUnit * value)).
+    public class AnimatorBlend { public string parameter; public Transform target; public Quaternion rest; public Vector3 perUnit; }
 
     public class Animator : Behaviour, IEngineHooks
     {
@@ -80,6 +82,7 @@ namespace UnityEngine
         int current = -1;          // index into states; -1 = not started yet
         float stateTime;           // seconds into the current state (after speed)
         List<int> firedEvents = new List<int>();
+        List<AnimatorBlend> blends = new List<AnimatorBlend>();
 
         public static int StringToHash(string name) { var b = Encoding.UTF8.GetBytes(name ?? ""); return (int)Crc32.Compute(b, 0, b.Length); }
 
@@ -121,6 +124,10 @@ namespace UnityEngine
             var s = states.Find(x => x.name == state);
             if (s == null) throw new ArgumentException("No state " + state);
             s.events.Add(new AnimatorEvent { time = time, method = method });
+        }
+        public void AddBlend(string parameter, Transform target, Vector3 perUnit)
+        {
+            blends.Add(new AnimatorBlend { parameter = parameter, target = target, rest = target.localRotation, perUnit = perUnit });
         }
         int DefaultIndex() { return states.FindIndex(s => s.isDefault); }
 
@@ -197,6 +204,7 @@ namespace UnityEngine
 
         void Tick(float dt)
         {
+            foreach (var b in blends) if (b.target != null) b.target.localRotation = b.rest * Quaternion.Euler(b.perUnit * GetFloat(b.parameter));
             if (states.Count == 0) return;
             OwnBehaviours();
             if (current < 0)

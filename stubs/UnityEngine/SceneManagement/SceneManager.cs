@@ -56,6 +56,7 @@ namespace UnityEngine.SceneManagement
         public static void LoadNow(string name) { pending = Find(name); LoadPending(); }
         public static void LoadNow(int index) { pending = Find(index); LoadPending(); }
 
+        internal static bool LoadRequested { get { return pending.HasValue && pendingOp == null; } }   // LoadScene, not LoadSceneAsync
         internal static void LoadPending()
         {
             while (pending.HasValue)

@@ -1,5 +1,6 @@
 // Stand-in helper for the host program (the engine is not available here): plays the player's clicks, typing,
 // choices and hovers on UI objects as the engine's event system would deliver them, and reads back UI state.
+// Each action is the player's own code (Engine.PlayerCode); typing ends the edit with Return.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -20,10 +21,11 @@ namespace UnityEngine.StandIn
         // A message counts as handled unless it only reached a control that is not interactable.
         static bool Counts(object h) { return !(h is Selectable s) || (s.IsActive() && s.IsInteractable()); }
 
+        static bool AsPlayer(Func<bool> f) { bool r = false; Engine.AsPlayer(() => r = f()); return r; }
         // Press and release on g: pointer-down to g or its nearest handling ancestor, which also moves the
         // selection; then a click to the click handler if it is the pressed object.
-        public static bool Click(GameObject g) { return Press(g, PointerEventData.InputButton.Left); }
-        public static bool RightClick(GameObject g) { return Press(g, PointerEventData.InputButton.Right); }
+        public static bool Click(GameObject g) { return AsPlayer(() => Press(g, PointerEventData.InputButton.Left)); }
+        public static bool RightClick(GameObject g) { return AsPlayer(() => Press(g, PointerEventData.InputButton.Right)); }
         static bool Press(GameObject g, PointerEventData.InputButton button)
         {
             if (!Live(g)) return false;
@@ -41,15 +43,19 @@ namespace UnityEngine.StandIn
             return handled;
         }
 
-        public static bool Type(GameObject g, string text)
+        // The edit ends with Return, as a player ends it.
+        public static bool Type(GameObject g, string text) { return AsPlayer(() => TypeNow(g, text)); }
+        static bool TypeNow(GameObject g, string text)
         {
             var f = Live(g) ? g.GetComponent<InputField>() : null;
             if (f == null || !f.IsActive() || !f.IsInteractable()) return false;
+            Input.Press("return");
             Guard(() => f.Submit(text));
             return true;
         }
 
-        public static bool Choose(GameObject g, int index)
+        public static bool Choose(GameObject g, int index) { return AsPlayer(() => ChooseNow(g, index)); }
+        static bool ChooseNow(GameObject g, int index)
         {
             var d = Live(g) ? g.GetComponent<Dropdown>() : null;
             if (d == null || !d.IsActive() || !d.IsInteractable() || index < 0 || index >= d.options.Count) return false;
@@ -57,7 +63,8 @@ namespace UnityEngine.StandIn
             return true;
         }
 
-        public static bool Slide(GameObject g, float v)
+        public static bool Slide(GameObject g, float v) { return AsPlayer(() => SlideNow(g, v)); }
+        static bool SlideNow(GameObject g, float v)
         {
             var s = Live(g) ? g.GetComponent<Slider>() : null;
             if (s == null || !s.IsActive() || !s.IsInteractable()) return false;
@@ -67,7 +74,8 @@ namespace UnityEngine.StandIn
 
         // The pointer enters g (leaving what it was over before), or leaves it; enter and exit go to every
         // object between the hovered one and the common ancestor, as in the engine.
-        public static bool Hover(GameObject g, bool enter)
+        public static bool Hover(GameObject g, bool enter) { return AsPlayer(() => HoverNow(g, enter)); }
+        static bool HoverNow(GameObject g, bool enter)
         {
             if (hover == null) hover = Pointer(PointerEventData.InputButton.Left);
             hover.position = Input.mousePosition;
