@@ -1,5 +1,5 @@
 // The scenes the game loads, built as the engine's scene files would lay them out: build index 0 is the
-// hangar, 2 the multiplayer lobby, 3 the battle. Each builder runs inside the engine's scene load.
+// hangar, 2 the multiplayer lobby, 3 the battle; 1 holds the asset tools that the editor runs. Each builder runs inside the engine's scene load.
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -14,6 +14,7 @@ namespace Host
             PlayerPrefab.Clear();
             BattlePrefabs.Clear();
             SceneManager.Register(0, "hangar", Hangar);
+            SceneManager.Register(1, "assetTools", ToolsScene.Build);
             SceneManager.Register(2, "multiplayerLobby", Lobby);
             SceneManager.Register(3, "deathmatch", Deathmatch);
         }
