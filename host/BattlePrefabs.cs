@@ -29,7 +29,15 @@ namespace Host
         public static GameObject ShipNode()
         {
             if (node != null) return node;
-            var ai = Asset(() => Go("AutoCaptain", null, typeof(AutoPilot)));
+            var ai = Asset(() =>
+            {
+                var a = Go("AutoCaptain", null, typeof(AutoPilot)).GetComponent<AutoPilot>();
+                // the autopilot's gains, tuned on the default ship; FindGains scales the start values by each ship's actuators
+                a.thrustKP = a.turnPGain = a.rTurnPGain = 0.05f; a.liftKP = 0.1f; a.thrustKD = a.turnDGain = a.rTurnDGain = a.liftKD = 1;
+                a.thrustPGainStart = 19; a.turnPGainStart = 0.06f; a.rTurnPGainStart = 6; a.liftPGainStart = 140;
+                a.thrustDMult = a.turnDMult = a.rTurnDMult = 20; a.liftDMult = 10;
+                return a.gameObject;
+            });
             var turretAI = Asset(() => Go("TurretAI", null));
             return node = Asset(() =>
             {
@@ -80,7 +88,7 @@ namespace Host
             return missile ?? (missile = Projectile<Missile>("missile", 22, 120, 40, 0, m =>
             {
                 Set(m, "speedOverLifeTime", AnimationCurve.Linear(0, 1, 5, 2)); Set(m, "primeTime", 0.5f);
-                Set(m, "tail", Fx("tail", m.transform).GetComponent<ParticleSystem>()); Set(m, "turnSpeed", 2f); Set(m, "maxTurn", 30f);
+                Set(m, "tail", Fx("tail", m.transform).GetComponent<ParticleSystem>()); Set(m, "turnSpeed", 300f); Set(m, "maxTurn", 1f);
                 m.gameObject.AddComponent<shipPart>().props = new partProps { maxHp = 20, cubeName = "Missile" };
                 Set(m.GetComponent<shipPart>(), "standalone", true);
                 m.gameObject.AddComponent<BoxCollider>(); m.gameObject.layer = PartLayer;
@@ -125,7 +133,7 @@ namespace Host
             c.longReloadPS = Fx("longReload", g.transform).GetComponent<ParticleSystem>();
             c.reloadAudioGO = Go("reloadAudio", g.transform, typeof(AudioSource));
             c.damage = 60; c.baseAccuracy = 0.02f; c.pressureDraw = 15; c.sp = g.GetComponent<shipPart>();
-            c.a = CannonAnimator(g, magazine);
+            c.a = g.GetComponent<Animator>() ?? CannonAnimator(g, magazine);
         }
 
         static void Turret(turret t, GameObject gun)
@@ -141,10 +149,16 @@ namespace Host
             Set(d, "captainBand", Go("band", t.pilotDummy.transform)); Set(d, "mustache", Go("mustache", t.pilotDummy.transform));
             Set(d, "helmets", new GameObject[0]); Set(d, "rightLegs", new GameObject[0]); Set(d, "rightFoot", Go("foot", t.pilotDummy.transform));
             Set(t, "playerDummy", d);
-            t.pilotRend = new Renderer[] { Go("pilotBody", t.pilotDummy.transform, typeof(MeshRenderer)).GetComponent<Renderer>() };
+            // body, head and arms as on the player, with their eye-coloured material slots (1, 2, 1, 3)
+            t.pilotRend = Array.ConvertAll(new[] { 2, 3, 2, 4 }, n =>
+            {
+                var r = Go("pilotRend", t.pilotDummy.transform, typeof(MeshRenderer)).GetComponent<Renderer>();
+                r.sharedMaterials = new Material[n];
+                return r;
+            });
             t.pilotDummy.SetActive(false);
             t.turnSpeed = 90; t.hAngleMax = 90; t.vAngleMaxUpper = 45; t.vAngleMaxLower = 20;
-            Set(t, "sp", g.GetComponent<shipPart>()); Set(t, "pressureDraw", 10);
+            Set(t, "sp", g.GetComponent<shipPart>()); Set(t, "pressureDraw", 10); Set(t, "reloadable", true);
         }
 
         // A turret's gun: a fixed cannon made to be mounted (slave mode) on the turret's anchors.
@@ -215,13 +229,15 @@ namespace Host
             parts[Catalog.Railgun] = g =>
             {
                 var r = g.AddComponent<railGun>();
+                // its controller: the Fire bool charges, the charge's end fires the beam (StartRecoil), then idle again
+                var a = g.AddComponent<Animator>();
+                a.AddState("idle", null, 1).tag = "idle";
+                a.AddState("charge", "Fire", 2f).tag = "charging";
+                a.AddEvent("charge", 2f, "StartRecoil");
                 Cannon(r, Shot(), 1);
                 r.damagePerLens = new float[] { 100, 150, 220, 300 }; r.armorPenetration = 20; r.blastRadius = 2; r.range = 300;
                 r.lExhaustEmitter = Fx("lExhaust", g.transform).GetComponent<ParticleSystem>(); r.rExhaustEmitter = Fx("rExhaust", g.transform).GetComponent<ParticleSystem>();
                 Set(r, "firePS", Fx("beam", g.transform).GetComponent<ParticleSystem>());
-                var a = g.GetComponent<Animator>();
-                a.AddState("charge", "Fire", 2f).tag = "charging";
-                a.AddEvent("charge", 2f, "StartRecoil");
             };
             parts[Catalog.Lens] = g => { g.AddComponent<railGunLens>(); g.tag = "focuser"; };
             parts[Catalog.Missiles] = g => { g.AddComponent<AudioSource>(); Cannon(g.AddComponent<fixedCannon>(), MissileShot(), 2); };
@@ -264,13 +280,15 @@ namespace Host
                 Set(s, "boxes", new[] { Go("box0", g.transform).transform, Go("box1", g.transform).transform, Go("box2", g.transform).transform });
                 Set(s, "bottom", Go("bottom", g.transform).transform);
             };
-            parts[Catalog.ToolCabinet] = g =>
+            Action<GameObject, int, string> cabinet = (g, tool, name) =>
             {
                 var t = g.AddComponent<toolCabinent>();
-                t.toolCarried = tools[PlayerPrefab.Hammer]; t.toolName = "Hammer"; t.toolCount = 4;
+                t.toolCarried = tools[tool]; t.toolName = name; t.toolCount = 4;
                 t.hammers = new GameObject[4];
                 for (int i = 0; i < 4; i++) t.hammers[i] = Go("hammer" + i, g.transform);
             };
+            parts[Catalog.ToolCabinet] = g => cabinet(g, PlayerPrefab.Hammer, "Hammer");
+            parts[Catalog.ChargeLocker] = g => cabinet(g, PlayerPrefab.Charge, "Boarding Charge");
             var mesh = Catalog.Cube();
             var mat = Mat("battlePart", Color.white);
             for (int i = 0; i < catalog.Length; i++)

@@ -14,7 +14,7 @@ namespace Host
     {
         public const int Hull = 0, Balloon = 2, Engine = 3, Propeller = 4, Rudder = 5, Ballast = 6, Respawn = 7, Cannon = 8, Gatling = 9, Turret = 10,
             Railgun = 11, Lens = 12, Missiles = 13, HarpoonGun = 14, Ram = 15, Helm = 16, Smoke = 17, Ladder = 18, DeployableLadder = 19,
-            Door = 20, ScrapBox = 21, ToolCabinet = 22;
+            Door = 20, ScrapBox = 21, ToolCabinet = 22, ChargeLocker = 23;
 
         class Row
         {
@@ -56,6 +56,7 @@ namespace Host
             R("Door", 5, 60, PT.structure, Cat.structure),
             R("Scrap Box", 10, 80, PT.cargo, Cat.tools),
             R("Tool Cabinet", 10, 80, PT.cargo, Cat.tools),
+            R("Charge Locker", 10, 80, PT.cargo, Cat.tools),
         };
 
         static GameObject[] parts;
@@ -148,19 +149,26 @@ namespace Host
             return s;
         }
 
-        /// <summary>
-        /// The default ship, written with the game's own save format (saveData2 through the BinaryFormatter,
-        /// as garage.hardSave writes it).
-        /// </summary>
-        public static TextAsset DefaultShip()
+        /// <summary>A ship file in the game's own save format (saveData2 through the BinaryFormatter, as garage.hardSave writes it).</summary>
+        public static TextAsset ShipFile(string name, saveData2 s)
         {
-            if (defaultShip != null) return defaultShip;
-            var s = Save(SkiffCells());
             var ms = new MemoryStream();
 #pragma warning disable SYSLIB0011
             new BinaryFormatter().Serialize(ms, s);
 #pragma warning restore SYSLIB0011
-            return defaultShip = new TextAsset("Skiff", ms.ToArray());
+            return new TextAsset(name, ms.ToArray());
+        }
+
+        /// <summary>The default ship.</summary>
+        public static TextAsset DefaultShip() { return defaultShip ?? (defaultShip = ShipFile("Skiff", Save(SkiffCells()))); }
+
+        /// <summary>An AI design: the default ship with its rudder astern and a propeller on each side, so it turns on the spot as the autopilot does.</summary>
+        public static TextAsset Cutter()
+        {
+            var cells = SkiffCells().FindAll(c => c.Key != Propeller && c.Key != Rudder);
+            cells.Add(new(Rudder, new Vector3(24, 0, 22))); cells.Add(new(Propeller, new Vector3(22, 0, 23)));
+            cells.Add(new(Propeller, new Vector3(26, 0, 23))); cells.Add(new(Balloon, new Vector3(25, 2, 24)));
+            return ShipFile("Cutter", Save(cells));
         }
     }
 }

@@ -17,18 +17,23 @@ namespace Host
         /// <summary>Ship spawn point of a team's captain slot (4 per team: team 0 west, team 1 east, facing the centre).</summary>
         public static Vector3 SpawnPoint(int team, int place) { return new Vector3(team == 0 ? -200 : 200, SpawnHeight, -60 + 40 * place); }
 
-        static TerrainData Flat()
+        /// <summary>Flat ground, or with a round hill of that height (radius 120) at x 0, z 320, off the ships' way.</summary>
+        static TerrainData Flat(float hill = 0)
         {
             var t = new TerrainData { heightmapResolution = 33 };
             t.size = new Vector3(1024, 600, 1024);
+            var h = new float[33, 33];
+            for (int z = 0; z < 33; z++)
+                for (int x = 0; x < 33; x++) h[z, x] = hill / 600 * Mathf.Max(0, 1 - ((x - 16) * (x - 16) + (z - 26) * (z - 26)) * 32 * 32 / (120f * 120));
+            t.SetHeights(0, 0, h);
             return t;
         }
 
-        static GameObject Map<T>(string name, Transform parent, Action<T> data = null) where T : MapData
+        static GameObject Map<T>(string name, Transform parent, Action<T> data = null, float hill = 0) where T : MapData
         {
             var g = Go(name, parent, typeof(T));
             var m = g.GetComponent<T>();
-            m.heightmap = Flat(); m.startSpawn = new Vector3(0, 5, 0);
+            m.heightmap = Flat(hill); m.startSpawn = new Vector3(0, 5, 0);
             data?.Invoke(m);
             return g;
         }
@@ -65,26 +70,27 @@ namespace Host
             for (int i = 0; i < 8; i++) spm.spawnPoints[i] = Go("Spawn" + i, spawns.transform, SpawnPoint(i / 4, i % 4));
             spm.playerSpawn = Go("PlayerSpawn", spawns.transform, new Vector3(0, 5, 0));
 
-            // the maps of each mode, in GameModes order (DMTeamManager.gameModeMaps lists their names)
+            // the maps of each mode, in GameModes order (DMTeamManager.gameModeMaps lists their names); the escort's path runs from
+            // team 0's spawns to team 1's
             var mapsGo = Go("Maps", null);
             var beacons = new[] { new Vector2(0, 0), new Vector2(0, 250), new Vector2(0, -250) };
             var maps = new MapCollection[5];
             maps[(int)GM.sand] = new MapCollection { maps = new[] { Map<MapData>("Sandbox", mapsGo.transform) } };
             maps[(int)GM.dm] = new MapCollection { maps = new[] {
-                Map<DMMapData>("Cauldron", mapsGo.transform, m => m.captureBeacons = beacons),
+                Map<DMMapData>("Cauldron", mapsGo.transform, m => m.captureBeacons = beacons, 150),
                 Map<DMMapData>("Ridgeline", mapsGo.transform, m => m.captureBeacons = new[] { new Vector2(-100, 0), new Vector2(100, 0) }) } };
             maps[(int)GM.multiSand] = new MapCollection { maps = new[] { Map<MapData>("Cauldron", mapsGo.transform) } };
             maps[(int)GM.siege] = new MapCollection { maps = new[] { Map<SiegeMapData>("Siege 1", mapsGo.transform, m =>
             {
-                m.enemySpawns = new[] { SpawnPoint(1, 0), SpawnPoint(1, 1) }; m.enemyRotation = new[] { 270f, 270f };
-                m.enemyShips = new[] { Catalog.DefaultShip(), Catalog.DefaultShip() };
+                m.enemySpawns = new[] { new Vector3(300, SpawnHeight, -100), new Vector3(300, SpawnHeight, 0) }; m.enemyRotation = new[] { 270f, 270f };
+                m.enemyShips = new[] { Catalog.Cutter(), Catalog.Cutter() };
             }) } };
             maps[(int)GM.escort] = new MapCollection { maps = new[] { Map<EscortMapData>("Cauldron", mapsGo.transform,
-                m => m.path = new[] { new Vector2(-250, 0), new Vector2(-125, 0), new Vector2(0, 0), new Vector2(125, 0), new Vector2(250, 0) }) } };
+                m => m.path = new[] { new Vector2(-200, -60), new Vector2(-100, -60), new Vector2(0, -60), new Vector2(100, -60), new Vector2(200, -60) }) } };
 
             // navigation net for the AI ships: coarse, over the play area
             var nav = Go("NavNet", null, typeof(NavNetManager)).GetComponent<NavNetManager>();
-            nav.resolution = 100; nav.netSizeX = 1000; nav.netSizeY = 200; nav.netSizeZ = 1000; nav.navNetOrigin = new Vector3(-500, 20, -500);
+            nav.resolution = 100; nav.netSizeX = 1000; nav.netSizeY = 100; nav.netSizeZ = 1000; nav.navNetOrigin = new Vector3(-500, SpawnHeight, -500);
             nav.node = UnityEngine.StandIn.Engine.BuildAsset(() => new GameObject("navNode", typeof(NavNetNode)));
             nav.t = terrain; nav.pathQueue = new System.Collections.Generic.List<AutoPilot>();
 
@@ -163,7 +169,7 @@ namespace Host
             var gmd = Go("GMData", null, typeof(GMData)).GetComponent<GMData>();
             gmd.maps = maps; gmd.lc = terrainGo.GetComponent<LayerCake>(); gmd.gameTimeText = timer;
             gmd.ScoreboardContainer = board.transform; gmd.ScoreboardPlayerPrefab = row;
-            gmd.blueTeamColor = Color.blue; gmd.redTeamColor = Color.red; gmd.aiShips = new[] { Catalog.DefaultShip() };
+            gmd.blueTeamColor = Color.blue; gmd.redTeamColor = Color.red; gmd.aiShips = new[] { Catalog.Cutter() };
             gmd.allAirships = new System.Collections.Generic.List<GameObject>();
             Set(gmd, "spm", spm); Set(gmd, "terrain", terrain);
             Set(gmd, "captureBeaconPrefab", Beacon("CaptureBeacon", Color.white));

@@ -3,8 +3,6 @@
 // popup menus and the player list. Also the other copies of the game on this machine that the typed commands
 // `serve` and `join` start (stubs/Networking/OtherGame.cs).
 using System;
-using System.IO;
-using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -48,11 +46,7 @@ namespace Host
             Array.Resize(ref s.savedWeaponGroups, n + extra);
             for (int i = n; i < n + extra; i++)   // armour plates on both sides of the hull
             { int k = i - n; s.objID[i] = 1; s.posx[i] = k % 2 == 0 ? 22 : 26; s.posy[i] = k / 4; s.posz[i] = 23 + (k / 2) % 2; s.rotw[i] = 1; }
-            var ms = new MemoryStream();
-#pragma warning disable SYSLIB0011
-            new BinaryFormatter().Serialize(ms, s);
-#pragma warning restore SYSLIB0011
-            return new TextAsset("Heavy", ms.ToArray());
+            return Catalog.ShipFile("Heavy", s);
         }
 
         public static void Build()
@@ -77,7 +71,7 @@ namespace Host
             });
             TextAsset skiff = Catalog.DefaultShip(), heavy = Heavy();
             var gmd = Asset(() => new GameObject("GMData", typeof(GMData))).GetComponent<GMData>();
-            gmd.aiShips = new[] { skiff, heavy, skiff, heavy };   // an AI captain's first design is its seat's
+            gmd.aiShips = new[] { skiff, heavy, Catalog.Cutter(), heavy };   // an AI captain's first design is its seat's
             var aiPlayer = Asset(() =>
             {
                 var g = new GameObject("AIPlayer", typeof(NetworkIdentity), typeof(AILobbyPlayer)) { tag = "ai" };

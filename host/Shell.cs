@@ -21,6 +21,7 @@ namespace Host
         {
             Engine.Reset();
             UnityEngine.Networking.NetworkServer.Reset();
+            hostReset.reHost = false;   // a fresh start of the game
             Scenes.Register();
             SceneManager.LoadNow(0);
             Engine.Frame();
@@ -138,11 +139,11 @@ namespace Host
             Component c = g.GetComponents<Component>().FirstOrDefault(x => x.GetType().Name == component);
             if (c == null) return "no " + component + " on " + g.name;
             var m = c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
-                .FirstOrDefault(x => x.Name == method && x.GetParameters().Length == args.Length);
+                .FirstOrDefault(x => x.Name == method && x.GetParameters().Length >= args.Length && x.GetParameters().Count(p => !p.IsOptional) <= args.Length);
             if (m == null) return "no method " + method + " with " + args.Length + " arguments on " + component;
             var ps = m.GetParameters();
-            object[] values = new object[args.Length];
-            for (int i = 0; i < args.Length; i++) values[i] = Convert(args[i], ps[i].ParameterType);
+            object[] values = new object[ps.Length];   // the optional parameters left out keep their defaults
+            for (int i = 0; i < ps.Length; i++) values[i] = i < args.Length ? Convert(args[i], ps[i].ParameterType) : ps[i].DefaultValue;
             object r;
             try { r = m.Invoke(m.IsStatic ? null : c, values); }
             catch (TargetInvocationException e) { Engine.LogException(e.InnerException); return "error: " + e.InnerException.Message; }

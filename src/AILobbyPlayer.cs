@@ -14,6 +14,7 @@ public class AILobbyPlayer : MonoBehaviour {
 	public PlayerBlock	pb;
 
 	void Awake() {
+		transform.SetParent(DMTeamManager.DMTM.transform);   // kept with the seats (across the match's scene load) and gone with them
 		// The player list entry, under the object tagged "playerList"; it has no lobby player.
 		pb = Instantiate(playerBlockProto, GameObject.FindGameObjectWithTag("playerList").transform, false);
 		pb.nameTag.text = "AI Captain";

@@ -345,6 +345,7 @@ public class DMManager : NetworkBehaviour {
 	}
 
 	public void toHangar(){
+		gameObject.SetActive (true);
 		NetworkManager.singleton.StopHost ();
 		// localBottle is used both as a component and through GetComponent<localPlayer>; the saved
 		// ship node is destroyed along with it.

@@ -17,9 +17,10 @@ public class GMData : MonoBehaviour {
 	public bool matchStarted{
 		get{return _matchStarted;}
 		set{
+			bool starting = value && !_matchStarted;
 			_matchStarted = value;
-			// Only setting true runs the start-up steps, and setting true again runs them again.
-			if (value) StartUpOperations();
+			// Only a change to true runs the start-up steps (a host sets it as server and as client).
+			if (starting) StartUpOperations();
 		}
 	}
 	private int pointToSpawnAt = 1;
@@ -718,7 +719,7 @@ public class GMData : MonoBehaviour {
 			else {captureBeacons[0].sprite.color = Color.white; captureBeacons[0].owner = -1;} //neither
 			// Each check while blue holds the escort pushes it forward one point, and each check
 			// while red holds it pushes it back one.
-			if (serverMode){
+			if (serverMode && shipManagers != null){
 				if (captureBeacons[0].owner == 0) {
 					victoryPoints ++;
 				}

@@ -128,21 +128,24 @@ public class NavNetManager : MonoBehaviour
                     else //we trapped ourselves and need to exit
                     {
                         Debug.Log("did not find a better node " + NavNet.findNeighbors(activeNode).Count() + " + " + activeNode.transform.position);
-                        // On failure the pilot gets an empty queue and is removed from the queue
-                        // before the next request.
+                        // On failure the pilot gets an empty queue (keeping its last waypoint), the
+                        // searched nodes are reset and the next request is served.
                         pathQueue.RemoveAt(0);
                         ap.waitingForPath = false;
                         ap.positionQueue = new Vector3[0];
                         ap.queuePos = ap.positionQueue.Length;
                         ap.CycleQueue();
                         ap.CycleQueue();
-                        ap.subDest = ap.positionQueue[ap.queuePos];
+                        foreach (NavNetNode node in closedSet)
+                            node.resetNode();
+                        activeNode.resetNode();
                         working = false;
                         break;
                     }
                     loopCt++;
                     yield return new WaitForEndOfFrame();
                 }
+                if (!working) continue;
 
 
                 //we've found a good path - return array of node positions

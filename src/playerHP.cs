@@ -175,10 +175,11 @@ public class playerHP : NetworkBehaviour {
 	}
 	[Command]//Send damage to the server
 	public void CmdSendDamage(float damage, GameObject target){
-		target.GetComponent<playerHP> ().hp -= damage;
+		//A host's own player (isLocalPlayer here) already lowered the hp where it dealt the hit
+		if (!isLocalPlayer) target.GetComponent<playerHP> ().hp -= damage;
 		RpcPropagateDamage (damage,target);
 		//If damage from hit kills the target, report kill to Gamemode (deathmatch, domination, and sand) So they don't have to inefficiently loop through the whole player list every frame
-		if (target.GetComponent<playerHP> ().hp <= 0) {
+		if (target.GetComponent<playerHP> ().hp - (isLocalPlayer ? damage : 0) <= 0) {
 			GMData.GMDataScript.AddScoreboardEntry (gameObject, gameObject.GetComponent<commands> ().scoreboardPosition, target, 2, 0);
 		}
 	}
@@ -296,7 +297,7 @@ public class playerHP : NetworkBehaviour {
 			case GameModesData.GameModes.dm:
 			case GameModesData.GameModes.siege:
 			case GameModesData.GameModes.escort:
-				if (isLocalPlayer && !isServer) {
+				if (isLocalPlayer) {
 					pc.lockControls ();
 					pc.cam.GetComponent<cameraControl> ().UnZoom ();
 				}
@@ -310,8 +311,8 @@ public class playerHP : NetworkBehaviour {
 				//dropping items
 				this.gameObject.GetComponent<playerInventory> ().dropAll ();
 				//respawn the player back at the lobby
-				//or if they are the server, they don't need to do this
-				if(isLocalPlayer && !isServer)
+				//(a host's player too; a dedicated server has no local player)
+				if(isLocalPlayer)
 					StartCoroutine (respawn());
 				break;
 			case GameModesData.GameModes.sand:
@@ -448,7 +449,7 @@ public class playerHP : NetworkBehaviour {
 		}
 	}
 	void DMKillPlayer(){
-		if (isLocalPlayer && !isServer) {
+		if (isLocalPlayer) {
 			UI_HUDManager.HUDCanvas.DeathMessage ();
 			ChatManager.chatManager.AddMessage ("No suitable respawn chamber. You have been permanently killed.", null, Color.white, FontStyle.Italic, false);
 			CmdReportDeath(gameObject);

@@ -172,10 +172,10 @@ public class railGun : fixedCannon {
 
             foreach (GameObject player in players) {
                 if (shipMan.pilot != null) {
-                    // Health is lowered locally at once, and the command carries the same damage
-                    // onward.
-                    player.GetComponent<playerHP>().hp -= damage;
+                    // The command carries the damage onward and health is lowered locally at once,
+                    // in that order as with the other weapons (a host's command counts it once).
                     shipMan.pilot.GetComponent<playerHP>().CmdSendDamage(damage, player);
+                    player.GetComponent<playerHP>().hp -= damage;
                     CrosshairManager.crosshair.HitMarker();
                 }
                 else {

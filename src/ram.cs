@@ -22,7 +22,8 @@ public class Ram : NetworkBehaviour
 		// Armor penetration cancels up to the part's full damage reduction; e.g. 300 speed damage,
 		// reduction 50, penetration 100 gives 300, capped at 1500.
 		float damage = Mathf.Clamp(speedInDamage - sp.props.damageReduction + Mathf.Clamp(armorPenetration, 0, sp.props.damageReduction), 0, 1500);
-		if (!isServer)
+		// The pilot's machine, a host's too (a dedicated server has no local player).
+		if (playercontrol.localPC != null)
 		{
 			playercontrol.localPC.GetComponent<commands>().CmdDamagePart(target, damage);
 			// Recoil on the ram is limited to the target's remaining hp, then scaled by

@@ -50,16 +50,16 @@ namespace Game.Tests
 
         /// <summary>
         /// As a player does: launches from the hangar (with this ship in the bottle it carries), joins the lobby another copy serves, takes team 1's
-        /// first captain seat; Bob (another copy) captains team 2 with the default ship; both ready, the match starts.
+        /// first captain seat; Bob (another copy) captains team 2's first seat (or the team and seat bobSeat names) with the default ship; both ready, the match starts.
         /// </summary>
-        protected void Launch(saveData2 ship, Action inLobby = null)
+        protected void Launch(saveData2 ship, Action inLobby = null, string bobSeat = "1 0")
         {
             PlayerPrefs.SetFloat("sensitvity", Sensitivity);
             Run("press tab", "click Canvas/Menus/Clerical/Launch", "frames 30");
             localPlayer.localBottle.shipFile = ship;
             Run("serve", "type Canvas/Multiplayer/IP 127.0.0.1", "click Canvas/Multiplayer/Join", "frames 60");
             inLobby?.Invoke();
-            Run("click Canvas/Lobby/Teams/Team1/Ship1/Captain", "join Bob", "call Bob lobbyPlayerManager CmdSendCaptainRequest Bob 1 0", "frames 30");
+            Run("click Canvas/Lobby/Teams/Team1/Ship1/Captain", "join Bob", "call Bob lobbyPlayerManager CmdSendCaptainRequest Bob " + bobSeat, "frames 30");
             DMTeamManager.DMTM.lobbyTimer = 61;   // a minute in the lobby: ready is allowed
             Run("click Canvas/ReadyUp", "frames 2", "call Bob lobbyPlayerManager SendReadyToBeginMessage");
             for (int i = 0; i < 3000 && (GMData.GMDataScript == null || !GMData.GMDataScript.matchStarted); i++) Engine.Frame();

@@ -31,7 +31,8 @@ namespace UnityEngine
             n = n.ToLowerInvariant().Replace(" ", "");
             if (n.Length == 6 && n.StartsWith("alpha")) return n.Substring(5);
             if (n == "return") return "enter";
-            return n;
+            // the input manager's buttons "lmb"/"rmb" are the mouse buttons 0/1
+            return n == "mouse0" ? "lmb" : n == "mouse1" ? "rmb" : n;
         }
         static string Norm(KeyCode k) { return Norm(k.ToString()); }
 
@@ -65,9 +66,9 @@ namespace UnityEngine
         public static bool GetKey(KeyCode k) { return held.Contains(Norm(k)); }
         public static bool GetKeyDown(KeyCode k) { return down.Contains(Norm(k)); }
         public static bool GetKeyUp(KeyCode k) { return up.Contains(Norm(k)); }
-        public static bool GetMouseButton(int b) { return held.Contains("mouse" + b); }
-        public static bool GetMouseButtonDown(int b) { return down.Contains("mouse" + b); }
-        public static bool GetMouseButtonUp(int b) { return up.Contains("mouse" + b); }
+        public static bool GetMouseButton(int b) { return held.Contains(Norm("mouse" + b)); }
+        public static bool GetMouseButtonDown(int b) { return down.Contains(Norm("mouse" + b)); }
+        public static bool GetMouseButtonUp(int b) { return up.Contains(Norm("mouse" + b)); }
         public static float GetAxis(string name)
         {
             string n = Norm(name);
