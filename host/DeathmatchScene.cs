@@ -105,18 +105,7 @@ namespace Host
             var menus = Ui("Menus", canvas.transform);
             hudm.HUDContainer = hud; hudm.MenuContainer = menus;
 
-            var crossGo = Ui("Crosshair", hud.transform);
-            var cross = crossGo.AddComponent<CrosshairManager>();
-            cross.actText = Label("Note", crossGo.transform);
-            cross.lBracket = (RectTransform)Ui("lBracket", crossGo.transform, -10).transform;
-            cross.rBracket = (RectTransform)Ui("rBracket", crossGo.transform, 10).transform;
-            cross.lPivot = (RectTransform)Ui("lPivot", crossGo.transform).transform;
-            cross.rPivot = (RectTransform)Ui("rPivot", crossGo.transform).transform;
-            cross.dot = Ui("dot", crossGo.transform);
-            cross.hitMarkerTicks = new Image[4];
-            for (int i = 0; i < 4; i++) cross.hitMarkerTicks[i] = Ui("tick" + i, crossGo.transform).AddComponent<Image>();
-            cross.hmDisplayTime = 0.5f; cross.hmFalloffCurve = AnimationCurve.Linear(0, 0, 1, 1);
-            cross.gain = 10; cross.baseBloomMult = 1; cross._crosshairSize = 1;
+            Crosshair(hud.transform);
 
             var hpGo = Ui("HP", hud.transform, -500, -320, 200, 20);
             var hp = hpGo.AddComponent<UI_playerHP>();

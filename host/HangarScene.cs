@@ -65,17 +65,7 @@ namespace Host
             // HUD
             var hud = Ui("HUD", canvas.transform);
             var partCountHUD = Label("PartCount", hud.transform, "0/700");
-            var crossGo = Ui("Crosshair", hud.transform);
-            var cross = crossGo.AddComponent<CrosshairManager>();
-            cross.actText = Label("Note", crossGo.transform);
-            cross.lBracket = (RectTransform)Ui("lBracket", crossGo.transform, -10).transform;
-            cross.rBracket = (RectTransform)Ui("rBracket", crossGo.transform, 10).transform;
-            cross.lPivot = (RectTransform)Ui("lPivot", crossGo.transform).transform;
-            cross.rPivot = (RectTransform)Ui("rPivot", crossGo.transform).transform;
-            cross.dot = Ui("dot", crossGo.transform);
-            cross.hitMarkerTicks = new[] { Ui("tick", crossGo.transform).AddComponent<Image>() };
-            cross.hmDisplayTime = 0.5f; cross.hmFalloffCurve = AnimationCurve.Linear(0, 0, 1, 1);
-            cross.gain = 10; cross.baseBloomMult = 1; cross._crosshairSize = 1;
+            Crosshair(hud.transform);
             var tipGo = Ui("Tooltip", hud.transform);
             var tips = tipGo.AddComponent<UI_HangarManager>();
             tips.a = tipGo.AddComponent<Animator>();

@@ -680,15 +680,12 @@ public class commands : NetworkBehaviour
     [ClientRpc]
     public void RpcResetKinematic(GameObject ship)
     {
-        if (isServer) return;
-        ship.GetComponent<Rigidbody>().isKinematic = false;
-        ship.tag = "Default";
+        GetComponent<playercontrol>().RpcResetKinematic(ship);
     }
 
     [ClientRpc]
     public void RpcFirstSetShipTeam(GameObject ship, int team)
     {
-        if (isServer) return;
-        ship.GetComponent<shipManager>().team = team;
+        GetComponent<playercontrol>().RpcSetShipTeam(ship, team);
     }
 }
