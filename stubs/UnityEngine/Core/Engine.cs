@@ -47,7 +47,7 @@ namespace UnityEngine.StandIn
         internal static IEnumerable<Object> FindObjects(Type t)
         {
             return SceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components)
-                .Where(c => !c.destroyed && t.IsInstanceOfType(c) && (!(c is Behaviour b) || b.enabled || true)).Cast<Object>()
+                .Where(c => !c.destroyed && t.IsInstanceOfType(c)).Cast<Object>()
                 .Concat(t.IsAssignableFrom(typeof(GameObject)) ? SceneObjects().Where(g => g.activeInHierarchy) : Enumerable.Empty<Object>());
         }
 
