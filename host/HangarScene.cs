@@ -51,12 +51,7 @@ namespace Host
             var zcom = Go("ZCOM", com.transform, new Vector3(0, 0, 24));
             var bpf = Go("Parts", null, typeof(buildPrefabs));
             bpf.GetComponent<buildPrefabs>().prefabs = Catalog.Parts();
-            var audio = Go("UIAudio", null, typeof(UIAudiomanager));
-            var uiam = audio.GetComponent<UIAudiomanager>();
-            uiam.mouseover = Go("mouseover", audio.transform, typeof(AudioSource)).GetComponent<AudioSource>();
-            uiam.click = Go("click", audio.transform, typeof(AudioSource)).GetComponent<AudioSource>();
-            uiam.ding = Go("ding", audio.transform, typeof(AudioSource)).GetComponent<AudioSource>();
-            foreach (var a in audio.GetComponentsInChildren<AudioSource>()) a.playOnAwake = false;
+            UiAudio();
             Go("EventSystem", null, typeof(EventSystem));
 
             var canvas = Ui("Canvas", null, 0, 0, 1280, 720);

@@ -87,12 +87,7 @@ namespace Host
             cam.GetComponent<Camera>().orthographicSize = 20;
             Go("EventSystem", null, typeof(EventSystem));
             Go("Parts", null, typeof(buildPrefabs)).GetComponent<buildPrefabs>().prefabs = Catalog.Parts();
-            var audio = Go("UIAudio", null, typeof(UIAudiomanager));
-            var uiam = audio.GetComponent<UIAudiomanager>();
-            uiam.mouseover = Go("mouseover", audio.transform, typeof(AudioSource)).GetComponent<AudioSource>();
-            uiam.click = Go("click", audio.transform, typeof(AudioSource)).GetComponent<AudioSource>();
-            uiam.ding = Go("ding", audio.transform, typeof(AudioSource)).GetComponent<AudioSource>();
-            foreach (var a in audio.GetComponentsInChildren<AudioSource>()) a.playOnAwake = false;
+            UiAudio();
             var bg = Go("Background", null, typeof(BackgroundManager)).GetComponent<BackgroundManager>();
             bg.shipLocation = Go("ShipLocation", bg.transform).transform; bg.spinSpeed = 10;
 
