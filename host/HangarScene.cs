@@ -237,6 +237,7 @@ namespace Host
             var launch = Button("Launch", clerical.transform, "Launch").gameObject;
             var mtb = launch.AddComponent<migrateToBattle>();
             Tools.AddStringPersistentListener(launch.GetComponent<Button>().onClick, mtb.migrate, "multiplayerLobby");
+            Tools.AddStringPersistentListener(Button("Sandbox", clerical.transform, "Sandbox").onClick, mtb.migrate, "sandbox");
             mtb.ground = ground; mtb.cam = cam; mtb.bottle = Asset(() => new GameObject("Bottle", typeof(localPlayer)));
             Set(mtb, "RequireVerification", true);
             var launchWarnings = Ui("LaunchWarnings", hud.transform);

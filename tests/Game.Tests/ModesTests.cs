@@ -161,5 +161,32 @@ namespace Game.Tests
             Assert.Equal(Skiff().objID.Length + "/700", Print("Canvas/HUD/PartCount"));
             Assert.Equal("", string.Join("\n", Engine.Errors.Select(e => e.Message)));
         }
+
+        [Fact]
+        public void SandboxKeysSpawnShipsAtTheSpawnPointsInTurnAndCPutsThePlayerAtTheHelmOfHisOwnShip()
+        {
+            // the hangar's Sandbox button takes the default ship to the sandbox, which this copy hosts alone
+            Run("press tab", "click Canvas/Menus/Clerical/Sandbox", "frames 30");
+            var g = GMData.GMDataScript;
+            Assert.Equal((GameModesData.GameModes.sand, true), (g.GameMode, NetworkServer.active));
+            var spawns = GameObject.FindWithTag("spawnMan").GetComponent<spawnManager>().spawnPoints;
+            // Z an AI design on team 2, M my ship as an AI on team 1, N my ship as an AI on team 2: spawn points 2, 3, then 1
+            Run("press z", "press m", "press n", "frames 5");
+            var ships = Object.FindObjectsOfType<shipManager>();
+            Assert.Equal(new[] { (2, 1, AirshipGenerator.TextToSave(Catalog.Cutter().bytes).objID.Length), (3, 0, Skiff().objID.Length), (1, 1, Skiff().objID.Length) }, ships.Select(s => (
+                System.Array.FindIndex(spawns, p => Vector3.Distance(p.transform.position, s.transform.position) < 5), s.team, s.GetComponent<shipProps>().parts.Length)));
+            Assert.All(ships, s => Assert.True(s.isAI));
+            // C: my ship at spawn point 0, on team 1's list, as my home ship, and me at its helm
+            Run("press c", "frames 5");
+            shipManager mine = Object.FindObjectsOfType<shipManager>().Except(ships).Single();
+            Assert.Equal((false, mine.gameObject), (mine.isAI, PC.homeShip));
+            Assert.Contains(mine, g.shipManagers[0]);
+            Assert.True(Vector3.Distance(Me.transform.position, mine.GetComponent<shipProps>().controlStation.transform.position) < 2);
+            // back to the hangar by the menus, without a lobby
+            Run("press tab", "click Canvas/Menus/Return to hangar", "frames 2");
+            Assert.Equal(("hangar", false), (Scene, NetworkServer.active));
+            // (the host's own client has no handler for the ships' position messages 101/106: the engine logs them)
+            Assert.All(Engine.Errors, e => Assert.StartsWith("Unknown message ID", e.Message));
+        }
     }
 }
