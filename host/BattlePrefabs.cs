@@ -38,7 +38,7 @@ namespace Host
                 a.thrustDMult = a.turnDMult = a.rTurnDMult = 20; a.liftDMult = 10;
                 return a.gameObject;
             });
-            var turretAI = Asset(() => Go("TurretAI", null));
+            var aiTurret = Asset(() => Go("TurretAI", null, typeof(turretAI)));
             return node = Asset(() =>
             {
                 var g = new GameObject("shipNode", typeof(Rigidbody), typeof(NetworkIdentity), typeof(shipProps), typeof(shipManager), typeof(syncPos), typeof(syncRot));
@@ -48,7 +48,7 @@ namespace Host
                 props.blip = Go("blip", g.transform, typeof(SpriteRenderer));
                 props.blipRend = props.blip.GetComponent<SpriteRenderer>(); props.TeamColoredParts = new TeamColoredPart[0];
                 var sm = g.GetComponent<shipManager>();
-                sm.autoCaptainModule = ai; sm.turretAIModule = turretAI;
+                sm.autoCaptainModule = ai; sm.turretAIModule = aiTurret;
                 sm.creek = Audio("creek", g.transform); sm.engineHuff = Audio("engineHuff", g.transform); sm.propSpin = Audio("propSpin", g.transform);
                 sm.WeaponAudios = new WeaponAudio[4];
                 for (int i = 0; i < 4; i++)

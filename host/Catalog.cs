@@ -163,12 +163,21 @@ namespace Host
         public static TextAsset DefaultShip() { return defaultShip ?? (defaultShip = ShipFile("Skiff", Save(SkiffCells()))); }
 
         /// <summary>An AI design: the default ship with its rudder astern and a propeller on each side, so it turns on the spot as the autopilot does.</summary>
-        public static TextAsset Cutter()
+        public static TextAsset Cutter() { return ShipFile("Cutter", Save(CutterCells())); }
+        static List<KeyValuePair<int, Vector3>> CutterCells()
         {
             var cells = SkiffCells().FindAll(c => c.Key != Propeller && c.Key != Rudder);
             cells.Add(new(Rudder, new Vector3(24, 0, 22))); cells.Add(new(Propeller, new Vector3(22, 0, 23)));
             cells.Add(new(Propeller, new Vector3(26, 0, 23))); cells.Add(new(Balloon, new Vector3(25, 2, 24)));
-            return ShipFile("Cutter", Save(cells));
+            return cells;
+        }
+
+        /// <summary>An AI design with a turret: the Cutter with one amidships, which its AI module aims and fires.</summary>
+        public static TextAsset Gunboat()
+        {
+            var cells = CutterCells();
+            cells.Add(new(Turret, new Vector3(24, 1, 23)));
+            return ShipFile("Gunboat", Save(cells));
         }
     }
 }

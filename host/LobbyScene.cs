@@ -71,7 +71,7 @@ namespace Host
             });
             TextAsset skiff = Catalog.DefaultShip(), heavy = Heavy();
             var gmd = Asset(() => new GameObject("GMData", typeof(GMData))).GetComponent<GMData>();
-            gmd.aiShips = new[] { skiff, heavy, Catalog.Cutter(), heavy };   // an AI captain's first design is its seat's
+            gmd.aiShips = new[] { skiff, heavy, Catalog.Cutter(), Catalog.Gunboat() };   // an AI captain's first design is its seat's
             var aiPlayer = Asset(() =>
             {
                 var g = new GameObject("AIPlayer", typeof(NetworkIdentity), typeof(AILobbyPlayer)) { tag = "ai" };

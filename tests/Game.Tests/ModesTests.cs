@@ -54,6 +54,32 @@ namespace Game.Tests
             Assert.Equal("", string.Join("\n", Engine.Errors.Select(e => e.Message)));
         }
 
+        [Fact]
+        public void B4_AnAIShipsTurretAimsAtTheShipItFollowsAndFiresUntilItHasNone()
+        {
+            // team 2's first seat: an AI captain flying the fourth design, the Gunboat, with a turret; Bob takes the second seat
+            Launch(Skiff(), () => Run("rclick Canvas/Lobby/Teams/Team2/Header", "click Canvas/SlotMenu/AddAI", "frames 60",
+                "rclick Canvas/Lobby/PlayerList/AI Captain", "click Canvas/AIMenu/Ship4"), "1 1");
+            turret tur = GMData.GMDataScript.allAirships.Single(s => s.GetComponent<shipManager>().isAI).GetComponentInChildren<turret>();
+            bool flying = false; int shots = 0;
+            Engine.BeforeUpdate += () => { if (tur.g1.p.gameObject.activeSelf && !flying) shots++; flying = tur.g1.p.gameObject.activeSelf; };
+            // it turns its guns toward my ship and fires; my ship loses parts
+            Frames(100);
+            Vector3 toMe = Ship.transform.position - tur.g1.transform.position;
+            Assert.True(tur.isAI && tur.onTarget && Vector3.Angle(-tur.g1.transform.forward, toMe) < 5);
+            var parts = Ship.GetComponent<shipProps>().parts;
+            for (int i = 0; i < 2000 && parts.All(p => p.alive); i++) Engine.Frame();
+            Assert.True(shots > 0 && !parts.All(p => p.alive));
+            // my ship is destroyed: with no enemy ship left (Bob's is on its team) the guns fall silent
+            var cmds = Me.GetComponent<commands>();
+            foreach (var p in parts.Where(p => p.alive)) cmds.CmdDamagePart(p.gameObject, 10000);
+            Frames(5 * 50);
+            shots = 0;
+            Frames(10 * 50);
+            Assert.Equal((false, 0), (tur.g1On, shots));
+            Assert.Equal("", string.Join("\n", Engine.Errors.Select(e => e.Message)));
+        }
+
         static GameObject BobsPlayer { get { return GameObject.Find("Bob").GetComponent<NetworkLobbyPlayer>().connectionToClient.playerControllers[0].gameObject; } }
         static GameObject EnemyShip { get { return GMData.GMDataScript.allAirships.First(s => s.GetComponent<shipManager>().team == 1); } }
         string Print(string path) { return Run("print " + path).Substring(path.Length + 2); }
