@@ -151,17 +151,16 @@ public class DMManager : NetworkBehaviour {
 	}
 
 	public void launchDM(){
-		// A public host runs StartAnyway on the team manager instead of changing scene straight
-		// away.
+		// A public host also lists itself as in game and runs StartAnyway on the team manager: the
+		// match starts 45 s after the scene change even if some players never ready in the battle.
 		if (serverBrowser.hostPublic) {
 			serverBrowser.ig = true;
 			serverBrowser.RegisterServerToList ();
 			DMTeamManager.DMTM.skipAnyway = false;
 			DMTeamManager.DMTM.StartCoroutine (DMTeamManager.DMTM.StartAnyway ());
-		} else {
-			NetworkManager.singleton.GetComponent<NetworkManager>().ServerChangeScene (NetworkManager.singleton.GetComponent<NetworkLobbyManager> ().playScene);
-			gameObject.SetActive (false);
 		}
+		NetworkManager.singleton.GetComponent<NetworkManager>().ServerChangeScene (NetworkManager.singleton.GetComponent<NetworkLobbyManager> ().playScene);
+		gameObject.SetActive (false);
 	}
 
 	public void refreshLobby(){

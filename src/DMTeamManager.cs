@@ -140,8 +140,6 @@ public class DMTeamManager : NetworkBehaviour
 
   void InitDMTM()
   {
-    // The dropped seats take their AI captains and their ships' mass with them.
-    if (teamCaptains != null) foreach (GameObject[] team in teamCaptains) foreach (GameObject c in team) if (c != null && c.tag == "ai") Destroy(c);
     tMass = new float[2];
     t1Captains = new GameObject[shipsPerTeam];
     t2Captains = new GameObject[shipsPerTeam];
@@ -327,7 +325,11 @@ public class DMTeamManager : NetworkBehaviour
     DMManager.mainMenu.shipsPerTeamSlider.text = shipsPerTeam.ToString();
     
     PlayerPrefs.SetInt("shipsPerTeam", shipsPerTeam);
-    // Rebuilding the slot arrays drops every current captain, crew and registered ship.
+    // Every seat is emptied first, as a new mode does (abandonPost also removes the crews), then
+    // the slot arrays are rebuilt.
+    for (int i = 0; i < 2; i++) for (int j = 0; j < teamCaptains[i].Length; j++)
+      if (teamCaptains[i][j] != null && teamCaptains[i][j].tag == "ai") emptyAISlot(i, j);
+      else if (teamCaptains[i][j] != null) abandonPost(teamCaptains[i][j]);
     InitDMTM();
   }
   

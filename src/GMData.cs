@@ -551,7 +551,7 @@ public class GMData : MonoBehaviour {
 					// The spawn point cycles through 1 to 3. Point 0 is used only for respawning
 					// the player's own ship.
 					if (pointToSpawnAt > 3) pointToSpawnAt = 1;
-					if (!Physics.CheckSphere(spm.spawnPoints[pointToSpawnAt].transform.position,30,8)) {
+					if (!Physics.CheckSphere(spm.spawnPoints[pointToSpawnAt].transform.position,30,1 << 8)) {
 						GameObject aiship = AirshipGenerator.FileToShip(AirshipGenerator.TextToSave(aiShips[Random.Range(0, aiShips.Length)].bytes),
 							spm.spawnPoints[pointToSpawnAt].transform.position, 1, true, null);
 						aiship.GetComponent<shipManager>().team = 1;
@@ -560,7 +560,7 @@ public class GMData : MonoBehaviour {
 				if (Input.GetKeyDown(KeyCode.N)){ //spawn in your ship siege ship
 					pointToSpawnAt ++;
 					if (pointToSpawnAt > 3) pointToSpawnAt = 1;
-					if (!Physics.CheckSphere(spm.spawnPoints[pointToSpawnAt].transform.position,30,8)){
+					if (!Physics.CheckSphere(spm.spawnPoints[pointToSpawnAt].transform.position,30,1 << 8)){
 						GameObject ship2 = AirshipGenerator.FileToShip(localPlayer.localBottle.shipFile,
 							spm.spawnPoints[pointToSpawnAt].transform.position, 1, true, null);
 						ship2.GetComponent<shipManager>().team = 1;
@@ -569,7 +569,7 @@ public class GMData : MonoBehaviour {
 				if (Input.GetKeyDown(KeyCode.M)){ //spawn in your ship as enemy
 					pointToSpawnAt ++;
 					if (pointToSpawnAt > 3) pointToSpawnAt = 1;
-					if (!Physics.CheckSphere(spm.spawnPoints[pointToSpawnAt].transform.position,30,8)){
+					if (!Physics.CheckSphere(spm.spawnPoints[pointToSpawnAt].transform.position,30,1 << 8)){
 						GameObject ship3 = AirshipGenerator.FileToShip(localPlayer.localBottle.shipFile,
 							spm.spawnPoints[pointToSpawnAt].transform.position, 0, true, null);
 						ship3.GetComponent<shipManager>().team = 0;
@@ -578,7 +578,7 @@ public class GMData : MonoBehaviour {
 				if (Input.GetKeyDown(KeyCode.C)){ //respawn as your ship
 					pointToSpawnAt ++;
 					if (pointToSpawnAt > 3) pointToSpawnAt = 1;
-					if (!Physics.CheckSphere(spm.spawnPoints[0].transform.position,30,8) && localPlayer.localBottle.shipFile.objID.Length > 0){
+					if (!Physics.CheckSphere(spm.spawnPoints[0].transform.position,30,1 << 8) && localPlayer.localBottle.shipFile.objID.Length > 0){
 						GameObject ship4 = AirshipGenerator.FileToShip(localPlayer.localBottle.shipFile, 
 							spm.spawnPoints[0].transform.position, 0, false, null);
 						ChangeShipTeam(ship4.GetComponent<shipManager>(),0);

@@ -153,18 +153,20 @@ public class ChatManager : MonoBehaviour {
 						DMTeamManager.DMTM.ServerSetMap(int.Parse(a1) % DMManager.mainMenu.mapSelector.options.Count);
 						break;
 					case "setstrict":
+						// The server's own line (no lobby player) goes out through any lobby player.
+						if(lb == null) lb = FindObjectOfType<lobbyPlayerManager>();
 						if(a1 == "2") {
 							DMTeamManager.DMTM.strictness = 2;
-							lb.RpcSendChatMessage("Lobby strictness set to 2", null, -1);
+							if(lb != null) lb.RpcSendChatMessage("Lobby strictness set to 2", null, -1);
 
 						}
 						else if(a1 == "1") {
 							DMTeamManager.DMTM.strictness = 1;
-							lb.RpcSendChatMessage("Lobby strictness set to 1", null, -1);
+							if(lb != null) lb.RpcSendChatMessage("Lobby strictness set to 1", null, -1);
 						}
 						else if(a1 == "0") {
 							DMTeamManager.DMTM.strictness = 0;
-							lb.RpcSendChatMessage("Lobby strictness set to 0", null, -1);
+							if(lb != null) lb.RpcSendChatMessage("Lobby strictness set to 0", null, -1);
 						}
 						break;
 					case "captain":

@@ -284,9 +284,10 @@ public class playerHP : NetworkBehaviour {
 		if(hp <= 0){
 			pc.menusOff ();
 			//Kills player and spawns body; Resets HP
-			dead = true;
 			popBody();
 			hp = hpMax + bonusHP;
+			//Dead only after the reset, whose setter runs this check again; the respawn's reset clears it
+			dead = true;
 			//Deactivate any activated items (turrets) and set facing to get out of turret mode if applicable
 			if (pc.cam != null) {
 				if (pc.cam.GetComponent<playerBrain> ().activePart != null) {

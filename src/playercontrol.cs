@@ -59,11 +59,8 @@ public class playercontrol : NetworkBehaviour
     void Start()
     {
         sensitvity = PlayerPrefs.GetFloat("sensitvity");
-        if (isLocalPlayer)
-        {
-            SetUpLocal();
-        }
-        else if (cam != null)
+        // The local player is set up once, by OnStartLocalPlayer.
+        if (!isLocalPlayer && cam != null)
         {
             // Only the local player looks through its camera and drives its arms.
             cam.SetActive(false);

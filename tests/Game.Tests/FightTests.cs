@@ -172,12 +172,20 @@ namespace Game.Tests
             // death (the menus' Suicide): controls locked until the home ship's respawn chamber takes the player back after the wait
             Run("press tab", "click Canvas/Menus/Suicide", "frames 150");
             Assert.True(PC.movementOverride);
+            Run("press tab", "click Canvas/Menus/Suicide");   // a second Suicide while dead is refused: the menus stay open
+            Assert.Equal(UI_HUDManager.hudState.menus, UI_HUDManager.HUDCanvas.huds);
+            Run("press tab");
             var pod = Ship.GetComponent<shipProps>().reconPods.Single();
             Run("frames 150");
             Assert.False(PC.movementOverride);
             Assert.True(Vector3.Distance(pod.transform.TransformPoint(pod.respawnPosition), Me.transform.position) < 1.5f);
             Assert.InRange(hp.hp, 101, 200);   // respawned with extra hp that wears off
             Assert.Equal((200f, hp.hp.ToString("0")), (Width("HP/Bar"), Hud<Text>("HP/Counter").text));
+            // he walks off, and no second respawn takes him back
+            Run("axis Horizontal -1", "frames 15", "axis Horizontal 0");
+            Vector3 walked = Me.transform.position;
+            Run("frames 300");
+            Assert.True(Vector3.Distance(walked, Me.transform.position) < 0.1f);
             // with the chamber broken, the next death is final
             Me.GetComponent<commands>().CmdDamagePart(pod.gameObject, 1000);
             Run("press tab", "click Canvas/Menus/Suicide", "frames 5");

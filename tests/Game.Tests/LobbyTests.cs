@@ -22,7 +22,7 @@ namespace Game.Tests
         static lobbyPlayerManager P(string name) { return GameObject.Find(name).GetComponent<lobbyPlayerManager>(); }
         string Print(string path) { return Run("print " + path).Substring(path.Length + 2); }
         void Launch() { Run("press tab", "click Canvas/Menus/Clerical/Launch", "frames 30"); }
-        void ServeAndJoin() { Run("serve", "type " + MP + "IP 127.0.0.1", "click " + MP + "Join", "frames 60"); }
+        void ServeAndJoin(string serve = "serve") { Run(serve, "type " + MP + "IP 127.0.0.1", "click " + MP + "Join", "frames 60"); }
 
         [Fact]
         public void H13_LaunchRefusesABrokenRuleAndCarriesTheShipToTheLobby()
@@ -136,13 +136,16 @@ namespace Game.Tests
             Assert.Equal("Ridgeline", Print("Canvas/Lobby/Settings/Map"));
             Run("type Canvas/Lobby/Settings/ShipsPerTeam 9");
             Assert.Equal("4", Print("Canvas/Lobby/Settings/ShipsPerTeam"));
-            Run("rclick " + Teams + "Team1/Header", "click Canvas/SlotMenu/AddAI", "type Canvas/Lobby/Settings/ShipsPerTeam 2", "frames 1");
+            Run("join Bob", "call Bob lobbyPlayerManager CmdSendCaptainRequest Bob 1 0", "rclick " + Teams + "Team1/Header", "click Canvas/SlotMenu/AddAI",
+                "type Canvas/Lobby/Settings/ShipsPerTeam 2", "frames 1");
             Assert.Equal("inactive", Print(Teams + "Team1/Ship3"));
-            Assert.Empty(GameObject.FindGameObjectsWithTag("ai"));   // the dropped seat's AI captain goes with it
+            // a new size empties every seat: the AI captain goes, Bob is seated nowhere
+            Assert.Equal(("No Captain interactable", "No Captain interactable", -1), (Print(Teams + "Team1/Ship1/Captain"), Print(Teams + "Team2/Ship1/Captain"), P("Bob").playerTeamNum));
+            Assert.Empty(GameObject.FindGameObjectsWithTag("ai"));
             for (int i = 0; i < 3; i++) Run("frames 50", "rclick " + Teams + "Team2/Header", "click Canvas/SlotMenu/AddAI");
             Assert.Equal(2, GameObject.FindGameObjectsWithTag("ai").Length);   // two seats: the third request finds none
             Assert.Equal(0f, Bar);
-            Run("join Bob", "call Bob lobbyPlayerManager CmdSendSmartCaptainRequest 1", "frames 1");
+            Run("call Bob lobbyPlayerManager CmdSendSmartCaptainRequest 1", "frames 1");
             Assert.Equal("Bob interactable", Print(Teams + "Team2/Ship2/Captain"));   // a full team: the last AI gives up its seat
             Run("choose Canvas/Lobby/Settings/GameMode 2", "frames 1");
             Assert.Equal("Siege 1", Print("Canvas/Lobby/Settings/Map"));
@@ -176,7 +179,7 @@ namespace Game.Tests
         public void L7_ReadyUnreadyCountdownAndLaunch()
         {
             Launch();
-            ServeAndJoin();
+            ServeAndJoin("serve public");   // a public server launches as a private one does
             Run("click " + Teams + "Team1/Ship1/Captain", "join Bob", "call Bob lobbyPlayerManager CmdSendCaptainRequest Bob 1 0", "click Canvas/ReadyUp");
             Assert.Equal("Ready Up interactable", Print("Canvas/ReadyUp"));   // not before a minute in the lobby
             Run("frames 3000");
@@ -208,6 +211,8 @@ namespace Game.Tests
             Assert.Contains("Bob: I moderate now", Chat);
             Assert.False(ChatManager.chatManager.mute);
             Assert.Contains("127.0.0.1", TM.serverInfo.moderators);
+            Run("type Chat/Container/Input /setstrict 1");       // the server's own command: told through a lobby player
+            Assert.Equal(1, TM.strictness);
             Assert.Empty(Engine.Errors);
         }
 

@@ -182,6 +182,15 @@ namespace Game.Tests
             Assert.Equal((false, mine.gameObject), (mine.isAI, PC.homeShip));
             Assert.Contains(mine, g.shipManagers[0]);
             Assert.True(Vector3.Distance(Me.transform.position, mine.GetComponent<shipProps>().controlStation.transform.position) < 2);
+            // a spawn point a ship holds takes no other: Z (point 2) and C (point 0) again spawn nothing
+            Run("press z", "press c", "frames 5");
+            Assert.Equal(4, Object.FindObjectsOfType<shipManager>().Length);
+            // my hits of 40 and 25 on the N ship and a repair of 20 show on my scoreboard row; 2 scrap fill the bar 20 wide
+            var cmds = Me.GetComponent<commands>();
+            foreach (float f in new[] { 40f, 25f, -20f }) cmds.CmdDamagePart(ships[2].GetComponent<shipProps>().parts[0].gameObject, f);
+            Me.GetComponent<playerInventory>().scrap = 2;
+            var row = g.AllScoreboardEntries[0];
+            Assert.Equal(("65", "20", 20f), (row.shipDamage.text, row.shipRepair.text, ((RectTransform)Shell.Find("Canvas/HUD/Scrap/Bar").transform).sizeDelta.x));
             // back to the hangar by the menus, without a lobby
             Run("press tab", "click Canvas/Menus/Return to hangar", "frames 2");
             Assert.Equal(("hangar", false), (Scene, NetworkServer.active));
