@@ -289,6 +289,7 @@ namespace Host
             };
             parts[Catalog.ToolCabinet] = g => cabinet(g, PlayerPrefab.Hammer, "Hammer");
             parts[Catalog.ChargeLocker] = g => cabinet(g, PlayerPrefab.Charge, "Boarding Charge");
+            parts[Catalog.PistolLocker] = g => cabinet(g, PlayerPrefab.Pistol, "Pistol");
             var mesh = Catalog.Cube();
             var mat = Mat("battlePart", Color.white);
             for (int i = 0; i < catalog.Length; i++)

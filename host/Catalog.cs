@@ -14,7 +14,7 @@ namespace Host
     {
         public const int Hull = 0, Balloon = 2, Engine = 3, Propeller = 4, Rudder = 5, Ballast = 6, Respawn = 7, Cannon = 8, Gatling = 9, Turret = 10,
             Railgun = 11, Lens = 12, Missiles = 13, HarpoonGun = 14, Ram = 15, Helm = 16, Smoke = 17, Ladder = 18, DeployableLadder = 19,
-            Door = 20, ScrapBox = 21, ToolCabinet = 22, ChargeLocker = 23;
+            Door = 20, ScrapBox = 21, ToolCabinet = 22, ChargeLocker = 23, PistolLocker = 24;
 
         class Row
         {
@@ -57,6 +57,7 @@ namespace Host
             R("Scrap Box", 10, 80, PT.cargo, Cat.tools),
             R("Tool Cabinet", 10, 80, PT.cargo, Cat.tools),
             R("Charge Locker", 10, 80, PT.cargo, Cat.tools),
+            R("Pistol Locker", 10, 80, PT.cargo, Cat.tools),
         };
 
         static GameObject[] parts;

@@ -119,8 +119,8 @@ namespace Host
 
             var clerical = Ui("Clerical", menus.transform, 400);
             var clericalMenu = clerical.AddComponent<optionsMenuManager>();
-            clericalMenu.leftExtent = Ui("left", menus.transform, 640);
-            clericalMenu.rightExtent = Ui("right", menus.transform, 240);
+            clericalMenu.leftExtent = Ui("left", menus.transform, 240);
+            clericalMenu.rightExtent = Ui("right", menus.transform, 640);
             var g = ground.GetComponent<garage>();
             var saveField = Input("SaveName", clerical.transform);
             Tools.AddVoidPersistentListener(saveField.onEndEdit, g.nameSave);

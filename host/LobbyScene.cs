@@ -210,7 +210,7 @@ namespace Host
             // the popup menus of a player list entry
             var aiMenu = Popup("AIMenu", lobby.transform);
             Tools.AddObjectPersistentListener(Button("Remove", aiMenu.transform, "Remove AI").onClick, tm.emptyAISlot, aiMenu);
-            for (int i = 0; i < 4; i++) Tools.AddIntPersistentListener(Button("Ship" + (i + 1), aiMenu.transform, aiMenu.name).onClick, aiMenu.ChangeAIShip, i);
+            for (int i = 0; i < 4; i++) Tools.AddIntPersistentListener(Button("Ship" + (i + 1), aiMenu.transform, gmd.aiShips[i].name).onClick, aiMenu.ChangeAIShip, i);
             tm.AIOptions = aiMenu.gameObject;
             var kick = Popup("KickMenu", lobby.transform);
             Button("Kick", kick.transform, "Kick", kick.KickCrewMate);

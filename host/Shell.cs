@@ -52,7 +52,10 @@ namespace Host
                     case "frames": Engine.Frames(int.Parse(a[1])); return "";
                     case "press": Input.Press(a[1]); Engine.Frame(); return "";
                     case "hold":
-                        Input.Hold(a[1], true); Engine.Frames(int.Parse(a[2])); Input.Hold(a[1], false); Engine.Frame();
+                        foreach (var k in a.Skip(1).Take(a.Length - 2)) Input.Hold(k, true);
+                        Engine.Frames(int.Parse(a[a.Length - 1]));
+                        foreach (var k in a.Skip(1).Take(a.Length - 2)) Input.Hold(k, false);
+                        Engine.Frame();
                         return "";
                     case "axis":
                         if (a[1].StartsWith("Mouse") && a.Length == 4) { aimAt = null; Input.SetAxis(a[1] + " " + a[2], F(a[3])); }
@@ -61,13 +64,14 @@ namespace Host
                     case "aim": return Aim(new Vector3(F(a[1]), F(a[2]), F(a[3])));
                     case "click": return UiDriver.Click(Need(Rest(line, 1), true)) ? Step() : "nothing to click at " + Rest(line, 1);
                     case "rclick": return UiDriver.RightClick(Need(Rest(line, 1), true)) ? Step() : "nothing to right-click at " + Rest(line, 1);
+                    case "hover": return UiDriver.Hover(Need(Rest(line, 1), true), true) ? Step() : "nothing to hover at " + Rest(line, 1);
                     case "serve": return LobbyScene.Serve(a.Length > 1 && a[1] == "public");
                     case "join": return LobbyScene.Join(a[1], a.Length > 2 ? a[2] : null);
                     case "advertise": ServerList.ServerListService.Register(a[1], a[2], 0); return "";
                     case "say": return LobbyScene.Say(a[1], Rest(line, 2));
-                    case "type": return UiDriver.Type(Need(a[1], true), Rest(line, 2)) ? Step() : "no input field at " + a[1];
-                    case "choose": return UiDriver.Choose(Need(a[1], true), int.Parse(a[2])) ? Step() : "no dropdown at " + a[1];
-                    case "call": return Call(Need(a[1], false), a[2], a[3], a.Skip(4).ToArray());
+                    case "type": { string p = Lead(line, out int n); return UiDriver.Type(Need(p, true), Rest(line, n + 1)) ? Step() : "no input field at " + p; }
+                    case "choose": { string p = Lead(line, out int n); return UiDriver.Choose(Need(p, true), int.Parse(a[n + 1])) ? Step() : "no dropdown at " + p; }
+                    case "call": { string p = Lead(line, out int n); return Call(Need(p, false), a[n + 1], a[n + 2], a.Skip(n + 3).ToArray()); }
                     case "print": return Rest(line, 1) + ": " + UiDriver.Describe(Need(Rest(line, 1), false));
                     case "list": return List();
                     case "quit": Quit = true; return "";
@@ -88,21 +92,31 @@ namespace Host
             for (int i = 0; i < skip; i++) s = s.Substring(s.IndexOfAny(new[] { ' ', '\t' })).TrimStart();
             return s;
         }
+        /// <summary>The path at the start of the line after the command: its longest leading words that name an object (names with spaces).</summary>
+        static string Lead(string line, out int words)
+        {
+            string[] w = Rest(line, 1).Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            for (words = w.Length; words > 1 && Find(string.Join(" ", w.Take(words))) == null; words--) { }
+            return string.Join(" ", w.Take(words));
+        }
 
         /// <summary>
         /// The object at a hierarchy path such as "Canvas/Menu/Save" (inactive objects too). A step may
-        /// also name a child by the text it shows, as a player reads a button's label.
+        /// also name a child by the text it shows, as a player reads a button's label; "NAME#N" is the Nth of that name.
         /// </summary>
         public static GameObject Find(string path)
         {
             string[] parts = path.Split('/');
+            int nth = Nth(ref parts[0]), seen = 0;
             foreach (var root in Engine.Roots())
-                if (root.name == parts[0])
+                if (root.name == parts[0] && (nth == 0 || ++seen == nth))
                 {
                     Transform t = root.transform;
                     for (int i = 1; i < parts.Length && t != null; i++)
                     {
-                        Transform next = t.Find(parts[i]);
+                        string step = parts[i];
+                        int k = Nth(ref step);
+                        Transform next = k == 0 ? t.Find(step) : t.Cast<Transform>().Where(c => c.name == step).Skip(k - 1).FirstOrDefault();
                         if (next == null)
                             foreach (Transform c in t)
                             {
@@ -114,6 +128,14 @@ namespace Host
                     if (t != null) return t.gameObject;
                 }
             return null;
+        }
+        // "NAME#N": the Nth object of that name (1 the first), or 0 for a plain name.
+        static int Nth(ref string step)
+        {
+            int i = step.LastIndexOf('#');
+            if (i < 0 || !int.TryParse(step.Substring(i + 1), out int n) || n < 1) return 0;
+            step = step.Substring(0, i);
+            return n;
         }
         static GameObject Need(string path, bool active)
         {

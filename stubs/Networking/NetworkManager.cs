@@ -75,7 +75,6 @@ namespace UnityEngine.Networking
             isNetworkActive = true;
             client = new NetworkClient();
             RegisterClientMessages(client);
-            if (string.IsNullOrEmpty(networkAddress)) { Debug.LogError("Must set the Network Address field in the manager"); return null; }
             client.Connect(networkAddress, networkPort);
             OnStartClient(client);
             return client;

@@ -234,6 +234,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void B8_PistolFromItsLockerShootsAtRange()
+        {
+            Launch(Fore(P(C.PistolLocker, 23, 1, 25)));
+            WalkTo(V(24, 0, 25)); Look(V(23.45f, 1.2f, 25)); Run("press e", "frames 20");
+            Assert.Equal(PlayerPrefab.Pistol, PC.activeTool.toolID);
+            Look(V(24, 1.4f, 35));
+            Bring(EPropeller, PC.cam.transform.position + PC.cam.transform.forward * 10);   // Bob's ship ahead, far past a swing's reach
+            Run("press lmb", "frames 25");
+            Assert.Equal(45f, EnemyPart(EPropeller).hp);
+            Assert.Equal("", string.Join("\n", Engine.Errors.Select(e => e.Message)));
+        }
+
+        [Fact]
         public void B10_CrosshairModesHitMarkerAndHudStates()
         {
             Launch(Fore(P(C.Turret, 24, 1, 26, 0, Ahead), P(C.Hull, 24, 0, 26), P(C.ScrapBox, 23, 1, 25), P(C.Hull, 25, 1, 25)));

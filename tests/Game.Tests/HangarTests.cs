@@ -196,7 +196,13 @@ namespace Game.Tests
         [Fact]
         public void H10_OptionsAreKeptAcrossARestart()
         {
-            Run("press tab");
+            var clerical = Shell.Find(Menus + "Clerical").transform;
+            Run("frames 30");
+            Assert.Equal(800f, clerical.localPosition.x);   // closed off-screen; it slides in on tab
+            Run("press tab", "frames 30", "hover " + Menus + "Clerical/Save");
+            Assert.Equal(400f, clerical.localPosition.x);
+            Assert.Equal(1.1f, Shell.Find(Menus + "Clerical/Save").transform.localScale.x, 3);
+            Assert.True(UIAudiomanager.UIAM.mouseover.isPlaying);
             Assert.Equal(CursorLockMode.None, Cursor.lockState);
             Assert.True(Cursor.visible);
             string o = Menus + "Options/";

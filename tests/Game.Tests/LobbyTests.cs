@@ -66,6 +66,14 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void L1_JoinWithNoAddressTypedTimesOut()
+        {
+            Run("scene multiplayerLobby", "click " + MP + "Join", "frames 520");
+            Assert.Contains("Could not connect to server: may be offline or on an unconfigured network", Chat);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
         public void L2_PublicServerListShowsJoinsAndRefusesAnotherVersion()
         {
             Run("scene multiplayerLobby", "serve public", "frames 520", "advertise Faraway/0.9 10.0.0.9", "click " + MP + "Servers/Refresh");
@@ -117,7 +125,7 @@ namespace Game.Tests
             Run("rclick " + Teams + "Team1/Header", "click Canvas/SlotMenu/AddAI", "frames 50", "rclick " + Teams + "Team2/Header", "click Canvas/SlotMenu/AddAI");
             Assert.Equal("AI Captain interactable", Print(Teams + "Team2/Ship1/Captain"));
             Assert.Equal(64.15f, Bar, 2);
-            Run("frames 50", "rclick " + List + "AI Captain", "click Canvas/AIMenu/Ship2");
+            Run("frames 50", "rclick " + List + "AI Captain", "click Canvas/AIMenu/Heavy");
             Assert.Equal(1, TM.teamCaptains[0][0].GetComponent<AILobbyPlayer>().ship);
             Assert.Equal(333f / 506f * 128.3f, Bar, 2);          // the heavier design on team 1
             Run("frames 50", "rclick " + List + "AI Captain", "click Canvas/AIMenu/Remove", "frames 1");
@@ -191,6 +199,19 @@ namespace Game.Tests
             Run("call Bob lobbyPlayerManager SendReadyToBeginMessage", "frames 10");
             Assert.Equal("deathmatch", Scene);
             Assert.Equal(2, TM.readyGamePlayerList.Count(g => g.GetComponent<playercontrol>() != null));
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void L7_LobbyTimeoutWithOneTeamSeatedGoesToTheHangarWithTheLastShip()
+        {
+            Launch();
+            Run("click " + MP + "Host", "frames 10", "click " + Teams + "Team1/Ship1/Captain");
+            TM.lobbyTimer = 299;
+            Run("frames 60");
+            Assert.Equal("hangar", Scene);
+            Assert.Equal(Skiff + "/700", Print("Canvas/HUD/PartCount"));
+            Assert.Null(Shell.Find("Canvas/Lobby"));
             Assert.Empty(Engine.Errors);
         }
 

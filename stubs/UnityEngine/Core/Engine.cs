@@ -21,6 +21,7 @@ namespace UnityEngine.StandIn
         static int deferDepth;
         static readonly List<GameObject> deferred = new List<GameObject>();
         static float fixedAccumulator;
+        static bool updating;   // Update calls are running: a yield null made in them waits for the next frame
 
         /// <summary>Runs after each fixed step's FixedUpdate calls (physics).</summary>
         public static event Action PhysicsStep;
@@ -236,7 +237,7 @@ namespace UnityEngine.StandIn
             if (w is Coroutine other) return other.done;
             if (w is CustomYieldInstruction cy) return !cy.keepWaiting;
             if (w is AsyncOperation op) return op.isDone;
-            return true;
+            return Time.frameCount > c.frame;
         }
         static void Step(Coroutine c)
         {
@@ -256,6 +257,7 @@ namespace UnityEngine.StandIn
                 object y = top.Current;
                 if (y is IEnumerator nested && !(y is CustomYieldInstruction)) { c.stack.Push(nested); continue; }
                 c.waitFor = y;
+                c.frame = updating ? Time.frameCount : 0;
                 if (y is WaitForSeconds ws) c.resumeAt = Time.time + ws.seconds;
                 if (y is WaitForSecondsRealtime wr) c.resumeAt = Time.unscaledTime + wr.waitTime;
                 return;
@@ -337,7 +339,9 @@ namespace UnityEngine.StandIn
             Time.time += dt;
             BeforeUpdate?.Invoke();
             RunStarts();
+            updating = true;
             CallAll("Update");
+            updating = false;
             RunCoroutines(Phase.Update);
             RunInvokes();
             CallAll("LateUpdate");
@@ -385,6 +389,7 @@ namespace UnityEngine
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object waitFor;
         internal float resumeAt;
+        internal int frame;
         internal bool done, playerCode;
         internal string methodName;
     }
