@@ -52,9 +52,10 @@ namespace Host
                     case "frames": Engine.Frames(int.Parse(a[1])); return "";
                     case "press": Input.Press(a[1]); Engine.Frame(); return "";
                     case "hold":
-                        foreach (var k in a.Skip(1).Take(a.Length - 2)) Input.Hold(k, true);
+                        var keys = a.Skip(1).Take(a.Length - 2).ToArray();
+                        foreach (var k in keys) Input.Hold(k, true);
                         Engine.Frames(int.Parse(a[a.Length - 1]));
-                        foreach (var k in a.Skip(1).Take(a.Length - 2)) Input.Hold(k, false);
+                        foreach (var k in keys) Input.Hold(k, false);
                         Engine.Frame();
                         return "";
                     case "axis":
