@@ -29,6 +29,7 @@ public class AutoCliff : MonoBehaviour {
 		m.vertices = verts;
 		m.normals = norms;
 		m.uv = uvs;
+		m.colors = colors;
 		m.subMeshCount = startMesh.subMeshCount;
 		// Only submeshes 0 and 1 are copied, so startMesh needs at least two.
 		m.SetTriangles(startMesh.GetTriangles(0),0);

@@ -132,6 +132,7 @@ public class ParticleGenerator : MonoBehaviour {
 
         TargetSheet.SetPixels(dest);
         TargetSheet.Apply();
+        DestroyImmediate(temp);
 
         byte[] startTexData = TargetSheet.EncodeToPNG();
         File.WriteAllBytes(Application.dataPath + "/images/" + "Particles/" + SheetName + ".png", startTexData);

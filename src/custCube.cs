@@ -24,7 +24,7 @@ public class custCube : MonoBehaviour {
 		isLerping = true;
 	}
 
-	void OnGUI(){
+	void Update(){
 		if(isLerping){
 			lerpTime += Time.deltaTime;
 			// Lerps from the current position, so the motion eases out. It stops after 2 seconds

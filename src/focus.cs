@@ -436,15 +436,16 @@ public class focus : MonoBehaviour
 
     /// <summary>
     /// Asks the garage to shift the whole build so the new part fits in the 49-cell grid, and
-    /// returns the total shift applied. Vector3.zero means a shift failed or none was needed;
-    /// callers treat zero as "do not place".
+    /// returns the total shift applied. Vector3.zero means a shift failed, none was needed or the
+    /// part still does not fit; callers treat zero as "do not place".
     /// </summary>
     Vector3 findShift(List<Vector3> vects)
     {
         Vector3 shift = new Vector3(0,0,0);
-        // Only the first axis the primary cell leaves is shifted, one step at a time.
-        if (vects[0].x < 0) { if (garageFunctions.GetComponent<garage>().shiftR(true)) shift += Vector3.right; else return Vector3.zero; }
-        else if (vects[0].x > 48) { if (garageFunctions.GetComponent<garage>().shiftL(true)) shift += Vector3.left; else return Vector3.zero; }
+        // Only the first axis the primary cell leaves is shifted, one step at a time. X is not
+        // shifted in mirror mode, as that would move the build off the mirror line.
+        if (vects[0].x < 0) { if (!mirrorMode && garageFunctions.GetComponent<garage>().shiftR(true)) shift += Vector3.right; else return Vector3.zero; }
+        else if (vects[0].x > 48) { if (!mirrorMode && garageFunctions.GetComponent<garage>().shiftL(true)) shift += Vector3.left; else return Vector3.zero; }
         else if (vects[0].y < 0) { if (garageFunctions.GetComponent<garage>().shiftU(true)) shift += Vector3.up; else return Vector3.zero; }
         else if (vects[0].y > 48) { if (garageFunctions.GetComponent<garage>().shiftD(true)) shift += Vector3.down; else return Vector3.zero; }
         else if (vects[0].z < 0) { if (garageFunctions.GetComponent<garage>().shiftF(true)) shift += Vector3.forward; else return Vector3.zero; }
@@ -490,15 +491,15 @@ public class focus : MonoBehaviour
                 {
                    vectors.Add(vects[j] + shift);
                 }
-                // The search stops once every cell fits after the shift so far. If none fit, the
-                // last accumulated shift is returned anyway.
+                // The search stops once every cell fits after the shift so far.
                 if (vectors.TrueForAll(withinBounds)) //recalculate vects based on shifts here
                 {
                     break;
                 }
             }
         }
-        return shift;
+        // A part that still does not fit is not placed.
+        return vects.TrueForAll(v => withinBounds(v + shift)) ? shift : Vector3.zero;
     }
 
     /// <summary>
@@ -1212,9 +1213,9 @@ public class focus : MonoBehaviour
             { 
                 jMax =-1; 
                 cycler++; 
-                // i is set to 0 and then incremented by the loop, so face 0 of the next brother is
-                // skipped.
-                i = 0;
+                // i is set to -1 and then incremented by the loop, so the next brother starts at
+                // face 0.
+                i = -1;
                 if (cycler >= obj[pInd].GetComponent<cubeProps>().brothers.Count())
                 {
                     offsetGhost(true); 
@@ -1299,12 +1300,12 @@ public class focus : MonoBehaviour
                         // done.
                         if (Mathf.RoundToInt(passTarg.transform.position.x) != Mathf.RoundToInt(mirrorLineX))
                         {
-                            // The mirror cell is found from the primary position only. Multi-cell
-                            // parts are matched by whatever occupies that reflected cell.
+                            // The mirror cell is found from the primary position only. The part
+                            // there is deleted only when it is the same kind and not undeleteable.
                             if (garage.cubes[Mathf.RoundToInt(2 * (mirrorLineX) - passTarg.transform.position.x), Mathf.RoundToInt(passTarg.transform.position.y), Mathf.RoundToInt(passTarg.transform.position.z)] != null)
                             {
                                 GameObject findMirror = garage.cubes[Mathf.RoundToInt(2 * (mirrorLineX) - passTarg.transform.position.x), Mathf.RoundToInt(passTarg.transform.position.y), Mathf.RoundToInt(passTarg.transform.position.z)];
-                                deleteFun(findMirror);
+                                if (findMirror.GetComponent<hitpoints>().ObjID == passTarg.GetComponent<hitpoints>().ObjID && !findMirror.GetComponent<cubeProps>().undeleteable) deleteFun(findMirror);
                                 findMirror = null;
                             }
 

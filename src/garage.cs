@@ -5,6 +5,7 @@ using UnityEngine.UI;
 using System.Linq;
 using UnityEngine.Networking;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 public class garage : MonoBehaviour
@@ -298,7 +299,7 @@ public class garage : MonoBehaviour
     }
     private void CheckQuestState()
     {
-        if (totalLift > totalMass)
+        if (totalLift / 10 > totalMass)
         {
             QuestManager.qm.CompleteStage(0, 55);
         }
@@ -619,6 +620,7 @@ public class garage : MonoBehaviour
         if (File.Exists(destination))
         {
             BinaryFormatter bf = new BinaryFormatter();
+            bf.Binder = new ShipFileBinder();
             FileStream file = File.Open(destination, FileMode.Open);
             saveData data = null;
             saveData2 data2 = null;
@@ -629,8 +631,8 @@ public class garage : MonoBehaviour
             catch
             {
                 file.Close();
-                file = File.Open(destination, FileMode.Open);
-                data2 = (saveData2)bf.Deserialize(file);
+                using (file = File.Open(destination, FileMode.Open))
+                    data2 = (saveData2)bf.Deserialize(file);
             }
             file.Close();
             #region Dismantle
@@ -663,6 +665,43 @@ public class garage : MonoBehaviour
         }
         else
         {
+        }
+    }
+    /// <summary>
+    /// Lets a ship file hold only the save types (saveData, saveData2) and the arrays, lists and
+    /// primitives they are made of.
+    /// </summary>
+    private sealed class ShipFileBinder : SerializationBinder
+    {
+        public override System.Type BindToType(string assemblyName, string typeName)
+        {
+            if (typeName == typeof(saveData).FullName)
+            {
+                return typeof(saveData);
+            }
+            if (typeName == typeof(saveData2).FullName)
+            {
+                return typeof(saveData2);
+            }
+            System.Type t = System.Type.GetType(typeName + ", " + assemblyName, false);
+            if (t != null && IsAllowed(t))
+            {
+                return t;
+            }
+            throw new SerializationException("Unexpected type in ship file: " + typeName);
+        }
+
+        private static bool IsAllowed(System.Type t)
+        {
+            if (t.IsArray)
+            {
+                return IsAllowed(t.GetElementType());
+            }
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                return IsAllowed(t.GetGenericArguments()[0]);
+            }
+            return t.IsPrimitive || t == typeof(string);
         }
     }
     public void PostLoad(bool verify)
@@ -908,7 +947,7 @@ public class garage : MonoBehaviour
         else if (primaryScript.GetComponent<focus>().undoVal > 0)
         {
             int downerCount = undoCubes.Count();
-            for (int i = 0; i + 1 < primaryScript.GetComponent<focus>().undoVal; i++)
+            for (int i = 0; i < primaryScript.GetComponent<focus>().undoVal; i++)
             {
                 //purge extraneous backups
                 if (undoCubes[undoCubes.Count() - primaryScript.GetComponent<focus>().undoVal + i] != null)

@@ -19,7 +19,6 @@ public class migrateToBattle : MonoBehaviour
     public GameObject tooMuchLiftWarning;
     public GameObject notEnoughLiftWarning;
     public GameObject tooMuchMassWarning;
-    bool fading = false;
 
     [SerializeField]
     private bool RequireVerification;
@@ -101,33 +100,31 @@ public class migrateToBattle : MonoBehaviour
                 break;
             case 1:
                 warning.SetActive(true);
-                // Only one fade runs at a time. A second warning shown during a fade stays visible
-                // until it is hidden in some other way.
-                if(!fading) StartCoroutine(warningFade(warning));
+                StartCoroutine(warningFade(warning));
                 break;
             case 2:
                 warcrimeWarning.SetActive(true);
-                if (!fading) StartCoroutine(warningFade(warcrimeWarning));
+                StartCoroutine(warningFade(warcrimeWarning));
                 break;
             case 3:
                 pctWarning.SetActive(true);
-                if (!fading) StartCoroutine(warningFade(pctWarning));
+                StartCoroutine(warningFade(pctWarning));
                 break;
             case 4:
                 respawnWarning.SetActive(true);
-                if (!fading) StartCoroutine(warningFade(respawnWarning));
+                StartCoroutine(warningFade(respawnWarning));
                 break;
             case 5:
                 tooMuchLiftWarning.SetActive(true);
-                if (!fading) StartCoroutine(warningFade(tooMuchLiftWarning));
+                StartCoroutine(warningFade(tooMuchLiftWarning));
                 break;
             case 6:
                 notEnoughLiftWarning.SetActive(true);
-                if (!fading) StartCoroutine(warningFade(notEnoughLiftWarning));
+                StartCoroutine(warningFade(notEnoughLiftWarning));
                 break;
             case 7:
                 tooMuchMassWarning.SetActive(true);
-                if (!fading) StartCoroutine(warningFade(tooMuchMassWarning));
+                StartCoroutine(warningFade(tooMuchMassWarning));
                 break;
         }
     }
@@ -135,7 +132,7 @@ public class migrateToBattle : MonoBehaviour
     public void VerificationFailed()
     {
         vFailedWarning.SetActive(true);
-        if (!fading) StartCoroutine(warningFade(vFailedWarning));
+        StartCoroutine(warningFade(vFailedWarning));
     }
 
     public void EnterBattle(string scene)
@@ -150,9 +147,7 @@ public class migrateToBattle : MonoBehaviour
     }
     IEnumerator warningFade(GameObject w)
     {
-        fading = true;
         yield return new WaitForSeconds(5);
         w.SetActive(false);
-        fading = false;
     }
 }

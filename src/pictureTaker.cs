@@ -62,6 +62,7 @@ public class pictureTaker : MonoBehaviour {
             tex.ReadPixels(new Rect(0, 0, cam.pixelHeight, cam.pixelHeight), 0, 0);
             tex.Apply();
             byte[] bytes = tex.EncodeToPNG();
+            Destroy(tex);
             if (tmp.GetComponent<cubeProps>() != null) {
                 // Cube parts are saved under their cubeName and anything else under its array
                 // index, so two cubes with the same name overwrite the same file.

@@ -34,11 +34,14 @@ namespace Game.Tests
             Assert.Equal("Hull Block", Name(28, 0, 15));   // the mirrored copy
             Run("aim 20 0.5 15", "press lmb");              // on top of the part
             Assert.Equal("Hull Block", Name(20, 1, 15));
-            PlaceOnGround(-1, 15);                           // past the edge: the build shifts right by one
-            Assert.Equal("Hull Block", Name(0, 0, 15));
-            Assert.Equal("Hull Block", Name(21, 0, 15));
-            Assert.Equal("Hull Block", Name(29, 0, 15));
-            Assert.Equal("Hull Block", Name(48, 0, 15));
+            PlaceOnGround(-1, 15);                           // past the x edge: mirror mode shifts nothing across its line
+            Assert.Null(At(0, 0, 15));
+            Assert.Equal("Hull Block", Name(20, 0, 15));
+            Assert.Equal(4, G.partCount);
+            PlaceOnGround(20, -1);                           // past the z edge: the build shifts forward by one
+            Assert.Equal("Hull Block", Name(20, 0, 0));
+            Assert.Equal("Hull Block", Name(28, 0, 0));
+            Assert.Equal("Hull Block", Name(28, 1, 16));
             Assert.Equal(6, G.partCount);
             Assert.Empty(Engine.Errors);
         }
@@ -46,12 +49,12 @@ namespace Game.Tests
         [Fact]
         public void H2_DeletingCutsOffPiecesAndMarksThemInvalid()
         {
-            Run("aim 25 1 22.5", "press rmb");              // the Skiff's engine, and its mirror the respawn chamber
+            Run("aim 25 1 22.5", "press rmb");              // the Skiff's engine; the respawn chamber in its mirror cell is another part and stays
             Assert.Null(At(25, 1, 23));
-            Assert.Null(At(23, 1, 23));
-            Assert.Equal(14, G.partCount);
+            Assert.Equal("Respawn Chamber", Name(23, 1, 23));
+            Assert.Equal(15, G.partCount);
             Assert.True(Painted(At(25, 2, 23), F.invalidMaterial));   // the balloon that stood on the engine
-            Assert.False(Painted(At(23, 2, 23), F.invalidMaterial));  // still held by its neighbour balloon
+            Assert.False(Painted(At(23, 2, 23), F.invalidMaterial));
             Assert.False(Painted(At(24, 1, 24), F.invalidMaterial));
             Assert.Empty(Engine.Errors);
         }
@@ -178,6 +181,12 @@ namespace Game.Tests
             Assert.False(File.Exists(Path.Combine(DataPath, options[1] + ".ship")));
             Assert.Equal(options[0], Print(c + "Load"));
             Assert.Empty(Engine.Errors);
+            File.WriteAllBytes(Path.Combine(DataPath, "Wreck.ship"), new byte[] { 1, 2, 3 });   // an unreadable file fails to load, and a save over it works
+            Shell.Start();
+            options = Shell.Find(c + "Load").GetComponent<UnityEngine.UI.Dropdown>().options.Select(o => o.text).ToList();
+            Run("press tab", "choose " + c + "Load " + options.IndexOf("Wreck"), "click " + c + "LoadButton", "type " + c + "SaveName Wreck", "click " + c + "Save");
+            Assert.IsType<System.Runtime.Serialization.SerializationException>(Assert.Single(Engine.Errors));
+            Assert.True(new FileInfo(Path.Combine(DataPath, "Wreck.ship")).Length > 3);
         }
 
         [Fact]
@@ -251,6 +260,9 @@ namespace Game.Tests
             Assert.Equal("Shift the build with the shift keys", objective.text);
             Run("press shiftR");
             Assert.Equal("Add balloons until lift exceeds mass", objective.text);
+            Pick("Balloon");
+            PlaceOnGround(24, 9);
+            Assert.Equal("Add ballast", objective.text);     // the cleared Skiff's ballast, propeller and rudder count no more
             int z = 10;
             foreach (var part in new[] { "Balloon", "Ballast", "Propeller", "Rudder", "Engine" }) { Pick(part); PlaceOnGround(24, z++); }
             Assert.Equal("Build Tutorial complete", objective.text);
