@@ -13,8 +13,8 @@ public class AutoPilot : MonoBehaviour
 
     private GameObject _shipToFollow;
     /// <summary>
-    /// Setting a ship also turns on followShip and recomputes berth. Setting null turns followShip
-    /// off. Both the target and the managed ship must carry shipProps.
+    /// Setting a ship also turns on followShip, clears noMoreEnemies and recomputes berth. Setting
+    /// null turns followShip off. Both the target and the managed ship must carry shipProps.
     /// </summary>
     public GameObject shipToFollow 
     {
@@ -28,6 +28,7 @@ public class AutoPilot : MonoBehaviour
                 // and 60 give a berth of 20 + 30 + 10 = 60.
                 berth = value.GetComponent<shipProps>().length / 2 + shipToManage.GetComponent<shipProps>().length / 2 + 10;
                 followShip = true;
+                noMoreEnemies = false;
             }
             else 
             {
@@ -184,7 +185,7 @@ public class AutoPilot : MonoBehaviour
             if (followShip)
             {
                 // If the target is gone, one new search runs. If it finds nothing, following stops
-                // for good, because noMoreEnemies is never cleared here.
+                // until a later search finds a target.
                 if (shipToFollow == null && !noMoreEnemies)
                 {
                     SetNewShipToFollow(null);
@@ -293,7 +294,8 @@ public class AutoPilot : MonoBehaviour
         positionQueue = NavNet.findPathToPoint(transform.position, desiredPosition);
         queuePos = positionQueue.Length;
         CycleQueue();
-        subDest = positionQueue[queuePos];
+        if(queuePos < positionQueue.Length)
+            subDest = positionQueue[queuePos];
     }
 
     public void SetNewShipToFollow(GameObject ship)

@@ -138,6 +138,8 @@ public class NavNet
         HashSet<NavNetNode> closedSet = new HashSet<NavNetNode>();
         HashSet<NavNetNode> openSet = new HashSet<NavNetNode>();
         NavNetNode activeNode = findNearestNodeToPoint(startingPoint);
+        if (activeNode == null || endNode == null)
+            return new Vector3[0];
         // Straight-line distance to the end node is the heuristic, so fCost equals the estimated
         // total length.
         activeNode.fCost = activeNode.DistanceFromGoal(endNode);
@@ -192,6 +194,9 @@ public class NavNet
             else //we trapped ourselves and need to exit
             {
                 Debug.Log("did not find a better node " + findNeighbors(activeNode).Count() + " + " + activeNode.transform.position);
+                foreach (NavNetNode node in closedSet)
+                    node.resetNode();
+                activeNode.resetNode();
                 return new Vector3[0];
             }
         }
@@ -199,6 +204,9 @@ public class NavNet
         //we've found a good path - return array of node positions
         List<Vector3> path = new List<Vector3>();
         path.Add(activeNode.transform.position);
+        // The last node reached (short of the end node when the cap stops the search) is reset
+        // with the others.
+        closedSet.Add(activeNode);
         // Requires the final node to have a predecessor; start and end resolving to the same node
         // leaves it null here.
         Vector3 transitVector = activeNode.predecessor.transform.position - activeNode.transform.position;

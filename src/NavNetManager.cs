@@ -81,6 +81,13 @@ public class NavNetManager : MonoBehaviour
                 HashSet<NavNetNode> closedSet = new HashSet<NavNetNode>();
                 HashSet<NavNetNode> openSet = new HashSet<NavNetNode>();
                 NavNetNode activeNode = NavNet.findNearestNodeToPoint(ap.startPos);
+                if (activeNode == null || endNode == null)
+                {
+                    pathQueue.RemoveAt(0);
+                    ap.waitingForPath = false;
+                    working = false;
+                    continue;
+                }
                 activeNode.fCost = activeNode.DistanceFromGoal(endNode);
                 activeNode.cost = 0;
                 int loopCt = 0;
@@ -151,6 +158,7 @@ public class NavNetManager : MonoBehaviour
                 //we've found a good path - return array of node positions
                 List<Vector3> path = new List<Vector3>();
                 path.Add(activeNode.transform.position);
+                closedSet.Add(activeNode);
                 Vector3 transitVector = activeNode.predecessor.transform.position - activeNode.transform.position;
                 while (activeNode != null)
                 {

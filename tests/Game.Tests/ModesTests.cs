@@ -51,6 +51,12 @@ namespace Game.Tests
             // path, and the next request is still served
             int failed = paths.FindIndex(p => p.Length == 0);
             Assert.InRange(failed, 1, paths.Count - 2);
+            // told to go where it already is (the pathfinder idle), it finds no path: an empty one, and the net is left clean
+            for (int i = 0; i < 1000 && NavNetManager.navNetManager.pathQueue.Count > 0; i++) Engine.Frame();
+            pilot.desiredPosition = pilot.transform.position;
+            pilot.SetNewDest();
+            Assert.Equal((true, 0), (pilot.travelToDest, pilot.positionQueue.Length));
+            Assert.DoesNotContain(net.Cast<NavNetNode>(), n => n != null && n.predecessor != null);
             Assert.Equal("", string.Join("\n", Engine.Errors.Select(e => e.Message)));
         }
 
@@ -77,6 +83,15 @@ namespace Game.Tests
             shots = 0;
             Frames(10 * 50);
             Assert.Equal((false, 0), (tur.g1On, shots));
+            // a new ship on my team: it follows that one, and when that one is destroyed too it stops again
+            AutoPilot pilot = tur.transform.root.GetComponent<shipManager>().aiBrain;
+            GameObject next = AirshipGenerator.FileToShip(Skiff(), V(-200, 60, -60), 0, false, null);
+            GMData.GMDataScript.ChangeShipTeam(next.GetComponent<shipManager>(), 0);
+            Frames(4 * 50);
+            Assert.Equal(next, pilot.shipToFollow);
+            foreach (var p in next.GetComponent<shipProps>().parts.Where(p => p.alive)) cmds.CmdDamagePart(p.gameObject, 10000);
+            Frames(5 * 50);
+            Assert.False(pilot.followShip);
             Assert.Equal("", string.Join("\n", Engine.Errors.Select(e => e.Message)));
         }
 
