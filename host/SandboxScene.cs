@@ -22,7 +22,6 @@ namespace Host
             DeathmatchScene.Build();
             var gm = GameObject.Find("GMData").GetComponent<GMData>();
             gm.maps = new MapCollection[0];
-            gm.matchSize = 1;   // its one player (the scoreboard takes entries for positions below it)
             Go("Main", null, typeof(menus), typeof(multiBattleBegin));
             var net = Go("network", null, typeof(NetworkManager)).GetComponent<NetworkManager>();
             net.dontDestroyOnLoad = false;

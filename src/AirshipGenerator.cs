@@ -221,7 +221,8 @@ public static class AirshipGenerator
         List<Transform> tlist = new List<Transform>();
         for (int i = 0; i < len; i++)
         {
-            go = MonoBehaviour.Instantiate(lp.buildParts[s.objID[i]]);
+            // With no local player (none came from the hangar) the scene's part catalog is used.
+            go = MonoBehaviour.Instantiate((lp != null ? lp.buildParts : buildPrefabs.bpf.prefabs)[s.objID[i]]);
             cp = go.GetComponent<cubeProps>();
             go.transform.position = new Vector3(s.posx[i], s.posy[i], s.posz[i]);
             go.transform.rotation = new Quaternion(s.rotx[i], s.roty[i], s.rotz[i], s.rotw[i]);

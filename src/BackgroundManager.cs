@@ -19,9 +19,8 @@ public class BackgroundManager : MonoBehaviour {
 	}
 
 	public void BuildShip(saveData2 s){
-		// Start only sets ship when localBottle exists, so this throws if there was no local
-		// player at Start.
-		ship.gameObject.SetActive (false);
+		// Start only sets ship when localBottle exists; with no local player there is nothing to hide.
+		if (ship != null) ship.gameObject.SetActive (false);
 		if (captainsShip != null) {
 			DestroyImmediate (captainsShip.gameObject);
 		}
@@ -31,7 +30,7 @@ public class BackgroundManager : MonoBehaviour {
 	}
 
 	public void BuildCaptainsShip(){
-		ship.gameObject.SetActive (false);
+		if (ship != null) ship.gameObject.SetActive (false);
 		if (captainsShip != null) {
 			DestroyImmediate (captainsShip.gameObject);
 		}

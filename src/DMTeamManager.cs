@@ -119,9 +119,9 @@ public class DMTeamManager : NetworkBehaviour
             }
           }
 
-          // Both teams need at least one captain counted from lobby slots; otherwise the lobby is
-          // aborted with -2.
-          if (t2Filled > 0 & t1Filled > 0)
+          // Both teams need at least one captain counted from lobby slots (in siege only the first:
+          // the second takes no player captain); otherwise the lobby is aborted with -2.
+          if ((t2Filled > 0 | serverInfo.gameMode == 3) & t1Filled > 0)
           {
             matchBegun = true;
             DMManager.mainMenu.launchDM();
@@ -746,8 +746,8 @@ public class DMTeamManager : NetworkBehaviour
   void UpdateMassBalance()
   {
     // The bar width is team 0's share of total mass over 128.3 units. For example 6000 against
-    // 4000 gives 0.6 * 128.3 = 76.98.
-    massBalance.sizeDelta = new Vector2((tMass[0] / (tMass[0] + tMass[1])) * 128.3f, massBalance.sizeDelta.y);
+    // 4000 gives 0.6 * 128.3 = 76.98; with no mass on either team it is half.
+    massBalance.sizeDelta = new Vector2((tMass[0] + tMass[1] > 0 ? tMass[0] / (tMass[0] + tMass[1]) : 0.5f) * 128.3f, massBalance.sizeDelta.y);
     
     // Mass up to 1000 shows as "0K". Above it the value is shown in thousands, so 12400 shows as
     // "12K".
@@ -1895,11 +1895,11 @@ public class DMTeamManager : NetworkBehaviour
         SiegeMapData smd = GMData.GMDataScript.maps[serverInfo.gameMode]
           .maps[serverInfo.map].GetComponent<SiegeMapData>();
         
-        for (var i = 0; i < smd.enemyShips.Length; i++)
+        for (var i = 0; i < smd.enemyShips.Length && i < shipsPerTeam; i++)
         {
           // Siege replaces team index 1's ships with the map's enemy ships at positions
-          // shipsPerTeam + i. Team 1 has only shipsPerTeam entries in captainShips, so the map's
-          // enemy list must not be longer.
+          // shipsPerTeam + i. Team 1 has only shipsPerTeam entries in captainShips, so only that
+          // many of the map's enemy ships are taken.
           captainShips[i+shipsPerTeam] = AirshipGenerator.TextToSave(GMData.GMDataScript.maps[serverInfo.gameMode]
             .maps[serverInfo.map].GetComponent<SiegeMapData>().enemyShips[i].bytes);
           RpcSyncShipManifestLate(i,i+shipsPerTeam);
@@ -2001,7 +2001,7 @@ public class DMTeamManager : NetworkBehaviour
                 }
                 catch
                 {
-                  print(lobbyCaptain.GetComponent<NetworkLobbyPlayer>().connectionToClient.playerControllers.Count +
+                  print(lobbyCrew.GetComponent<NetworkLobbyPlayer>().connectionToClient.playerControllers.Count +
                         " player controllers for player");
                 }
               }

@@ -122,6 +122,7 @@ public class GMData : MonoBehaviour {
 			UI_HUDManager.HUDCanvas.huds = UI_HUDManager.hudState.none;
 			break;
 		case(GameModesData.GameModes.sand):
+			matchSize = 1; // the sand scoreboard's one slot
 			matchStarted = true;
 			UI_HUDManager.HUDCanvas.huds = UI_HUDManager.hudState.none;
 

@@ -119,6 +119,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void L3_WithNoShipFromTheHangarTheBackgroundShowsTheCaptainsShipAndAChosenOne()
+        {
+            Run("scene multiplayerLobby");
+            ServeAndJoin();
+            Run("join Bob", "call Bob lobbyPlayerManager CmdSendCaptainRequest Bob 1 0", "type Chat/Container/Input /getship Bob");
+            Assert.Equal(Skiff, Shell.Find("Background/ShipLocation").GetComponentsInChildren<cubeProps>().Length);
+            Run("click Canvas/Disconnect", "frames 2");
+            ServeAndJoin();
+            Run("join Bob", "call Bob lobbyPlayerManager CmdSendCaptainRequest Bob 1 0", "click " + Teams + "Team2/Ship1/Crew");
+            Assert.Equal(Skiff, Shell.Find("Background/ShipLocation").GetComponentsInChildren<cubeProps>().Length);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
         public void L4_AICaptainsAreAddedChangedAndRemoved()
         {
             Run("scene multiplayerLobby", "click " + MP + "Host", "frames 50");
@@ -215,6 +229,15 @@ namespace Game.Tests
             Assert.Equal("hangar", Scene);
             Assert.Equal(Skiff + "/700", Print("Canvas/HUD/PartCount"));
             Assert.Null(Shell.Find("Canvas/Lobby"));
+            // siege's second team takes no player captain: one captain launches, against one of the map's attackers a seat
+            Launch();
+            ServeAndJoin();
+            Run("call TeamManager DMTeamManager ServerSetGameMode 2", "call TeamManager DMTeamManager SetShipsPerTeam 1", "click " + Teams + "Team1/Ship1/Captain");
+            TM.lobbyTimer = 299;
+            Run("frames 60");
+            Assert.Equal("deathmatch", Scene);
+            for (int i = 0; i < 3000 && !GMData.GMDataScript.matchStarted; i++) Engine.Frame();
+            Assert.Equal(new[] { 0, 1 }, GMData.GMDataScript.allAirships.Select(s => s.GetComponent<shipManager>().team).OrderBy(t => t));
             Assert.Empty(Engine.Errors);
         }
 
