@@ -719,10 +719,18 @@ public static class AirshipGenerator
         }
     }
 
-    private sealed class SaveDataBinder : SerializationBinder
+    /// <summary>
+    /// Lets ship bytes hold only the save types (saveData2, and the hangar's legacy saveData) and
+    /// the arrays, lists and primitives they are made of.
+    /// </summary>
+    internal sealed class SaveDataBinder : SerializationBinder
     {
         public override System.Type BindToType(string assemblyName, string typeName)
         {
+            if (typeName == typeof(saveData).FullName)
+            {
+                return typeof(saveData);
+            }
             if (typeName == typeof(saveData2).FullName)
             {
                 return typeof(saveData2);

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using System.Linq;
 using UnityEngine.Networking;
 using System.IO;
-using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 public class garage : MonoBehaviour
@@ -620,7 +619,7 @@ public class garage : MonoBehaviour
         if (File.Exists(destination))
         {
             BinaryFormatter bf = new BinaryFormatter();
-            bf.Binder = new ShipFileBinder();
+            bf.Binder = new AirshipGenerator.SaveDataBinder();
             FileStream file = File.Open(destination, FileMode.Open);
             saveData data = null;
             saveData2 data2 = null;
@@ -665,43 +664,6 @@ public class garage : MonoBehaviour
         }
         else
         {
-        }
-    }
-    /// <summary>
-    /// Lets a ship file hold only the save types (saveData, saveData2) and the arrays, lists and
-    /// primitives they are made of.
-    /// </summary>
-    private sealed class ShipFileBinder : SerializationBinder
-    {
-        public override System.Type BindToType(string assemblyName, string typeName)
-        {
-            if (typeName == typeof(saveData).FullName)
-            {
-                return typeof(saveData);
-            }
-            if (typeName == typeof(saveData2).FullName)
-            {
-                return typeof(saveData2);
-            }
-            System.Type t = System.Type.GetType(typeName + ", " + assemblyName, false);
-            if (t != null && IsAllowed(t))
-            {
-                return t;
-            }
-            throw new SerializationException("Unexpected type in ship file: " + typeName);
-        }
-
-        private static bool IsAllowed(System.Type t)
-        {
-            if (t.IsArray)
-            {
-                return IsAllowed(t.GetElementType());
-            }
-            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
-            {
-                return IsAllowed(t.GetGenericArguments()[0]);
-            }
-            return t.IsPrimitive || t == typeof(string);
         }
     }
     public void PostLoad(bool verify)
