@@ -58,6 +58,7 @@ public class Activatable : NetworkBehaviour
 		if (channelling) {
 		    lastAct.pc.speedMod = spd;
 			CrosshairManager.crosshair.spinOverride = 0f;
+			channelling = false;
 		}
 	}
 

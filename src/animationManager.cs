@@ -160,7 +160,7 @@ public class animationManager : MonoBehaviour {
                 Destroy(Instantiate(hitTool.a1HitFail, hitInfo.point, Quaternion.FromToRotation(Vector3.forward, hitInfo.normal)), 3.5f);
             }
 		} else {
-            Destroy(Instantiate(hitTool.a1HitMiss, hitInfo.point, Quaternion.identity), 3.5f);
+            Destroy(Instantiate(hitTool.a1HitMiss, playerCam.transform.position + playerCam.transform.forward * hitTool.reach, Quaternion.identity), 3.5f);
 		}
     }
 
@@ -170,7 +170,8 @@ public class animationManager : MonoBehaviour {
         RaycastHit hitInfo;
 		toolBase hitTool = pc.activeTool;
 
-        Physics.Raycast(new Ray(playerCam.transform.position + 0.2f * playerCam.transform.forward, playerCam.transform.forward * 30f + playerCam.transform.TransformDirection(hitTool.GetSpread())), 
+        Ray shot = new Ray(playerCam.transform.position + 0.2f * playerCam.transform.forward, playerCam.transform.forward * 30f + playerCam.transform.TransformDirection(hitTool.GetSpread()));
+        Physics.Raycast(shot, 
             out hitInfo, hitTool.reach, 655617);
         if (hitInfo.collider != null) {
 
@@ -213,6 +214,7 @@ public class animationManager : MonoBehaviour {
 				Destroy(Instantiate(hitTool.a1HitFail, hitInfo.point, Quaternion.FromToRotation(Vector3.forward, hitInfo.normal)), 3.5f);
 			}
         } else {
+            hitInfo.point = shot.GetPoint(hitTool.reach);
             Destroy(Instantiate(hitTool.a1HitMiss, hitInfo.point, Quaternion.identity), 3.5f);
 
         }

@@ -16,19 +16,22 @@ public class deployableLadder : Activatable
 		{
 			// Rungs ease toward the target at a rate proportional to the distance left, stopping
 			// within 0.05 units.
-			float diffX = upPos - rungs[0].transform.localPosition.y;
+			float diffX = rungs[0] == null ? 0 : upPos - rungs[0].transform.localPosition.y;
 
 			if (Mathf.Abs(diffX) > 0.05f)
 			{
 				foreach (GameObject rung in rungs)
 				{
-					rung.transform.Translate(new Vector3(0, diffX * Time.deltaTime, 0), Space.Self);
+					if (rung != null)
+					{
+						rung.transform.Translate(new Vector3(0, diffX * Time.deltaTime, 0), Space.Self);
+					}
 				}
 			}
 		}
 		else
 		{
-			float diffX = downPos - rungs[0].transform.localPosition.y;
+			float diffX = rungs[0] == null ? 0 : downPos - rungs[0].transform.localPosition.y;
 			if (Mathf.Abs(diffX) > 0.05f)
 			{
 				// Lowering pauses while anything but triggers lies within 0.5 units below the
@@ -38,8 +41,8 @@ public class deployableLadder : Activatable
 
 					foreach (GameObject rung in rungs)
 					{
-						// Lowering skips destroyed rungs, but the retract loop and the rungs[0]
-						// read do not.
+						// Both loops skip destroyed rungs; with rungs[0] gone there is nothing to
+						// measure the travel by, and the rungs stay where they are.
 						if (rung != null)
 						{
 							rung.transform.Translate(new Vector3(0, diffX * Time.deltaTime, 0), Space.Self);

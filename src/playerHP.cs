@@ -175,11 +175,12 @@ public class playerHP : NetworkBehaviour {
 	}
 	[Command]//Send damage to the server
 	public void CmdSendDamage(float damage, GameObject target){
+		float hpBefore = target.GetComponent<playerHP> ().hp;
 		//A host's own player (isLocalPlayer here) already lowered the hp where it dealt the hit
 		if (!isLocalPlayer) target.GetComponent<playerHP> ().hp -= damage;
 		RpcPropagateDamage (damage,target);
 		//If damage from hit kills the target, report kill to Gamemode (deathmatch, domination, and sand) So they don't have to inefficiently loop through the whole player list every frame
-		if (target.GetComponent<playerHP> ().hp - (isLocalPlayer ? damage : 0) <= 0) {
+		if (hpBefore - damage <= 0) {
 			GMData.GMDataScript.AddScoreboardEntry (gameObject, gameObject.GetComponent<commands> ().scoreboardPosition, target, 2, 0);
 		}
 	}
@@ -187,7 +188,7 @@ public class playerHP : NetworkBehaviour {
 	[ClientRpc]
 	void RpcPropagateDamage(float damage, GameObject target){
 		//Prevents entries from duplicating on local clients (who are already calling AddScoreboardEntry)
-		if (target.GetComponent<playerHP> ().hp - (isLocalPlayer ? 0 : damage) <= 0) {
+		if (!isServer && target.GetComponent<playerHP> ().hp - (isLocalPlayer ? 0 : damage) <= 0) {
 			GMData.GMDataScript.AddScoreboardEntry (gameObject, gameObject.GetComponent<commands> ().scoreboardPosition, target, 2, 0);
 		}
 		if (isServer | isLocalPlayer) {
@@ -406,6 +407,7 @@ public class playerHP : NetworkBehaviour {
 							break;
 						}
 						if (chosenShip.efficiency == 0) {
+							CmdSetPodBusy (chosenPod.gameObject, false);
 							chosenPod = null;
 							break;
 						}

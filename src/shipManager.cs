@@ -301,9 +301,12 @@ public class shipManager : NetworkBehaviour
 						lift = efficiency * bal.lift * (15*Mathf.Clamp(uLift,-1,1) - rb.velocity.y) * factor;
             netAccel += lift;
 
-            // This is a running weighted mean of ballast positions, weighted by lift. If netAccel
-            // sums to zero while lift is nonzero, the division produces an infinity or NaN.
-            avgPos += ((bal.transform.localPosition + bal.transform.localRotation * bal.partData.props.COMOff - avgPos) * lift) / netAccel;
+            // This is a running weighted mean of ballast positions, weighted by lift. The guard
+            // skips the division while the total is still zero.
+            if (netAccel != 0)
+            {
+                avgPos += ((bal.transform.localPosition + bal.transform.localRotation * bal.partData.props.COMOff - avgPos) * lift) / netAccel;
+            }
         }
 
         Vector2 avgPosXZ = new Vector2(avgPos.x - rb.centerOfMass.x, avgPos.z - rb.centerOfMass.z);
@@ -723,7 +726,7 @@ public class shipManager : NetworkBehaviour
                         if (Math.Abs(prop.transform.localPosition.x) > .5f)
                         {
                             desiredPower = (int)(150 * vTurn*efficiency);
-                            if (prop.transform.localPosition.x > 1)
+                            if (prop.transform.localPosition.x > 0)
                             {
                                 desiredPower *= -1;
                             }

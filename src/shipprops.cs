@@ -130,12 +130,12 @@ public class shipProps : MonoBehaviour
     //sizes the matrix and adjusts sound volumes to the ship's size
     public void calculateCollisionMatrix() 
     {
-        // Example: backExtent -5 and frontExtent 15 give length 20 and an offset of 10 along z.
+        // Example: backExtent -5 and frontExtent 15 give length 20 and an offset of 5 along z.
         length = Mathf.RoundToInt(frontExtent - backExtent);
         width = Mathf.RoundToInt(rightExtent - leftExtent);
         height = Mathf.RoundToInt(topExtent - bottomExtent);
         size = new Vector3(width, height, length);
-        colMatrixOffset = new Vector3((float)width / 2, (float)height / 2, (float)length / 2);
+        colMatrixOffset = new Vector3(-leftExtent, -bottomExtent, -backExtent);
     
         // The extra cell lets indices run from 0 to width, height and length inclusive, so a point
         // at the far edge still fits.

@@ -86,7 +86,7 @@ public class syncRot : NetworkBehaviour
                 }
                 // The combined server-side and client-side delay in ms is turned into seconds
                 // before the target is advanced; angular velocity is in rad/s, Euler takes degrees.
-                netRotation = netRotation * Quaternion.Euler(Mathf.Rad2Deg * netRotVelocity * (timeStamp + delayIn) / 1000);           
+                netRotation = Quaternion.Euler(Mathf.Rad2Deg * netRotVelocity * (timeStamp + delayIn) / 1000) * netRotation;           
                 // Beyond 10 degrees, the body is turned at most 0.5 degrees this step and its
                 // angular velocity is replaced by the sender's.
                 if (Quaternion.Angle(transform.rotation,netRotation) > 10)
@@ -109,7 +109,7 @@ public class syncRot : NetworkBehaviour
 
     void seekNetRot()
     {
-        netRotation *= Quaternion.Euler(netRotVelocity * Time.fixedDeltaTime * Mathf.Rad2Deg);
+        netRotation = Quaternion.Euler(netRotVelocity * Time.fixedDeltaTime * Mathf.Rad2Deg) * netRotation;
         Quaternion endRot = netRotation;
         // With frequency 0.2, omega = 1.2 * 1.2 * 0.25 = 0.36. It acts as the spring term.
         float omega = 6 * frequency * (6 * frequency) * 0.25f;
@@ -133,7 +133,7 @@ public class syncRot : NetworkBehaviour
         torque.Scale(rb.inertiaTensor);
         torque = wInertia * torque;
 
-        rb.AddRelativeTorque(torque);
+        rb.AddTorque(torque);
 
         // Past 5 degrees, the physical turn is helped along by a small direct rotation of 0.1
         // degrees per step.

@@ -63,7 +63,8 @@ namespace Game.Tests
             var inv = Me.GetComponent<playerInventory>();
             inv.scrap = 5;
             WalkTo(V(25, 0, 25)); Look(V(25.55f, 1.2f, 25));
-            Run("hold e 60");
+            Input.Hold("e", true); Frames(10); box.gameObject.SetActive(false); box.gameObject.SetActive(true); Input.Hold("e", false);   // switched off and on mid-channel
+            Look(V(25.55f, 1.2f, 25)); Run("hold e 60");
             Assert.Equal((5f, 0f), (box.scrapCount, inv.scrap));
             Look(V(25.55f, 1.2f, 25)); Run("press e", "frames 2");
             Assert.Equal((0f, 5f), (box.scrapCount, inv.scrap));
@@ -97,7 +98,8 @@ namespace Game.Tests
         [Fact]
         public void B3_TheHelmFliesTheShip()
         {
-            Launch(Skiff());
+            var cells = Catalog.SkiffCells(); cells.Add(new(Catalog.Ballast, V(24, 1, 23))); cells.Add(new(Catalog.Balloon, V(24, 2, 23)));
+            Launch(Catalog.Save(cells));
             var sm = Ship.GetComponent<shipManager>();
             var helm = Ship.GetComponent<shipProps>().controlStation.GetComponent<controlStation>();
             Run("aim " + At(helm.transform.position), "press e");
@@ -118,6 +120,10 @@ namespace Game.Tests
             Frames(100);
             Assert.Equal((0f, 0f, 1f), (sm.fThrust, sm.vTurn, sm.uLift));
             Assert.True(Ship.transform.position.y > y + 2);
+            // a ballast at 0 hp gives no lift; the other goes on lifting
+            sm.sProps.uThrustParts.First().partData.hp = 0; y = Ship.transform.position.y;
+            Frames(50);
+            Assert.True(Ship.transform.position.y > y + 1);
             Input.Hold("space", false);
             Run("press e");
             Assert.Null(helm.user);

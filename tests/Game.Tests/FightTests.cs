@@ -186,6 +186,14 @@ namespace Game.Tests
             Vector3 walked = Me.transform.position;
             Run("frames 300");
             Assert.True(Vector3.Distance(walked, Me.transform.position) < 0.1f);
+            // Bob's hit that leaves him 1 hp is no kill of Bob's, his next one is; the chamber takes him back again
+            var bobsRow = GMData.GMDataScript.scoreBoard[Bob.GetComponent<commands>().scoreboardPosition];
+            Bob.GetComponent<playerHP>().CmdSendDamage(hp.hp - 1, Me);
+            Assert.Equal(0, bobsRow.Sum(e => e.playerKill));
+            Bob.GetComponent<playerHP>().CmdSendDamage(1, Me);
+            Assert.Equal(1, bobsRow.Sum(e => e.playerKill));
+            Run("frames 300");
+            Assert.False(PC.movementOverride);
             // with the chamber broken, the next death is final
             Me.GetComponent<commands>().CmdDamagePart(pod.gameObject, 1000);
             Run("press tab", "click Canvas/Menus/Suicide", "frames 5");
@@ -251,6 +259,9 @@ namespace Game.Tests
             Bring(EPropeller, PC.cam.transform.position + PC.cam.transform.forward * 10);   // Bob's ship ahead, far past a swing's reach
             Run("press lmb", "frames 25");
             Assert.Equal(45f, EnemyPart(EPropeller).hp);
+            // a shot into the open sky leaves its miss effect at the pistol's reach along the shot
+            Look(V(24, 40, 35)); Run("press lmb", "frames 25");
+            Assert.Contains(Engine.SceneObjects(), g => g.name == "hitEffect(Clone)" && Mathf.Abs(Vector3.Distance(PC.cam.transform.position, g.transform.position) - 60) < 1);
             Assert.Equal("", string.Join("\n", Engine.Errors.Select(e => e.Message)));
         }
 

@@ -123,5 +123,18 @@ namespace Game.Tests
             Assert.False(PartAt(V(25, 2, 23)).GetComponent<shipPart>().alive);
             Assert.Equal(1200, sm.totalLift);
         }
+
+        [Fact]
+        public void ARespawnChamberIsFreedWhenTheShipLosesPressureInTheWait()
+        {
+            Launch(Skiff());
+            var pod = Ship.GetComponent<shipProps>().reconPods.Single();
+            Run("press tab", "click Canvas/Menus/Suicide", "frames 50");
+            Assert.True(pod.busy);
+            Me.GetComponent<commands>().CmdDamagePart(PartAt(V(25, 1, 23)), 1000);   // the engine
+            Run("frames 5");
+            Assert.True(PC.movementOverride);   // nowhere to come back
+            Assert.False(pod.busy);
+        }
     }
 }
