@@ -129,7 +129,7 @@ public class Harpoon : projectile
             //then, we draw the boat from the initiators position towards the harpoon
 
             //if the active and and there is a valid anchor and cord use the vector between the anchor and the body of the interactor to move the object.
-            if (target.activeSelf & anchor != null & c != null)
+            if (target != null && target.activeSelf & anchor != null & c != null)
             {
                 Vector3 force = (anchor.position - c.transform.position);
                 // The pull grows with distance from the ship to the anchor and always has at least
@@ -154,7 +154,7 @@ public class Harpoon : projectile
         }
 
         //Only do the following if the harpoon is owned by the local player
-        if (sender == playercontrol.localPC)
+        if (sender == playercontrol.localPC && c != null)
         {
             //detect a controller double tap
             if (c.sp.active != lastFlag)
@@ -209,6 +209,7 @@ public class Harpoon : projectile
             }
             else if (target.transform.root.GetComponent<playerHP>() != null)
             {
+                target = target.transform.root.gameObject;
                 if (serverShot)
                 {
                     // Damage is applied locally at once as well as being sent, so the hit shows

@@ -135,7 +135,7 @@ public class Missile : projectile
                 dot = Vector3.Dot(Vector3.Normalize(target.transform.TransformPoint(targetError) - transform.position), transform.forward);
                 // The turn points sideways toward the target, scaled by the angle off the nose and
                 // capped at maxTurn.
-                turnForce = Vector3.Normalize(Vector3.ProjectOnPlane(target.transform.TransformPoint(targetError) - transform.position, transform.forward)) * Mathf.Clamp(Mathf.Acos(dot), 0, maxTurn);
+                turnForce = Vector3.Normalize(Vector3.ProjectOnPlane(target.transform.TransformPoint(targetError) - transform.position, transform.forward)) * Mathf.Clamp(Mathf.Acos(Mathf.Clamp(dot, -1f, 1f)), 0, maxTurn);
                 // Turning scales with the speed curve, so a slow missile turns less.
                 turnForce *= turnSpeed * speedOverLifeTime.Evaluate(timeAlive / primeTime) * Time.fixedDeltaTime;
             }

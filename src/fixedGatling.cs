@@ -73,7 +73,7 @@ public class fixedGatling : fixedCannon
 
 	public override void Update()
 	{
-		if (Active() & sp.hp / sp.props.maxHp > 0.3f)
+		if (Active() && sp.hp / sp.props.maxHp > 0.3f)
 		{
 			speed = Mathf.Clamp(speed + Time.deltaTime * shipMan.efficiency, 0, spoolTime);
 		}
@@ -83,7 +83,7 @@ public class fixedGatling : fixedCannon
 			speed = Mathf.Clamp(speed - Time.deltaTime, 0, spoolTime);
 		}
 		FadeEffects();
-		if(speed > 0.9f * spoolTime & sp.hp / sp.props.maxHp > 0.3f)
+		if(speed > 0.9f * spoolTime && sp.hp / sp.props.maxHp > 0.3f)
 		{
 			cloaded = false;
 			fireTimer += Time.deltaTime * speed / spoolTime * shipMan.efficiency;
@@ -193,6 +193,7 @@ public class fixedGatling : fixedCannon
 		for(int i = 0; i < vaporTrails.Length; i++)
 		{
 			keys = vaporTrails[i].colorGradient.alphaKeys;
+			g.colorKeys = vaporTrails[i].colorGradient.colorKeys;
 			trailTimers[i] = Mathf.Clamp01(trailTimers[i] - Time.deltaTime);
 			keys[1].alpha = Mathf.Lerp(0, 0.9f, trailTimers[i] / 0.333f);
 			keys[2].alpha = Mathf.Lerp(0, 0.9f, trailTimers[i] / 0.333f);

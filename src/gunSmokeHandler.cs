@@ -63,7 +63,8 @@ public class gunSmokeHandler : MonoBehaviour
             keys[i].time = (float)i/(float)(resolution-1);
         }
         rend.SetPositions(points);
-        rend.colorGradient.SetKeys(gcKeys, gaKeys);
+        colors.SetKeys(gcKeys, gaKeys);
+        rend.colorGradient = colors;
     }
 
     // Update is called once per frame

@@ -29,9 +29,9 @@ public class railGun : fixedCannon {
             a.SetBool(fireHash, false);
         }
 
-        // Lower efficiency gives a slower reload animation, e.g. efficiency 0.5 plays at double
+        // Lower efficiency gives a slower reload animation, e.g. efficiency 0.5 plays at half
         // speed.
-        a.SetFloat(reloadSpeedHash, 1 / shipMan.efficiency);
+        a.SetFloat(reloadSpeedHash, shipMan.efficiency);
     }
 
     public void startCharge() {

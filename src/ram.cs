@@ -25,10 +25,10 @@ public class Ram : NetworkBehaviour
 		// The pilot's machine, a host's too (a dedicated server has no local player).
 		if (playercontrol.localPC != null)
 		{
-			playercontrol.localPC.GetComponent<commands>().CmdDamagePart(target, damage);
 			// Recoil on the ram is limited to the target's remaining hp, then scaled by
-			// reflectionMultiplier.
+			// reflectionMultiplier; it goes first, as a host's command lowers that hp at once.
 			playercontrol.localPC.GetComponent<commands>().CmdDamagePart(gameObject, Mathf.Clamp(damage, 0, sp.hp) * reflectionMultiplier);
+			playercontrol.localPC.GetComponent<commands>().CmdDamagePart(target, damage);
 		}
 	}
 	void OnTriggerEnter(Collider col)
@@ -42,7 +42,7 @@ public class Ram : NetworkBehaviour
 		// Only closing speed along the ram's local y beyond speedThreshold counts, scaled by this
 		// ship's mass.
 		speedInDamage = damageMultiplier * (speed.y - speedThreshold) * rb.mass;
-		if (speedInDamage > 1f & sm.rammingCD <= 0)
+		if (speedInDamage > 1f & sm.rammingCD <= 0 & !col.isTrigger)
 		{
 			//cooldown calc
 			aud.Play();

@@ -240,7 +240,7 @@ public class turret : Activatable {
 		}
 		isActive = false;
 		if (isServer) {
-			if (playercontrol.localPC != null) {
+			if (playercontrol.localPC != null && user == playercontrol.localPC) {
 				user = playercontrol.localPC;
 				userCam = user.GetComponent<playercontrol>().cam;
 			}
@@ -272,7 +272,8 @@ public class turret : Activatable {
 		}
 		userCam = null;
 		user = null;
-		StartCoroutine (rotateTowardsNetwork ());
+		StopCoroutine ("rotateTowardsNetwork");
+		StartCoroutine ("rotateTowardsNetwork");
 	}
 	public void mount (GameObject activator) {
 		userCam = activator.GetComponent<playercontrol>().cam;

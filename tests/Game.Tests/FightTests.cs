@@ -80,6 +80,10 @@ namespace Game.Tests
             float engine = EnemyPart(EEngine).hp;
             Run("press 4", "frames 3", "press 4", "frames 80");
             Assert.True(EnemyPart(EEngine).hp < engine);
+            // Bob's shot breaks our engine: at efficiency 0 the railgun's reload stands still
+            Bob.GetComponent<commands>().CmdDamagePart(Ship.GetComponent<shipProps>().engines.Single().gameObject, 1000);
+            Run("frames 2");
+            Assert.Equal((0f, 0f), (Ship.GetComponent<shipManager>().efficiency, rail.a.GetFloat("ReloadSpeed")));
             Assert.Equal("", string.Join("\n", Engine.Errors.Select(e => e.Message)));
         }
 
@@ -127,6 +131,14 @@ namespace Game.Tests
             Enemy.GetComponent<Rigidbody>().velocity = -Fwd * 10;
             Run("frames 25");
             Assert.False(EnemyPart(EMidHull).alive);
+            Assert.True(PartAt(V(24, 0, 27)).GetComponent<shipPart>().hp < 300);   // it struck and took recoil: the smoke it passed through did not use up its cooldown
+            // Bob takes the turret after us: it follows his aim at its own pace (turnSpeed a frame), not twice that
+            Bob.GetComponent<commands>().CmdTurretMountRequest(tur.gameObject);
+            Run("frames 10");
+            Quaternion from = tur.swivel.transform.localRotation;
+            Bob.GetComponent<commands>().CmdRotateTurret(tur.gameObject, Quaternion.Euler(0, tur.swivel.transform.localEulerAngles.y - 10, 0));
+            Run("frames 1");
+            Assert.InRange(Quaternion.Angle(from, tur.swivel.transform.localRotation), 1, tur.turnSpeed + 0.1f);
             Assert.Equal("", string.Join("\n", Engine.Errors.Select(e => e.Message)));
         }
 
@@ -313,6 +325,11 @@ namespace Game.Tests
             Run("frames 40");
             Assert.Equal(60f, EnemyPart(EPropeller).hp);
             Assert.True(Vector3.Distance(PartAt(V(24, 0, 27)).transform.position, EnemyPart(EPropeller).transform.position) < 1);
+            // faster than its threshold the ram breaks Bob's propeller (60 hp) and takes a fifth of that back
+            Bring(EPropeller, PartAt(V(24, 0, 27)).transform.position + Fwd * 3, false);
+            Enemy.GetComponent<Rigidbody>().velocity = -Fwd * 10;
+            Run("frames 25");
+            Assert.Equal((false, 288f), (EnemyPart(EPropeller).alive, PartAt(V(24, 0, 27)).GetComponent<shipPart>().hp));
             // a harpoon stretched past its snap length lets go
             var poon = PartAt(V(23, 1, 25)).GetComponent<fixedCannon>().p.GetComponent<Harpoon>();
             Bring(EHull, poon.c.transform.position + Fwd * 20);
@@ -321,6 +338,18 @@ namespace Game.Tests
             Enemy.transform.position += Fwd * 100;
             Run("frames 2", "press 1");
             Assert.False(poon.gameObject.activeSelf);
+            Assert.Equal("", string.Join("\n", Engine.Errors.Select(e => e.Message)));
+        }
+
+        [Fact]
+        public void B5_MissileFiredFarAheadHomesOntoTheEngine()
+        {
+            Launch(Fore(P(C.Missiles, 25, 1, 25, 3, Ahead)));
+            TakeHelm();
+            // nose on the engine of Bob's ship 250 ahead for most of its flight, it stays on course and gets there
+            Bring(EEngine, PartAt(V(25, 1, 25)).transform.position + Fwd * 250 - Ship.transform.right * 3 + Vector3.down);
+            Run("press 4", "frames 3", "press 4", "frames 400");
+            Assert.True(EnemyPart(EEngine).hp < 150);
             Assert.Equal("", string.Join("\n", Engine.Errors.Select(e => e.Message)));
         }
     }
