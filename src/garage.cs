@@ -262,10 +262,8 @@ public class garage : MonoBehaviour
         partCountDisp.GetComponent<Text>().text = string.Empty;
         for (int i = 0; i < partsList.Count(); i++)
         {
-            Text partNameDispText = partNameDisp.GetComponent<Text>();
-            partNameDispText.text += partsList[i] + "\n";
-            Text partCountDispText = partCountDisp.GetComponent<Text>();
-            partCountDispText.text += partsListCt[i].ToString() + "\n";
+            partNameDisp.GetComponent<Text>().text += partsList[i] + "\n";
+            partCountDisp.GetComponent<Text>().text += partsListCt[i].ToString() + "\n";
         }
         //QUEST UPDATES
         CheckQuestState();
