@@ -206,7 +206,7 @@ public class garage : MonoBehaviour
         lightMeterFp.sizeDelta = new Vector2(lightMeterMass.sizeDelta.x, Mathf.Clamp(startHeightL * Mathf.Clamp01(totalFirepower / maxLight), 1, maxLight));
         mediumMeterFp.sizeDelta = new Vector2(mediumMeterLift.sizeDelta.x, Mathf.Clamp(startHeightM * Mathf.Clamp01((totalFirepower - maxLight) / (maxMedium - maxLight)), 1, maxMedium - maxLight));
         heavyMeterFp.sizeDelta = new Vector2(heavyMeterLift.sizeDelta.x, Mathf.Clamp(startHeightH * Mathf.Clamp01((totalFirepower - maxMedium) / (maxHeavy - maxMedium)), 1, maxHeavy - maxMedium));
-        firepowerText.text = ((float)totalFirepower / (float)totalMass / 10).ToString("P1");
+        firepowerText.text = ((float)totalFirepower / totalMass / 10).ToString("P1");
         if (specimen.partType.Contains(BuildPart.partTypes.propulsion))
         {
             totalPropulsion = totalPropulsion + (mod * specimen.thrust);
