@@ -181,15 +181,15 @@ public class focus : MonoBehaviour
 
     public void updateCustomCubeDisplays()
     {
-        var ps = obj[pInd].GetComponent<cubeProps>();
-        cubeNameDisp.GetComponent<Text>().text = ps.cubeName;
+        var cp = obj[pInd].GetComponent<cubeProps>();
+        cubeNameDisp.GetComponent<Text>().text = cp.cubeName;
 
         for (int i = 0; i < cubeStatDisps.Length; i++)
         {
-            if (i < ps.ps.statNames.Length)
+            if (i < cp.ps.statNames.Length)
             {
-                cubeStatDisps[i].text = ps.ps.statValues[i];
-                cubeStatNames[i].text = ps.ps.statNames[i];
+                cubeStatDisps[i].text = cp.ps.statValues[i];
+                cubeStatNames[i].text = cp.ps.statNames[i];
             }
             else cubeStatDisps[i].text = "0";
         }
