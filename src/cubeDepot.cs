@@ -43,21 +43,21 @@ public class cubeDepot : MonoBehaviour {
 		foreach(GameObject g in goList){
 			// The "all" filter shows every part whatever its categories are.
 			if(g.GetComponent<cubeProps>().sortCatagories.Contains(filter) | filter == BuildPart.PartCategories.all){
-				GameObject validator = Instantiate(selectionButton);
-				validator.transform.SetParent(scrollMenu.transform);
+				GameObject button = Instantiate(selectionButton);
+				button.transform.SetParent(scrollMenu.transform);
 				// Stores the part's ObjID rather than its sorted position, so sorting does not
 				// change which part gets picked.
-				validator.GetComponent<cubeSelectorButton>().index = g.GetComponent<hitpoints>().ObjID;
-				validator.GetComponentInChildren<Text>().text = g.GetComponent<cubeProps>().cubeName;
-				validator.GetComponent<Button>().image.sprite = g.GetComponent<cubeProps>().invImg;
-				validator.GetComponent<RectTransform>().anchoredPosition = new Vector2(offset + 35 + 60 * c, -40f - 80 * r);
+				button.GetComponent<cubeSelectorButton>().index = g.GetComponent<hitpoints>().ObjID;
+				button.GetComponentInChildren<Text>().text = g.GetComponent<cubeProps>().cubeName;
+				button.GetComponent<Button>().image.sprite = g.GetComponent<cubeProps>().invImg;
+				button.GetComponent<RectTransform>().anchoredPosition = new Vector2(offset + 35 + 60 * c, -40f - 80 * r);
 				c++;
 				if(c >= homRow){
 					c = 0;
 					r++;
 				}
-				validator.GetComponent<RectTransform>().localScale = Vector3.one * buttonScale;
-				buttonList.Add(validator);
+				button.GetComponent<RectTransform>().localScale = Vector3.one * buttonScale;
+				buttonList.Add(button);
 			}
 			N++;
 		}
