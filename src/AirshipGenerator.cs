@@ -102,7 +102,7 @@ public static class AirshipGenerator
     public static GameObject createNode(GameObject sender, Vector3 pos, Quaternion rot, 
         float mass, Vector3 com, Vector3 moi, int partCount, bool fromServer = false)
     {
-        GameObject newShip = (GameObject)Object.Instantiate(NetworkManager.singleton.spawnPrefabs[0], pos, rot);
+        GameObject newShip = Object.Instantiate(NetworkManager.singleton.spawnPrefabs[0], pos, rot);
         if (newShip == null) { Debug.Log("failed"); }
         NetworkServer.Spawn(newShip);
         if (sender != null)
@@ -132,7 +132,7 @@ public static class AirshipGenerator
     public static GameObject createNodeDM(Vector3 pos, Quaternion rot,
     float mass, Vector3 com, Vector3 moi, int partCount, int savePosition, bool fromServer = false)
     {
-        GameObject newShip = (GameObject)Object.Instantiate(NetworkManager.singleton.spawnPrefabs[0], pos, rot);
+        GameObject newShip = Object.Instantiate(NetworkManager.singleton.spawnPrefabs[0], pos, rot);
         if (newShip == null) { Debug.Log("failed"); }
         NetworkServer.Spawn(newShip);
         commands.cmds.RpcSyncShipTransform(newShip, rot, pos, savePosition);

@@ -87,7 +87,7 @@ public class UI_HangarManager : MonoBehaviour
                 {
                     // P1 gives a percent with one decimal, e.g. draw 30 of total 200 shows "15.0
                     // %".
-                    e1.text = ((float)props.pressureDraw / (float)g.totalPressure).ToString("P1");
+                    e1.text = ((float)props.pressureDraw / g.totalPressure).ToString("P1");
                 }
                 else
                 {
@@ -96,7 +96,7 @@ public class UI_HangarManager : MonoBehaviour
                 e1l.text = "% Pressure Draw";
                 goto case 0;
             case 2:
-                e1.text = ((float)props.pressure / (float)g.totalPressure).ToString("P1");
+                e1.text = ((float)props.pressure / g.totalPressure).ToString("P1");
                 e1l.text = "% Max Pressure";
                 goto case 0;
             case 3:
@@ -109,7 +109,7 @@ public class UI_HangarManager : MonoBehaviour
                     if (c.groupable & c.groupNum == props.groupNum)
                         totalGroupPressure += c.pressureDraw;
                 }
-                e3.text = ((float)totalGroupPressure / (float)g.totalPressure).ToString("P1");
+                e3.text = ((float)totalGroupPressure / g.totalPressure).ToString("P1");
                 // Groups display one-based, so groupNum 0 shows as 1; this overwrites the value
                 // set above.
                 e2.text = (props.groupNum + 1).ToString();

@@ -251,7 +251,7 @@ public class menu : MonoBehaviour {
 			buttonList.Add (mark);
 			mark.GetComponent<rollback> ().rollbackVal = cubeCount-i;
 			mark.GetComponent<RectTransform> ().sizeDelta = new Vector2 (markDist, 30);
-			mark.GetComponent<RectTransform> ().anchoredPosition = new Vector2 (-offsetDist + ((float)i / (float)cubeCount) * 2 * offsetDist, 80);
+			mark.GetComponent<RectTransform> ().anchoredPosition = new Vector2 (-offsetDist + ((float)i / cubeCount) * 2 * offsetDist, 80);
 			if (i == cubeCount) {
 				mark.GetComponent<Image> ().color = Color.yellow;
 			}
