@@ -714,8 +714,7 @@ public static class AirshipGenerator
             binForm.Binder = new SaveDataBinder();
             memStream.Write(arrBytes, 0, arrBytes.Length);
             memStream.Seek(0, SeekOrigin.Begin);
-            var obj = (saveData2)binForm.Deserialize(memStream);
-            return obj;
+            return (saveData2)binForm.Deserialize(memStream);
         }
     }
 

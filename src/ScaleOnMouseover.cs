@@ -26,8 +26,6 @@ public class ScaleOnMouseover : MonoBehaviour, IPointerEnterHandler, IPointerExi
 	}
 
 	public void OnPointerDown(PointerEventData eventData) {
-		bool thing = true;
-
 		if(!UIAudiomanager.UIAM.click.isPlaying)
 			UIAudiomanager.UIAM.click.Play();
 		// Resets the scale on press so the shrink shows as click feedback.
@@ -35,7 +33,7 @@ public class ScaleOnMouseover : MonoBehaviour, IPointerEnterHandler, IPointerExi
 		if(toggleFix) {
 			// XOR with true flips the parent Toggle, for toggles whose own click is blocked by
 			// this object.
-			transform.parent.GetComponent<Toggle>().isOn ^= thing;
+			transform.parent.GetComponent<Toggle>().isOn ^= true;
 		}
 	}
 
