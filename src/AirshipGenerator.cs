@@ -652,16 +652,16 @@ public static class AirshipGenerator
         {
             GameObject nn = null;
             Transform trans = null;
-            int cardIndex = Mathf.RoundToInt(part.transform.position.x) + Mathf.RoundToInt(parentCardinals[i].x);
-            int cardIndex2 = Mathf.RoundToInt(part.transform.position.y) + Mathf.RoundToInt(parentCardinals[i].y);
-            int cardIndex3 = Mathf.RoundToInt(part.transform.position.z) + Mathf.RoundToInt(parentCardinals[i].z);
+            int cardX = Mathf.RoundToInt(part.transform.position.x) + Mathf.RoundToInt(parentCardinals[i].x);
+            int cardY = Mathf.RoundToInt(part.transform.position.y) + Mathf.RoundToInt(parentCardinals[i].y);
+            int cardZ = Mathf.RoundToInt(part.transform.position.z) + Mathf.RoundToInt(parentCardinals[i].z);
 
-            if (0 <= cardIndex && cardIndex < 49 && 0 <= cardIndex2 && cardIndex2 < 49 && 0 <= cardIndex3 && cardIndex3 < 49)
+            if (0 <= cardX && cardX < 49 && 0 <= cardY && cardY < 49 && 0 <= cardZ && cardZ < 49)
             {
-                if (hangar[cardIndex, cardIndex2, cardIndex3] > -1 & hangar[cardIndex, cardIndex2, cardIndex3] != pNum)
+                if (hangar[cardX, cardY, cardZ] > -1 & hangar[cardX, cardY, cardZ] != pNum)
                 {
-                    nn = allParts[hangar[cardIndex, cardIndex2, cardIndex3]].buildGO;
-                    trans = allTrans[hangar[cardIndex, cardIndex2, cardIndex3]];
+                    nn = allParts[hangar[cardX, cardY, cardZ]].buildGO;
+                    trans = allTrans[hangar[cardX, cardY, cardZ]];
                 }
                 if (nn != null)
                 {
@@ -693,7 +693,7 @@ public static class AirshipGenerator
 
                             if (j_mask == i_mask & (j_mask != 4 & i_mask != 4) || j_mask == 5 & i_mask == 4 || j_mask == 4 & i_mask == 5)
                             {
-                                neighbors.Add(hangar[cardIndex, cardIndex2, cardIndex3]);
+                                neighbors.Add(hangar[cardX, cardY, cardZ]);
                                 break;
                             }
                         }
