@@ -33,19 +33,19 @@ public class loadByName : MonoBehaviour {
             return;
         }
 
-        garage garageGarage = garage.garageObj.GetComponent<garage>();
+        garage hangar = garage.garageObj.GetComponent<garage>();
         foreach (TextAsset file in defaultFiles)
         {
             saveData2 save = AirshipGenerator.TextToSave(file.bytes);
             label.GetComponent<Text>().text = "//No Ships Found";
             // Clears the hangar before loading each default so the ships do not merge into one
             // save.
-            garageGarage.dismantle();
+            hangar.dismantle();
 
-            AirshipGenerator.FileToHangar(save, garageGarage);
-            garageGarage.saveName = file.name;
+            AirshipGenerator.FileToHangar(save, hangar);
+            hangar.saveName = file.name;
 
-            garageGarage.hardSave();
+            hangar.hardSave();
         }
 	}
 

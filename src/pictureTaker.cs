@@ -28,8 +28,8 @@ public class pictureTaker : MonoBehaviour {
             {
                 // Parts with cubeProps are scaled by five times their handScale. Other objects
                 // must carry toolBase, where ids 1 and 4 get a smaller scale.
-                float downscaledExtents = tmp.GetComponent<cubeProps>().handScale * 5;
-                tmp.transform.localScale = new Vector3(downscaledExtents, downscaledExtents, downscaledExtents);
+                float partScale = tmp.GetComponent<cubeProps>().handScale * 5;
+                tmp.transform.localScale = new Vector3(partScale, partScale, partScale);
             }
             else if(tmp.GetComponent<toolBase>().toolID == 1 || tmp.GetComponent<toolBase>().toolID == 4)
             {
