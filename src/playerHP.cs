@@ -258,7 +258,7 @@ public class playerHP : NetworkBehaviour {
 	}
 	void popBody(){
 		if(body == null){
-			body = (GameObject)Instantiate(deadBody);
+			body = Instantiate(deadBody);
 			body.GetComponent<PlayerDummy>().ConfigureBody(isCaptain,isMod,helmet,rightLowerLeg);
 			if(!pc.isLocalPlayer){
 				pc.skeleton.SetActive(false);
