@@ -154,21 +154,21 @@ public class playerHP : NetworkBehaviour {
 		if (pc.rend != null) {
 			//3rd person Colorable config
 			thirdPersonAnimationManager tpam = pc.skeleton.GetComponent<thirdPersonAnimationManager>();
-			Material[] mats2 = tpam.ColorableRends[0].materials;
-			mats2[1] = TeamEyeColors[Mathf.Clamp(team,0,1)];
-			tpam.ColorableRends[0].materials = mats2;
+			Material[] mats = tpam.ColorableRends[0].materials;
+			mats[1] = TeamEyeColors[Mathf.Clamp(team,0,1)];
+			tpam.ColorableRends[0].materials = mats;
 
-			mats2 = tpam.ColorableRends[1].materials;
-			mats2 [2] = TeamEyeColors[Mathf.Clamp(team,0,1)];
-			tpam.ColorableRends[1].materials = mats2;
+			mats = tpam.ColorableRends[1].materials;
+			mats [2] = TeamEyeColors[Mathf.Clamp(team,0,1)];
+			tpam.ColorableRends[1].materials = mats;
 
-			mats2 = tpam.ColorableRends[2].materials;
-			mats2 [1] = TeamEyeColors[Mathf.Clamp(team,0,1)];
-			tpam.ColorableRends[2].materials = mats2;
-			mats2 = tpam.ColorableRends[3].materials;
+			mats = tpam.ColorableRends[2].materials;
+			mats [1] = TeamEyeColors[Mathf.Clamp(team,0,1)];
+			tpam.ColorableRends[2].materials = mats;
+			mats = tpam.ColorableRends[3].materials;
 
-			mats2 [3] = TeamEyeColors[Mathf.Clamp(team,0,1)];
-			tpam.ColorableRends[3].materials = mats2;
+			mats [3] = TeamEyeColors[Mathf.Clamp(team,0,1)];
+			tpam.ColorableRends[3].materials = mats;
 			//Colorable rends config over
 			tpam.playerDummy.ConfigureBody (captain, mod, helmet, rightLowerLeg);
 		}
