@@ -17,12 +17,12 @@ public class scrapBox : Activatable {
 
 	public override void Activate (GameObject activator)
 	{
-		GameObject gObj = activator.transform.parent.gameObject;
+		GameObject player = activator.transform.parent.gameObject;
 		// A deposit moves at most the room left. For example, a box at 100 and a player holding 50
 		// moves 20.
 		if (scrapCount < 120 && open) {
 
-            float scrapDif = Mathf.Clamp (gObj.GetComponent<playerInventory>().scrap, 0, (120 - scrapCount));
+            float scrapDif = Mathf.Clamp (player.GetComponent<playerInventory>().scrap, 0, (120 - scrapCount));
             // The client predicts the new count at once; the server applies it through the
             // command.
             if (!isServer)
@@ -32,29 +32,29 @@ public class scrapBox : Activatable {
             // After each transfer open is cleared, so the next transfer waits until it is set
             // again.
             open = false;
-            gObj.GetComponent<playerInventory>().scrap -= scrapDif;
+            player.GetComponent<playerInventory>().scrap -= scrapDif;
             // The amount is sent negated, so the decrement command adds scrap to the box.
-            gObj.GetComponent<commands>().CmdDecrementScrap(gameObject, -scrapDif);
+            player.GetComponent<commands>().CmdDecrementScrap(gameObject, -scrapDif);
 		}
 
 	}
 
     public override void ActivateAbortion(GameObject activator)
     {
-        GameObject gObj = activator.transform.parent.gameObject;
+        GameObject player = activator.transform.parent.gameObject;
         if (scrapCount > 0  && open)
         {
 
             // A withdrawal takes at most the free inventory space. For example, a box at 30 and a
             // player at 40 of 50 takes 10.
-            float scrapDif = Mathf.Clamp(scrapCount, 0, (gObj.GetComponent<playerInventory>().maxScrap - gObj.GetComponent<playerInventory>().scrap));
+            float scrapDif = Mathf.Clamp(scrapCount, 0, (player.GetComponent<playerInventory>().maxScrap - player.GetComponent<playerInventory>().scrap));
             if (!isServer) {
                 removeScrap(scrapCount - scrapDif);
             }
 
             open = false;
-            gObj.GetComponent<playerInventory>().scrap += scrapDif;
-            gObj.GetComponent<commands>().CmdDecrementScrap(gameObject, scrapDif);
+            player.GetComponent<playerInventory>().scrap += scrapDif;
+            player.GetComponent<commands>().CmdDecrementScrap(gameObject, scrapDif);
 
         }
 

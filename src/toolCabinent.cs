@@ -21,24 +21,24 @@ public class toolCabinent : Activatable
 
     public override void Activate (GameObject activator)
 	{
-		GameObject gObj = activator.transform.parent.gameObject;
+		GameObject player = activator.transform.parent.gameObject;
         // Returning takes precedence: a matching held tool with space free is put back. Otherwise
         // a tool is taken if one is left and pickUpTool succeeds.
-        if (toolCount < maxTools && gObj.GetComponent<playercontrol>().activeTool != null && gObj.GetComponent<playercontrol>().activeTool.toolID == toolStats.toolID)
+        if (toolCount < maxTools && player.GetComponent<playercontrol>().activeTool != null && player.GetComponent<playercontrol>().activeTool.toolID == toolStats.toolID)
         {
-            gObj.GetComponent<playerInventory>().DropActiveTool();
+            player.GetComponent<playerInventory>().DropActiveTool();
             // The client predicts the count; the server applies it through the command.
             if (!isServer) {
                removeHammer(toolCount + 1);
             }
-            gObj.GetComponent<commands>().CmdIncrementToolCount(gameObject);
+            player.GetComponent<commands>().CmdIncrementToolCount(gameObject);
         }
-        else if (toolCount > 0 && gObj.GetComponent<playerInventory>().pickUpTool(toolCarried))
+        else if (toolCount > 0 && player.GetComponent<playerInventory>().pickUpTool(toolCarried))
         {
 			if (!isServer) {
               removeHammer(toolCount - 1);
 			}
-            gObj.GetComponent<commands>().CmdDecrementToolCount(gameObject);
+            player.GetComponent<commands>().CmdDecrementToolCount(gameObject);
 		}
 	}
 
