@@ -118,9 +118,9 @@ public class fixedGatling : fixedCannon
 					Vector3 v = -transform.rotation.eulerAngles;
 					if (doShells)
 					{
-						shellsM.startRotationX = 0.0174532924f * v.x;
-						shellsM.startRotationY = 0.0174532924f * v.y;
-						shellsM.startRotationZ = 0.0174532924f * v.z;
+						shellsM.startRotationX = Mathf.Deg2Rad * v.x;
+						shellsM.startRotationY = Mathf.Deg2Rad * v.y;
+						shellsM.startRotationZ = Mathf.Deg2Rad * v.z;
 						shells.Play();
 					}
 					if (Physics.Raycast(new Ray(transform.position + transform.TransformDirection(firingPoint), direction), out hitData, 60, 655617))
@@ -131,9 +131,9 @@ public class fixedGatling : fixedCannon
 						hitPs.transform.localPosition = Vector3.forward * hitData.distance;
 						hitPs.transform.right = hitData.normal;
 						v = hitPs.transform.rotation.eulerAngles;
-						puffM.startRotationX = 0.0174532924f * v.x;
-						puffM.startRotationY = 0.0174532924f * v.y;
-						puffM.startRotationZ = 0.0174532924f * v.z;
+						puffM.startRotationX = Mathf.Deg2Rad * v.x;
+						puffM.startRotationY = Mathf.Deg2Rad * v.y;
+						puffM.startRotationZ = Mathf.Deg2Rad * v.z;
 						hitPs.Play();
 					}
 					else
