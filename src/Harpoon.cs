@@ -25,7 +25,7 @@ public class Harpoon : projectile
     Vector3[] cordPos;
     public AnimationCurve cordSag;
     private float dcTimer = 0;
-    private bool lastFlag = false;
+    private bool lastActive = false;
     private bool waitingForDouble = false;
 
     public float reelTime;
@@ -157,9 +157,9 @@ public class Harpoon : projectile
         if (sender == playercontrol.localPC && c != null)
         {
             //detect a controller double tap
-            if (c.sp.active != lastFlag)
+            if (c.sp.active != lastActive)
             {
-                lastFlag = c.sp.active;
+                lastActive = c.sp.active;
                 //record a button press
                 if (!waitingForDouble)
                 {

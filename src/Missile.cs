@@ -75,7 +75,7 @@ public class Missile : projectile
                     dist = (transform.position - ship.transform.position).sqrMagnitude;
                     // The ship counts as visible if any of six lines to the ends of its size axes
                     // is unblocked.
-                    bool flag = !Physics.Linecast(transform.position, ship.transform.position + ship.transform.rotation * (ship.sProps.size.y * Vector3.up), visibilityLayerMask)
+                    bool visible = !Physics.Linecast(transform.position, ship.transform.position + ship.transform.rotation * (ship.sProps.size.y * Vector3.up), visibilityLayerMask)
                         | !Physics.Linecast(transform.position, ship.transform.position + ship.transform.rotation * (-ship.sProps.size.y * Vector3.up), visibilityLayerMask)
                         | !Physics.Linecast(transform.position, ship.transform.position + ship.transform.rotation * (ship.sProps.size.x * Vector3.right), visibilityLayerMask)
                         | !Physics.Linecast(transform.position, ship.transform.position + ship.transform.rotation * (-ship.sProps.size.x * Vector3.right), visibilityLayerMask)
@@ -83,7 +83,7 @@ public class Missile : projectile
                         | !Physics.Linecast(transform.position, ship.transform.position + ship.transform.rotation * (-ship.sProps.size.z * Vector3.forward), visibilityLayerMask);
                     // A dot above -0.707 leaves out ships more than about 135 degrees off the
                     // nose; the nearest remaining ship wins.
-                    if (dist < tempDist & dot > -0.707f & flag)
+                    if (dist < tempDist & dot > -0.707f & visible)
                     {
                         tempDist = dist;
                         target = ship;
