@@ -10,8 +10,8 @@ public class SmokeScreen : MonoBehaviour
 
 	void Awake()
 	{
-		GetComponent<shipPart>().GetComponent<shipPart>().initialize += initProps;
-		GetComponent<shipPart>().GetComponent<shipPart>().disablePart += disableSpecial;
+		GetComponent<shipPart>().initialize += initProps;
+		GetComponent<shipPart>().disablePart += disableSpecial;
 	}
 	void initProps()
 	{
