@@ -97,7 +97,7 @@ public class railGun : fixedCannon {
                     collided = collided.GetComponent<subPart>().rootPart;
                 }
 
-                if (collided.GetComponent<shipPart>() != null & !collided.CompareTag("focuser")) {
+                if (collided.GetComponent<shipPart>() != null & !collided.CompareTag(focuserTag)) {
                     ships.Add(collided.transform.parent.gameObject);
 
                     parts.Add(collided.GetComponent<shipPart>());
