@@ -60,7 +60,7 @@ public class gunSmokeHandler : MonoBehaviour
         }
         for(int i = 0; i < resolution; i++)
         {
-            keys[i].time = (float)i/(float)(resolution-1);
+            keys[i].time = (float)i/(resolution-1);
         }
         rend.SetPositions(points);
         colors.SetKeys(gcKeys, gaKeys);
@@ -93,7 +93,7 @@ public class gunSmokeHandler : MonoBehaviour
         float index;
         for(int i = 1; i < resolution; i++)
         {
-            index = (float)i/(float)resolution;
+            index = (float)i/resolution;
             vec = points[i] - points[i-1];
             vec = Vector3.ClampMagnitude(vec, maxLength);
             // Each point pulls toward the one before it, with steps limited to maxLength, then
@@ -122,7 +122,7 @@ public class gunSmokeHandler : MonoBehaviour
         // the flare moves back one step per frame.
         for(int i = resolution - 1; i > -1; i--)
         {
-            index = (float)(resolution - i)/(float)(resolution);
+            index = (float)(resolution - i)/resolution;
             if(i > 0)
             {
                 keys[i].value = Mathf.Lerp(keys[i].value, keys[i-1].value, widthCatchup * Time.deltaTime);
