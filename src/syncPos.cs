@@ -140,10 +140,10 @@ public class syncPos : NetworkBehaviour
                 if (!isServer)
                 {
                     
-                    byte erorr;
+                    byte error;
                     // This measures how long the packet took from the server, using the timestamp
                     // the server stamped in timeOut.
-                    delayIn = NetworkTransport.GetRemoteDelayTimeMS(NetworkManager.singleton.client.connection.hostId, NetworkManager.singleton.client.connection.connectionId, unDecryptedTime, out erorr);
+                    delayIn = NetworkTransport.GetRemoteDelayTimeMS(NetworkManager.singleton.client.connection.hostId, NetworkManager.singleton.client.connection.connectionId, unDecryptedTime, out error);
                 }
                 // The delays are in ms, so dividing by 1000 gives seconds. For example, 20 units/s
                 // with 30 ms server-side and 50 ms client-side delay moves the target 1.6 units
@@ -298,8 +298,8 @@ public class syncPos : NetworkBehaviour
         {
             return;
         }
-        byte erorr;
-        int delayIn = NetworkTransport.GetRemoteDelayTimeMS(NetworkServer.serverHostId, netMsg.conn.connectionId, pos.timeOut, out erorr);
+        byte error;
+        int delayIn = NetworkTransport.GetRemoteDelayTimeMS(NetworkServer.serverHostId, netMsg.conn.connectionId, pos.timeOut, out error);
         syncPos sp = pos.ship.GetComponent<syncPos>();
         sp.netRotation = pos.rotation;
         sp.netRotVelocity = pos.rotVelocity;

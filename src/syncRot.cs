@@ -80,8 +80,8 @@ public class syncRot : NetworkBehaviour
                 if (!isServer)
                 {
                     
-                    byte erorr;
-                    delayIn = NetworkTransport.GetRemoteDelayTimeMS(NetworkManager.singleton.client.connection.hostId, NetworkManager.singleton.client.connection.connectionId, unDecryptedTime, out erorr);
+                    byte error;
+                    delayIn = NetworkTransport.GetRemoteDelayTimeMS(NetworkManager.singleton.client.connection.hostId, NetworkManager.singleton.client.connection.connectionId, unDecryptedTime, out error);
                 
                 }
                 // The combined server-side and client-side delay in ms is turned into seconds
@@ -170,8 +170,8 @@ public class syncRot : NetworkBehaviour
         {
             return;
         }
-        byte erorr;
-        int delayIn = NetworkTransport.GetRemoteDelayTimeMS(NetworkServer.serverHostId, netMsg.conn.connectionId, rot.timeOut, out erorr);
+        byte error;
+        int delayIn = NetworkTransport.GetRemoteDelayTimeMS(NetworkServer.serverHostId, netMsg.conn.connectionId, rot.timeOut, out error);
         rot.ship.GetComponent<syncRot>().netRotation = rot.rotation;
         rot.ship.GetComponent<syncRot>().netRotVelocity = rot.rotVelocity;
         rot.ship.GetComponent<syncRot>().timeStamp = delayIn;
