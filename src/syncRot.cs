@@ -60,13 +60,13 @@ public class syncRot : NetworkBehaviour
 
                 else
                 {
-                    shipRotationMsgServ2Client positionforS = new shipRotationMsgServ2Client();
-                    positionforS.timeOut = NetworkTransport.GetNetworkTimestamp();
-                    positionforS.delayIn = 0;
-                    positionforS.ship = gameObject;
-                    positionforS.rotation = transform.rotation;
-                    positionforS.rotVelocity = rb.angularVelocity;
-                    NetworkServer.SendToAll(106, positionforS); // Sends to all regardless of authority
+                    shipRotationMsgServ2Client rotation2aClient = new shipRotationMsgServ2Client();
+                    rotation2aClient.timeOut = NetworkTransport.GetNetworkTimestamp();
+                    rotation2aClient.delayIn = 0;
+                    rotation2aClient.ship = gameObject;
+                    rotation2aClient.rotation = transform.rotation;
+                    rotation2aClient.rotVelocity = rb.angularVelocity;
+                    NetworkServer.SendToAll(106, rotation2aClient); // Sends to all regardless of authority
 
                 }
                 timeStep = 0;
