@@ -117,14 +117,14 @@ public class syncRot : NetworkBehaviour
         // With frequency 0.2, beta = 0.9 * damping. It acts as the damping term against the
         // current spin.
         float beta = 4.5f * frequency * damping;
-        Vector3 angle = Vector3.zero;
+        Vector3 axis = Vector3.zero;
         float angleMag = 0;
-        (endRot * Quaternion.Inverse(transform.localRotation)).ToAngleAxis(out angleMag, out angle);
-        angle.Normalize();
+        (endRot * Quaternion.Inverse(transform.localRotation)).ToAngleAxis(out angleMag, out axis);
+        axis.Normalize();
         // Scaling the unit axis by Deg2Rad and then by angleMag gives the error in radians along
         // the axis.
-        angle *= Mathf.Deg2Rad;
-        Vector3 torque = omega * angle * angleMag - beta * rb.angularVelocity;
+        axis *= Mathf.Deg2Rad;
+        Vector3 torque = omega * axis * angleMag - beta * rb.angularVelocity;
 
         // The torque is moved into the principal-inertia frame, scaled per axis by the inertia
         // tensor, and moved back. This makes the response independent of how mass is spread.
