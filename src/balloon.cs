@@ -26,7 +26,7 @@ public class balloon : MonoBehaviour
 		sm.BalCt++;
 		// Running weighted mean: CoL moves toward this balloon's lift point by its share of the
 		// new total lift.
-		sm.CoL += ((((transform.localPosition) + (transform.localRotation * partData.props.thrustOff)) - (sm.CoL)) * partData.props.thrust) / (float)(sm.totalLift);
+		sm.CoL += ((((transform.localPosition) + (transform.localRotation * partData.props.thrustOff)) - (sm.CoL)) * partData.props.thrust) / sm.totalLift;
 
 		// Angular drag grows with lift times horizontal distance of the lift point from the ship
 		// origin.
@@ -54,7 +54,7 @@ public class balloon : MonoBehaviour
 		sm.totalLift -= (int)(partData.props.thrust * currentRatio);
 		if (sm.totalLift > 0)
 		{
-			sm.CoL -= ((((transform.localPosition) + (transform.localRotation * partData.props.thrustOff)) - (sm.CoL)) * partData.props.thrust * currentRatio) / (float)(sm.totalLift);
+			sm.CoL -= ((((transform.localPosition) + (transform.localRotation * partData.props.thrustOff)) - (sm.CoL)) * partData.props.thrust * currentRatio) / sm.totalLift;
 		}
 		else
 		{
@@ -65,7 +65,7 @@ public class balloon : MonoBehaviour
 		sm.totalLift += (int)(partData.props.thrust * oldRatio);
 		if (sm.totalLift > 0)
 		{
-			sm.CoL += ((((transform.localPosition) + (transform.localRotation * partData.props.thrustOff)) - (sm.CoL)) * partData.props.thrust * oldRatio) / (float)(sm.totalLift);
+			sm.CoL += ((((transform.localPosition) + (transform.localRotation * partData.props.thrustOff)) - (sm.CoL)) * partData.props.thrust * oldRatio) / sm.totalLift;
 		}
 		else
 		{
