@@ -48,13 +48,13 @@ public class balloon : MonoBehaviour
 	{
 		// Lift stays full until hp falls below half, then scales down linearly; hp + damage is the
 		// hp before the hit.
-		float oldRatio = Mathf.Clamp01(2 * partData.hp / partData.props.maxHp);
-		float currentRatio = Mathf.Clamp01(2 * (partData.hp + damage) / partData.props.maxHp);
+		float newRatio = Mathf.Clamp01(2 * partData.hp / partData.props.maxHp);
+		float prevRatio = Mathf.Clamp01(2 * (partData.hp + damage) / partData.props.maxHp);
 		//remove
-		sm.totalLift -= (int)(partData.props.thrust * currentRatio);
+		sm.totalLift -= (int)(partData.props.thrust * prevRatio);
 		if (sm.totalLift > 0)
 		{
-			sm.CoL -= ((((transform.localPosition) + (transform.localRotation * partData.props.thrustOff)) - (sm.CoL)) * partData.props.thrust * currentRatio) / sm.totalLift;
+			sm.CoL -= ((((transform.localPosition) + (transform.localRotation * partData.props.thrustOff)) - (sm.CoL)) * partData.props.thrust * prevRatio) / sm.totalLift;
 		}
 		else
 		{
@@ -62,10 +62,10 @@ public class balloon : MonoBehaviour
 		}
 
 		//add back
-		sm.totalLift += (int)(partData.props.thrust * oldRatio);
+		sm.totalLift += (int)(partData.props.thrust * newRatio);
 		if (sm.totalLift > 0)
 		{
-			sm.CoL += ((((transform.localPosition) + (transform.localRotation * partData.props.thrustOff)) - (sm.CoL)) * partData.props.thrust * oldRatio) / sm.totalLift;
+			sm.CoL += ((((transform.localPosition) + (transform.localRotation * partData.props.thrustOff)) - (sm.CoL)) * partData.props.thrust * newRatio) / sm.totalLift;
 		}
 		else
 		{

@@ -53,11 +53,11 @@ public class engine : MonoBehaviour
 
 	public void damageEngine(float damage)
 	{
-		float oldRatio = Mathf.Clamp01(2 * partData.hp / partData.props.maxHp);
-		float currentRatio = Mathf.Clamp01(2 * (partData.hp + damage) / partData.props.maxHp);
+		float newRatio = Mathf.Clamp01(2 * partData.hp / partData.props.maxHp);
+		float prevRatio = Mathf.Clamp01(2 * (partData.hp + damage) / partData.props.maxHp);
 		// Same half-hp scaling as balloon lift: only hp below half lowers pressureMax.
-		ship.pressureMax -= (int)(partData.props.pressure * currentRatio);
-		ship.pressureMax += (int)(partData.props.pressure * oldRatio);
+		ship.pressureMax -= (int)(partData.props.pressure * prevRatio);
+		ship.pressureMax += (int)(partData.props.pressure * newRatio);
 		ship.CheckIfDisabled();
 	}
 
