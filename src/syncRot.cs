@@ -60,13 +60,13 @@ public class syncRot : NetworkBehaviour
 
                 else
                 {
-                    shipRotationMsgServ2Client positionforS = new shipRotationMsgServ2Client();
-                    positionforS.timeOut = NetworkTransport.GetNetworkTimestamp();
-                    positionforS.delayIn = 0;
-                    positionforS.ship = gameObject;
-                    positionforS.rotation = transform.rotation;
-                    positionforS.rotVelocity = rb.angularVelocity;
-                    NetworkServer.SendToAll(106, positionforS); // Sends to all regardless of authority
+                    shipRotationMsgServ2Client rotation2aClient = new shipRotationMsgServ2Client();
+                    rotation2aClient.timeOut = NetworkTransport.GetNetworkTimestamp();
+                    rotation2aClient.delayIn = 0;
+                    rotation2aClient.ship = gameObject;
+                    rotation2aClient.rotation = transform.rotation;
+                    rotation2aClient.rotVelocity = rb.angularVelocity;
+                    NetworkServer.SendToAll(106, rotation2aClient); // Sends to all regardless of authority
 
                 }
                 timeStep = 0;
@@ -80,8 +80,8 @@ public class syncRot : NetworkBehaviour
                 if (!isServer)
                 {
                     
-                    byte erorr;
-                    delayIn = NetworkTransport.GetRemoteDelayTimeMS(NetworkManager.singleton.client.connection.hostId, NetworkManager.singleton.client.connection.connectionId, unDecryptedTime, out erorr);
+                    byte error;
+                    delayIn = NetworkTransport.GetRemoteDelayTimeMS(NetworkManager.singleton.client.connection.hostId, NetworkManager.singleton.client.connection.connectionId, unDecryptedTime, out error);
                 
                 }
                 // The combined server-side and client-side delay in ms is turned into seconds
@@ -117,14 +117,14 @@ public class syncRot : NetworkBehaviour
         // With frequency 0.2, beta = 0.9 * damping. It acts as the damping term against the
         // current spin.
         float beta = 4.5f * frequency * damping;
-        Vector3 angle = Vector3.zero;
+        Vector3 axis = Vector3.zero;
         float angleMag = 0;
-        (endRot * Quaternion.Inverse(transform.localRotation)).ToAngleAxis(out angleMag, out angle);
-        angle.Normalize();
+        (endRot * Quaternion.Inverse(transform.localRotation)).ToAngleAxis(out angleMag, out axis);
+        axis.Normalize();
         // Scaling the unit axis by Deg2Rad and then by angleMag gives the error in radians along
         // the axis.
-        angle *= Mathf.Deg2Rad;
-        Vector3 torque = omega * angle * angleMag - beta * rb.angularVelocity;
+        axis *= Mathf.Deg2Rad;
+        Vector3 torque = omega * axis * angleMag - beta * rb.angularVelocity;
 
         // The torque is moved into the principal-inertia frame, scaled per axis by the inertia
         // tensor, and moved back. This makes the response independent of how mass is spread.
@@ -170,8 +170,8 @@ public class syncRot : NetworkBehaviour
         {
             return;
         }
-        byte erorr;
-        int delayIn = NetworkTransport.GetRemoteDelayTimeMS(NetworkServer.serverHostId, netMsg.conn.connectionId, rot.timeOut, out erorr);
+        byte error;
+        int delayIn = NetworkTransport.GetRemoteDelayTimeMS(NetworkServer.serverHostId, netMsg.conn.connectionId, rot.timeOut, out error);
         rot.ship.GetComponent<syncRot>().netRotation = rot.rotation;
         rot.ship.GetComponent<syncRot>().netRotVelocity = rot.rotVelocity;
         rot.ship.GetComponent<syncRot>().timeStamp = delayIn;
