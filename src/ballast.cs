@@ -12,8 +12,8 @@ public class ballast : MonoBehaviour
     void Awake()
     {
         partData = GetComponent<shipPart>();
-		GetComponent<shipPart>().GetComponent<shipPart>().initialize += initProps;
-		GetComponent<shipPart>().GetComponent<shipPart>().disablePart += disableSpecial;
+		GetComponent<shipPart>().initialize += initProps;
+		GetComponent<shipPart>().disablePart += disableSpecial;
     }
 
 

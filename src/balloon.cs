@@ -14,8 +14,8 @@ public class balloon : MonoBehaviour
 	void Awake()
 	{
 		partData = GetComponent<shipPart>();
-		GetComponent<shipPart>().GetComponent<shipPart>().initialize += initProps;
-		GetComponent<shipPart>().GetComponent<shipPart>().disablePart += disableSpecial;
+		GetComponent<shipPart>().initialize += initProps;
+		GetComponent<shipPart>().disablePart += disableSpecial;
 	}
 
 	public void initProps()

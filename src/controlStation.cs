@@ -23,8 +23,8 @@ public class controlStation : Activatable
 		g2 = Animator.StringToHash("g2");
 		g3 = Animator.StringToHash("g3");
 		g4 = Animator.StringToHash("g4");// THIS IS NOT SUCH A GOOD IDEA CAUSE THIS MEANS THAT THIS ANIMATOR CAN ONLY HAVE FOUR SPECIAL STATES
-		GetComponent<shipPart>().GetComponent<shipPart>().initialize += initProps;
-		GetComponent<shipPart>().GetComponent<shipPart>().disablePart += disableSpecial;
+		GetComponent<shipPart>().initialize += initProps;
+		GetComponent<shipPart>().disablePart += disableSpecial;
 	}
 
 	public void initProps()
