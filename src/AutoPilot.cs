@@ -66,7 +66,7 @@ public class AutoPilot : MonoBehaviour
     float turnModP;
     float turnModV;
     float angleError;
-    float angleError2; 
+    float rotationAngleError; 
 
     Vector3 flatError;
     Vector3 flatForward;
@@ -539,14 +539,14 @@ public class AutoPilot : MonoBehaviour
         Vector3 targetPoint = transform.position + desiredRotationPoint;
         Vector3 targetVectorForward = targetPoint - transform.position;
         Vector3 flatTargetVector = new Vector3(targetVectorForward.x, 0, targetVectorForward.z);
-        angleError2 = Vector3.Angle(flatForward, flatTargetVector);
+        rotationAngleError = Vector3.Angle(flatForward, flatTargetVector);
 
         if((targetPoint - (transform.position + transform.right)).sqrMagnitude > (targetPoint - (transform.position - transform.right)).sqrMagnitude)
         {
             left = -1;
         }
 
-        turnModP = angleError2 * left * turnPGain;
+        turnModP = rotationAngleError * left * turnPGain;
         turnModV = turnDGain * rb.angularVelocity.y;
         shipToManage.vTurn = Mathf.Clamp(turnModP - turnModV, -1, 1);
     }
