@@ -400,9 +400,7 @@ public class AutoPilot : MonoBehaviour
         Vector3 lineDirection = lineEnd - lineStart;
         // This projects the point onto the infinite line through lineStart and lineEnd. When the
         // two ends are the same, the division is 0/0.
-        Vector3 result = lineStart + Vector3.Dot(relativePoint, lineDirection)/Vector3.Dot(lineDirection, lineDirection) * lineDirection;
-
-        return result;
+        return lineStart + Vector3.Dot(relativePoint, lineDirection)/Vector3.Dot(lineDirection, lineDirection) * lineDirection;
     }
 
     bool checkForTerrain()
