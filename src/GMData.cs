@@ -339,8 +339,7 @@ public class GMData : MonoBehaviour {
 	}
 
 	private void ConfigureSpawns(){
-		GameModesData.GameModes gm = GameMode;
-		switch(gm){
+		switch(GameMode){
 		case GameModesData.GameModes.siege:
 			SiegeMapData mc = maps[DMTeamManager.DMTM.serverInfo.gameMode].maps[DMTeamManager.DMTM.serverInfo.map].GetComponent<SiegeMapData>();
 			for (int i = 0; i < mc.enemySpawns.Length; i++){
