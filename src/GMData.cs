@@ -272,19 +272,19 @@ public class GMData : MonoBehaviour {
 		scoreBoard[scp].Add(se);
 
 		//search through entries older than 30 seconds
-		float totShipDamage = 0; float totLifeServiced = 0; int kills = 0; int tkills = 0; float cringe = 0;int index = -1; int index2 = -1;
+		float totShipDamage = 0; float totLifeServiced = 0; int kills = 0; int tkills = 0; float cringe = 0;int index = -1; int firstRecentIndex = -1;
 		se = new ScoreboardEntry();
 		foreach(ScoreboardEntry entry in scoreBoard[scp]){
 			index++;
 			// Entries older than 30 seconds are folded into one summary entry, while the totals
-			// below still count every entry. index2 marks the first recent entry.
+			// below still count every entry. firstRecentIndex marks the first recent entry.
 			if (Time.fixedTime - entry.timeStamp > 30){
 				se.shipDamageDealt += entry.shipDamageDealt;
 				se.shipDamageRepaired += entry.shipDamageRepaired;
 				se.playerKill += entry.playerKill;
 				se.teamShipDamage += entry.teamShipDamage;
 				se.teamKill += entry.teamKill;
-			}else if (index2 == -1) index2 = index;
+			}else if (firstRecentIndex == -1) firstRecentIndex = index;
 			totShipDamage += entry.shipDamageDealt;
 			totLifeServiced += entry.shipDamageRepaired;
 			kills += entry.playerKill;
@@ -293,9 +293,9 @@ public class GMData : MonoBehaviour {
 		}
 
 		//prune the board
-		if (index2 > 0){
+		if (firstRecentIndex > 0){
 			se.timeStamp = scoreBoard[scp][0].timeStamp;
-			scoreBoard[scp].RemoveRange(0,index2);
+			scoreBoard[scp].RemoveRange(0,firstRecentIndex);
 			scoreBoard[scp].Insert(0,se);
 		}
 
