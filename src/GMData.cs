@@ -561,31 +561,31 @@ public class GMData : MonoBehaviour {
 					pointToSpawnAt ++;
 					if (pointToSpawnAt > 3) pointToSpawnAt = 1;
 					if (!Physics.CheckSphere(spm.spawnPoints[pointToSpawnAt].transform.position,30,1 << 8)){
-						GameObject ship2 = AirshipGenerator.FileToShip(localPlayer.localBottle.shipFile,
+						GameObject ship = AirshipGenerator.FileToShip(localPlayer.localBottle.shipFile,
 							spm.spawnPoints[pointToSpawnAt].transform.position, 1, true, null);
-						ship2.GetComponent<shipManager>().team = 1;
+						ship.GetComponent<shipManager>().team = 1;
 					}
 				}
 				if (Input.GetKeyDown(KeyCode.M)){ //spawn in your ship as enemy
 					pointToSpawnAt ++;
 					if (pointToSpawnAt > 3) pointToSpawnAt = 1;
 					if (!Physics.CheckSphere(spm.spawnPoints[pointToSpawnAt].transform.position,30,1 << 8)){
-						GameObject ship3 = AirshipGenerator.FileToShip(localPlayer.localBottle.shipFile,
+						GameObject ship = AirshipGenerator.FileToShip(localPlayer.localBottle.shipFile,
 							spm.spawnPoints[pointToSpawnAt].transform.position, 0, true, null);
-						ship3.GetComponent<shipManager>().team = 0;
+						ship.GetComponent<shipManager>().team = 0;
 					}
 				}
 				if (Input.GetKeyDown(KeyCode.C)){ //respawn as your ship
 					pointToSpawnAt ++;
 					if (pointToSpawnAt > 3) pointToSpawnAt = 1;
 					if (!Physics.CheckSphere(spm.spawnPoints[0].transform.position,30,1 << 8) && localPlayer.localBottle.shipFile.objID.Length > 0){
-						GameObject ship4 = AirshipGenerator.FileToShip(localPlayer.localBottle.shipFile, 
+						GameObject ship = AirshipGenerator.FileToShip(localPlayer.localBottle.shipFile, 
 							spm.spawnPoints[0].transform.position, 0, false, null);
-						ChangeShipTeam(ship4.GetComponent<shipManager>(),0);
+						ChangeShipTeam(ship.GetComponent<shipManager>(),0);
 						playercontrol.localPC.GetComponent<playercontrol>().activePlatform = null; //set parent platform to the homeship
-						playercontrol.localPC.GetComponent<playercontrol>().homeShip = ship4;
-						if (ship4.GetComponent<shipProps>().controlStation != null)
-							playercontrol.localPC.transform.position = ship4.GetComponent<shipProps>().controlStation.transform.TransformPoint(new Vector3(0,0.9f,0.9f));
+						playercontrol.localPC.GetComponent<playercontrol>().homeShip = ship;
+						if (ship.GetComponent<shipProps>().controlStation != null)
+							playercontrol.localPC.transform.position = ship.GetComponent<shipProps>().controlStation.transform.TransformPoint(new Vector3(0,0.9f,0.9f));
 					}
 				}
 			}
