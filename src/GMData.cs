@@ -272,19 +272,19 @@ public class GMData : MonoBehaviour {
 		scoreBoard[scp].Add(se);
 
 		//search through entries older than 30 seconds
-		float totShipDamage = 0; float totLifeServiced = 0; int kills = 0; int tkills = 0; float cringe = 0;int index = -1; int index2 = -1;
+		float totShipDamage = 0; float totLifeServiced = 0; int kills = 0; int tkills = 0; float cringe = 0;int index = -1; int firstRecentIndex = -1;
 		se = new ScoreboardEntry();
 		foreach(ScoreboardEntry entry in scoreBoard[scp]){
 			index++;
 			// Entries older than 30 seconds are folded into one summary entry, while the totals
-			// below still count every entry. index2 marks the first recent entry.
+			// below still count every entry. firstRecentIndex marks the first recent entry.
 			if (Time.fixedTime - entry.timeStamp > 30){
 				se.shipDamageDealt += entry.shipDamageDealt;
 				se.shipDamageRepaired += entry.shipDamageRepaired;
 				se.playerKill += entry.playerKill;
 				se.teamShipDamage += entry.teamShipDamage;
 				se.teamKill += entry.teamKill;
-			}else if (index2 == -1) index2 = index;
+			}else if (firstRecentIndex == -1) firstRecentIndex = index;
 			totShipDamage += entry.shipDamageDealt;
 			totLifeServiced += entry.shipDamageRepaired;
 			kills += entry.playerKill;
@@ -293,9 +293,9 @@ public class GMData : MonoBehaviour {
 		}
 
 		//prune the board
-		if (index2 > 0){
+		if (firstRecentIndex > 0){
 			se.timeStamp = scoreBoard[scp][0].timeStamp;
-			scoreBoard[scp].RemoveRange(0,index2);
+			scoreBoard[scp].RemoveRange(0,firstRecentIndex);
 			scoreBoard[scp].Insert(0,se);
 		}
 
@@ -339,8 +339,7 @@ public class GMData : MonoBehaviour {
 	}
 
 	private void ConfigureSpawns(){
-		GameModesData.GameModes gm = GameMode;
-		switch(gm){
+		switch(GameMode){
 		case GameModesData.GameModes.siege:
 			SiegeMapData mc = maps[DMTeamManager.DMTM.serverInfo.gameMode].maps[DMTeamManager.DMTM.serverInfo.map].GetComponent<SiegeMapData>();
 			for (int i = 0; i < mc.enemySpawns.Length; i++){
@@ -562,31 +561,31 @@ public class GMData : MonoBehaviour {
 					pointToSpawnAt ++;
 					if (pointToSpawnAt > 3) pointToSpawnAt = 1;
 					if (!Physics.CheckSphere(spm.spawnPoints[pointToSpawnAt].transform.position,30,1 << 8)){
-						GameObject ship2 = AirshipGenerator.FileToShip(localPlayer.localBottle.shipFile,
+						GameObject ship = AirshipGenerator.FileToShip(localPlayer.localBottle.shipFile,
 							spm.spawnPoints[pointToSpawnAt].transform.position, 1, true, null);
-						ship2.GetComponent<shipManager>().team = 1;
+						ship.GetComponent<shipManager>().team = 1;
 					}
 				}
 				if (Input.GetKeyDown(KeyCode.M)){ //spawn in your ship as enemy
 					pointToSpawnAt ++;
 					if (pointToSpawnAt > 3) pointToSpawnAt = 1;
 					if (!Physics.CheckSphere(spm.spawnPoints[pointToSpawnAt].transform.position,30,1 << 8)){
-						GameObject ship3 = AirshipGenerator.FileToShip(localPlayer.localBottle.shipFile,
+						GameObject ship = AirshipGenerator.FileToShip(localPlayer.localBottle.shipFile,
 							spm.spawnPoints[pointToSpawnAt].transform.position, 0, true, null);
-						ship3.GetComponent<shipManager>().team = 0;
+						ship.GetComponent<shipManager>().team = 0;
 					}
 				}
 				if (Input.GetKeyDown(KeyCode.C)){ //respawn as your ship
 					pointToSpawnAt ++;
 					if (pointToSpawnAt > 3) pointToSpawnAt = 1;
 					if (!Physics.CheckSphere(spm.spawnPoints[0].transform.position,30,1 << 8) && localPlayer.localBottle.shipFile.objID.Length > 0){
-						GameObject ship4 = AirshipGenerator.FileToShip(localPlayer.localBottle.shipFile, 
+						GameObject ship = AirshipGenerator.FileToShip(localPlayer.localBottle.shipFile, 
 							spm.spawnPoints[0].transform.position, 0, false, null);
-						ChangeShipTeam(ship4.GetComponent<shipManager>(),0);
+						ChangeShipTeam(ship.GetComponent<shipManager>(),0);
 						playercontrol.localPC.GetComponent<playercontrol>().activePlatform = null; //set parent platform to the homeship
-						playercontrol.localPC.GetComponent<playercontrol>().homeShip = ship4;
-						if (ship4.GetComponent<shipProps>().controlStation != null)
-							playercontrol.localPC.transform.position = ship4.GetComponent<shipProps>().controlStation.transform.TransformPoint(new Vector3(0,0.9f,0.9f));
+						playercontrol.localPC.GetComponent<playercontrol>().homeShip = ship;
+						if (ship.GetComponent<shipProps>().controlStation != null)
+							playercontrol.localPC.transform.position = ship.GetComponent<shipProps>().controlStation.transform.TransformPoint(new Vector3(0,0.9f,0.9f));
 					}
 				}
 			}
