@@ -547,7 +547,7 @@ public class DMTeamManager : NetworkBehaviour
     {
       lobbyPlayerManager.localLobbyPlayer.GetComponent<lobbyPlayerManager>().CmdSendCaptainRequest(
          lobbyPlayerManager.localLobbyPlayer,
-         (int)(positionID / 100), (int)((positionID - (int)(positionID / 100) * 100) / 10));
+         positionID / 100, (positionID - positionID / 100 * 100) / 10);
       
        
     }
@@ -642,13 +642,13 @@ public class DMTeamManager : NetworkBehaviour
   public static int IDToCap(int positionID)
   {
     // The hundreds digit gives the first index: 123 gives 1.
-    return (int) (positionID / 100);
+    return positionID / 100;
   }
 
   public static int IDToCrew(int positionID)
   {
     // The tens digit gives the second index: 123 gives 2; the units digit is ignored.
-    return (int) (positionID - ((int) (positionID / 100)) * 100) / 10;
+    return (positionID - positionID / 100 * 100) / 10;
   }
   
   public void registerPlayerAsCrew(int positionID)
