@@ -553,7 +553,7 @@ public class DMTeamManager : NetworkBehaviour
     }
     else
     {
-      registerAICaptain(IDToCap(positionID), IDToCrew(positionID), IDToCrew(positionID));
+      registerAICaptain(IDToTeam(positionID), IDToCaptain(positionID), IDToCaptain(positionID));
     }
   }
   
@@ -639,13 +639,13 @@ public class DMTeamManager : NetworkBehaviour
     isCrewLocked[team][cap] = s;
   }
 
-  public static int IDToCap(int positionID)
+  public static int IDToTeam(int positionID)
   {
     // The hundreds digit gives the first index: 123 gives 1.
     return positionID / 100;
   }
 
-  public static int IDToCrew(int positionID)
+  public static int IDToCaptain(int positionID)
   {
     // The tens digit gives the second index: 123 gives 2; the units digit is ignored.
     return (positionID - positionID / 100 * 100) / 10;
@@ -653,8 +653,8 @@ public class DMTeamManager : NetworkBehaviour
   
   public void registerPlayerAsCrew(int positionID)
   {
-    int cap = IDToCap(positionID);
-    int crew = IDToCrew(positionID);
+    int team = IDToTeam(positionID);
+    int captain = IDToCaptain(positionID);
     if (!NetworkServer.active)
     {
       if (JoinTimer < 0)
@@ -662,7 +662,7 @@ public class DMTeamManager : NetworkBehaviour
         JoinTimer = 1;
 
         // Privacy is checked against the client's copy of the lock flags.
-        if (!isCrewLocked[cap][crew]) lobbyPlayerManager.localLobbyPlayer.GetComponent<lobbyPlayerManager>().CmdSendCrewRequest(cap, crew);
+        if (!isCrewLocked[team][captain]) lobbyPlayerManager.localLobbyPlayer.GetComponent<lobbyPlayerManager>().CmdSendCrewRequest(team, captain);
         else ChatManager.chatManager.AddMessage("This crew is private", null, Color.red, FontStyle.Italic, false);
       }
       else
