@@ -1693,17 +1693,16 @@ public class DMTeamManager : NetworkBehaviour
   {
     matchBegun = true;
     //spawn ships
-    int i2 = 0;
-    int j2 = 0;
+    int scoreboardPosition = 0;
+    int playerIndex = 0;
     
     // readyLobbyPlayerList and readyGamePlayerList are parallel lists filled together in
-    // readyPlayer; j2 pairs entries by index.
-    foreach (GameObject student in readyLobbyPlayerList)
+    // readyPlayer; playerIndex pairs entries by index.
+    foreach (GameObject lobbyPlayer in readyLobbyPlayerList)
     {
-      if (student != null && readyGamePlayerList[j2] != null)
+      if (lobbyPlayer != null && readyGamePlayerList[playerIndex] != null)
       {
-        GameObject lobbyPlayer = student;
-        GameObject gamePlayer = readyGamePlayerList[j2];
+        GameObject gamePlayer = readyGamePlayerList[playerIndex];
         if (lobbyPlayer.GetComponent<lobbyPlayerManager>().playerTeamNum >= 0)
         {
 
@@ -1733,7 +1732,7 @@ public class DMTeamManager : NetworkBehaviour
 
           }
           
-          gamePlayer.GetComponent<commands>().scoreboardPosition = i2;
+          gamePlayer.GetComponent<commands>().scoreboardPosition = scoreboardPosition;
           
           // The moderator check drops the first seven characters of the connection address before
           // matching it against serverInfo.moderators.
@@ -1743,10 +1742,10 @@ public class DMTeamManager : NetworkBehaviour
             lobbyPlayer.GetComponent<lobbyPlayerManager>().playerCrewNum == -1,
             serverInfo.moderators.Contains(lobbyPlayer.GetComponent<NetworkLobbyPlayer>().connectionToClient.address.Substring(7)),
             teamCrew.ToArray(),
-            i2);
+            scoreboardPosition);
 
 
-          i2 += 1;
+          scoreboardPosition += 1;
 
 
           yield return new WaitForSeconds(.05f);
@@ -1754,7 +1753,7 @@ public class DMTeamManager : NetworkBehaviour
       }
       //next in line
       
-      j2++;
+      playerIndex++;
     }
 
     StartCoroutine(releaseAllPlayers());
