@@ -307,8 +307,7 @@ public class DMTeamManager : NetworkBehaviour
     // for the first time.
     if (File.Exists(filePath))
     {
-      ServerInfo si = serverInfo;
-      string output = JsonUtility.ToJson( si, true );
+      string output = JsonUtility.ToJson( serverInfo, true );
       FileStream fs = File.Create(Application.persistentDataPath + "/ServerSettings.txt");
       fs.Close();
 
@@ -617,7 +616,6 @@ public class DMTeamManager : NetworkBehaviour
     
     int t = sender.GetComponent<lobbyPlayerManager>().playerTeamNum;
     int cap = sender.GetComponent<lobbyPlayerManager>().playerCaptainNum;
-    int crew = sender.GetComponent<lobbyPlayerManager>().playerCrewNum;
     
     if (t > -1 & cap > -1)
     {
@@ -1466,8 +1464,7 @@ public class DMTeamManager : NetworkBehaviour
       yield break;
     }
     LobbySize lobSize = new LobbySize();
-    DMTeamManager dmtm = DMTM.GetComponent<DMTeamManager>();
-    lobSize.SPT = dmtm.shipsPerTeam;
+    lobSize.SPT = DMTM.GetComponent<DMTeamManager>().shipsPerTeam;
     lobSize.gm = serverInfo.gameMode;
     lobSize.map = serverInfo.map;
     
