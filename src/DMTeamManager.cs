@@ -1383,9 +1383,9 @@ public class DMTeamManager : NetworkBehaviour
     }
   }
   
-  void configureCrewSlot(GameObject newCap, int team, int captainNum)
+  void configureCrewSlot(GameObject newCrew, int team, int captainNum)
   {
-    if (newCap != null)
+    if (newCrew != null)
     {//if there IS a crew, do these
       DMManager.mainMenu.GetComponent<DMManager>().crewSlots[4 * team + captainNum].transform.GetChild(3)
         .gameObject.GetComponent<Text>().text =
