@@ -360,7 +360,7 @@ public class DMManager : NetworkBehaviour {
 		NetworkManager.Shutdown ();
 		NetworkManager.Shutdown ();
 		if (GameObject.FindGameObjectWithTag ("network") != null) {
-			((NetworkLobbyManager)GameObject.FindGameObjectWithTag ("network").GetComponent<NetworkLobbyManager> ()).dontDestroyOnLoad = false;
+			GameObject.FindGameObjectWithTag ("network").GetComponent<NetworkLobbyManager> ().dontDestroyOnLoad = false;
 			GameObject.Destroy (GameObject.FindGameObjectWithTag ("network"));
 		}
 		if (localPlayer.localBottle != null) {
