@@ -35,7 +35,7 @@ public class ServerBrowserUI : MonoBehaviour {
                 removedItems++;
             else
             {
-                joinButtons[i - removedItems] = Instantiate(joinButtonProto) as GameObject;
+                joinButtons[i - removedItems] = Instantiate(joinButtonProto);
                 joinButtons[i - removedItems].GetComponent<RectTransform>().SetParent(contentContainer, false);
                 // The name field carries "display name/version"; splitting at most once keeps any
                 // later slashes inside the version.
