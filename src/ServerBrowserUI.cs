@@ -21,14 +21,14 @@ public class ServerBrowserUI : MonoBehaviour {
         // Sized for every listed server; skipped entries leave null slots at the end, which the
         // next redraw passes to Destroy.
         joinButtons = new GameObject[serverBrowser.servers.len];
-        float numScale = joinButtonProto.transform.GetComponent<RectTransform>().sizeDelta.y;
+        float buttonHeight = joinButtonProto.transform.GetComponent<RectTransform>().sizeDelta.y;
         int removedItems = 0;
-        int removedItems2 = 0;
+        int listedItems = 0;
         for(int i = 0; i < serverBrowser.servers.len; i ++)
         {
             // Counts every entry so the content height below covers only the entries actually
             // drawn.
-            removedItems2++;
+            listedItems++;
             if (serverBrowser.servers.IPs[i] == null || serverBrowser.servers.IPs[i].Length == 0)
                 removedItems++;
             else if (serverBrowser.servers.names[i] == null || serverBrowser.servers.names[i].Length == 0)
@@ -42,7 +42,7 @@ public class ServerBrowserUI : MonoBehaviour {
                 string[] name = serverBrowser.servers.names[i].Split(new char[] { '/' }, 2);
                 // Rows are placed by drawn index, so skipped entries leave no gaps. With a 40-unit
                 // button the second row sits at -60, its centre.
-                joinButtons[i - removedItems].GetComponent<RectTransform>().anchoredPosition = new Vector2(0, -numScale * (i - removedItems) - numScale / 2);
+                joinButtons[i - removedItems].GetComponent<RectTransform>().anchoredPosition = new Vector2(0, -buttonHeight * (i - removedItems) - buttonHeight / 2);
                 ServerJoinButton btn = joinButtons[i - removedItems].GetComponent<ServerJoinButton>();
                 btn.serverName.text = name[0];
                 if (name[0].Contains("(In Game)"))
@@ -59,6 +59,6 @@ public class ServerBrowserUI : MonoBehaviour {
         }
         // Content height equals drawn rows times row height, which lets the scroll view reach the
         // last button.
-        contentContainer.sizeDelta = new Vector2(contentContainer.sizeDelta.x, (removedItems2 - removedItems) * numScale);
+        contentContainer.sizeDelta = new Vector2(contentContainer.sizeDelta.x, (listedItems - removedItems) * buttonHeight);
     }
 }
