@@ -187,8 +187,7 @@ public class ChatManager : MonoBehaviour {
 					case "abandon":
 						foreach(NetworkConnection n in NetworkServer.connections) {
 							if(n != null && n.playerControllers[0].gameObject.GetComponent<lobbyPlayerManager>().alias.ToLower().StartsWith(a1.ToLower())) {
-								GameObject thePost = n.playerControllers[0].gameObject;
-								DMTeamManager.DMTM.abandonPost(thePost);
+								DMTeamManager.DMTM.abandonPost(n.playerControllers[0].gameObject);
 								break;
 							}
 						}
