@@ -215,11 +215,11 @@ public class ChatManager : MonoBehaviour {
 							return;
 						foreach(NetworkConnection n in NetworkServer.connections) {
 							if(n != null && n.playerControllers[0].gameObject.GetComponent<lobbyPlayerManager>().alias.ToLower().StartsWith(a1.ToLower())) {
-								List<string> ban = new List<string>(DMTeamManager.DMTM.serverInfo.moderators);
+								List<string> moderators = new List<string>(DMTeamManager.DMTM.serverInfo.moderators);
 								// The first 7 characters of the address are dropped before it is
 								// stored.
-								ban.Add(n.address.Substring(7));
-								DMTeamManager.DMTM.serverInfo.moderators = ban.ToArray();
+								moderators.Add(n.address.Substring(7));
+								DMTeamManager.DMTM.serverInfo.moderators = moderators.ToArray();
 								DMTeamManager.DMTM.UpdateServerInfo();
 								break;
 							}
