@@ -307,8 +307,7 @@ public class DMTeamManager : NetworkBehaviour
     // for the first time.
     if (File.Exists(filePath))
     {
-      ServerInfo si = serverInfo;
-      string output = JsonUtility.ToJson( si, true );
+      string output = JsonUtility.ToJson( serverInfo, true );
       FileStream fs = File.Create(Application.persistentDataPath + "/ServerSettings.txt");
       fs.Close();
 
@@ -547,13 +546,13 @@ public class DMTeamManager : NetworkBehaviour
     {
       lobbyPlayerManager.localLobbyPlayer.GetComponent<lobbyPlayerManager>().CmdSendCaptainRequest(
          lobbyPlayerManager.localLobbyPlayer,
-         (int)(positionID / 100), (int)((positionID - (int)(positionID / 100) * 100) / 10));
+         positionID / 100, (positionID - positionID / 100 * 100) / 10);
       
        
     }
     else
     {
-      registerAICaptain(IDToCap(positionID), IDToCrew(positionID), IDToCrew(positionID));
+      registerAICaptain(IDToTeam(positionID), IDToCaptain(positionID), IDToCaptain(positionID));
     }
   }
   
@@ -617,7 +616,6 @@ public class DMTeamManager : NetworkBehaviour
     
     int t = sender.GetComponent<lobbyPlayerManager>().playerTeamNum;
     int cap = sender.GetComponent<lobbyPlayerManager>().playerCaptainNum;
-    int crew = sender.GetComponent<lobbyPlayerManager>().playerCrewNum;
     
     if (t > -1 & cap > -1)
     {
@@ -639,22 +637,22 @@ public class DMTeamManager : NetworkBehaviour
     isCrewLocked[team][cap] = s;
   }
 
-  public static int IDToCap(int positionID)
+  public static int IDToTeam(int positionID)
   {
     // The hundreds digit gives the first index: 123 gives 1.
-    return (int) (positionID / 100);
+    return positionID / 100;
   }
 
-  public static int IDToCrew(int positionID)
+  public static int IDToCaptain(int positionID)
   {
     // The tens digit gives the second index: 123 gives 2; the units digit is ignored.
-    return (int) (positionID - ((int) (positionID / 100)) * 100) / 10;
+    return (positionID - positionID / 100 * 100) / 10;
   }
   
   public void registerPlayerAsCrew(int positionID)
   {
-    int cap = IDToCap(positionID);
-    int crew = IDToCrew(positionID);
+    int team = IDToTeam(positionID);
+    int captain = IDToCaptain(positionID);
     if (!NetworkServer.active)
     {
       if (JoinTimer < 0)
@@ -662,7 +660,7 @@ public class DMTeamManager : NetworkBehaviour
         JoinTimer = 1;
 
         // Privacy is checked against the client's copy of the lock flags.
-        if (!isCrewLocked[cap][crew]) lobbyPlayerManager.localLobbyPlayer.GetComponent<lobbyPlayerManager>().CmdSendCrewRequest(cap, crew);
+        if (!isCrewLocked[team][captain]) lobbyPlayerManager.localLobbyPlayer.GetComponent<lobbyPlayerManager>().CmdSendCrewRequest(team, captain);
         else ChatManager.chatManager.AddMessage("This crew is private", null, Color.red, FontStyle.Italic, false);
       }
       else
@@ -1385,9 +1383,9 @@ public class DMTeamManager : NetworkBehaviour
     }
   }
   
-  void configureCrewSlot(GameObject newCap, int team, int captainNum)
+  void configureCrewSlot(GameObject newCrew, int team, int captainNum)
   {
-    if (newCap != null)
+    if (newCrew != null)
     {//if there IS a crew, do these
       DMManager.mainMenu.GetComponent<DMManager>().crewSlots[4 * team + captainNum].transform.GetChild(3)
         .gameObject.GetComponent<Text>().text =
@@ -1466,8 +1464,7 @@ public class DMTeamManager : NetworkBehaviour
       yield break;
     }
     LobbySize lobSize = new LobbySize();
-    DMTeamManager dmtm = DMTM.GetComponent<DMTeamManager>();
-    lobSize.SPT = dmtm.shipsPerTeam;
+    lobSize.SPT = DMTM.GetComponent<DMTeamManager>().shipsPerTeam;
     lobSize.gm = serverInfo.gameMode;
     lobSize.map = serverInfo.map;
     
@@ -1693,17 +1690,16 @@ public class DMTeamManager : NetworkBehaviour
   {
     matchBegun = true;
     //spawn ships
-    int i2 = 0;
-    int j2 = 0;
+    int scoreboardPosition = 0;
+    int playerIndex = 0;
     
     // readyLobbyPlayerList and readyGamePlayerList are parallel lists filled together in
-    // readyPlayer; j2 pairs entries by index.
-    foreach (GameObject student in readyLobbyPlayerList)
+    // readyPlayer; playerIndex pairs entries by index.
+    foreach (GameObject lobbyPlayer in readyLobbyPlayerList)
     {
-      if (student != null && readyGamePlayerList[j2] != null)
+      if (lobbyPlayer != null && readyGamePlayerList[playerIndex] != null)
       {
-        GameObject lobbyPlayer = student;
-        GameObject gamePlayer = readyGamePlayerList[j2];
+        GameObject gamePlayer = readyGamePlayerList[playerIndex];
         if (lobbyPlayer.GetComponent<lobbyPlayerManager>().playerTeamNum >= 0)
         {
 
@@ -1733,7 +1729,7 @@ public class DMTeamManager : NetworkBehaviour
 
           }
           
-          gamePlayer.GetComponent<commands>().scoreboardPosition = i2;
+          gamePlayer.GetComponent<commands>().scoreboardPosition = scoreboardPosition;
           
           // The moderator check drops the first seven characters of the connection address before
           // matching it against serverInfo.moderators.
@@ -1743,10 +1739,10 @@ public class DMTeamManager : NetworkBehaviour
             lobbyPlayer.GetComponent<lobbyPlayerManager>().playerCrewNum == -1,
             serverInfo.moderators.Contains(lobbyPlayer.GetComponent<NetworkLobbyPlayer>().connectionToClient.address.Substring(7)),
             teamCrew.ToArray(),
-            i2);
+            scoreboardPosition);
 
 
-          i2 += 1;
+          scoreboardPosition += 1;
 
 
           yield return new WaitForSeconds(.05f);
@@ -1754,7 +1750,7 @@ public class DMTeamManager : NetworkBehaviour
       }
       //next in line
       
-      j2++;
+      playerIndex++;
     }
 
     StartCoroutine(releaseAllPlayers());
